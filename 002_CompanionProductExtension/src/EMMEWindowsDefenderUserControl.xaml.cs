@@ -1,5 +1,5 @@
 using CompanionProductExtension;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using WixToolset.BootstrapperApplicationApi;
 using SetupPagesLib;
 using System.Windows;
 using System.Windows.Controls;

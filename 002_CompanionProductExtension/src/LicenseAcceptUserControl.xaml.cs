@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using WixToolset.BootstrapperApplicationApi;
 using WixInstallBA;
 
 namespace CompanionProductExtension

@@ -8,7 +8,7 @@ namespace CompanionProductExtension
     using System.Windows.Media.Imaging;
     using WixInstallBA;
 
-    using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+    using WixToolset.BootstrapperApplicationApi;
 
     using SetupPagesLib;
     using CompanionProductExtension;
@@ -263,7 +263,7 @@ namespace CompanionProductExtension
 
                             }
                         }
-                        else if (cpView.FeatureViewModel.FeatureNodeMachineState.PackageState == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.PackageState.Absent && WixInstallBA.SetupModel.BootstrapperApplicationData != null && WixInstallBA.SetupModel.BootstrapperApplicationData.WixPackageProperties != null)
+                        else if (cpView.FeatureViewModel.FeatureNodeMachineState.PackageState == WixToolset.BootstrapperApplicationApi.PackageState.Absent && WixInstallBA.SetupModel.BootstrapperApplicationData != null && WixInstallBA.SetupModel.BootstrapperApplicationData.WixPackageProperties != null)
                         {
                             // For an absent package, availability depends on where its payload
                             // comes from. A Compressed value containing "no" makes it selectable.
@@ -362,7 +362,7 @@ namespace CompanionProductExtension
 
                             }
                         }
-                        else if (cpView.FeatureViewModel.FeatureNodeMachineState.PackageState == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.PackageState.Absent && WixInstallBA.SetupModel.BootstrapperApplicationData != null && WixInstallBA.SetupModel.BootstrapperApplicationData.WixPackageProperties != null)
+                        else if (cpView.FeatureViewModel.FeatureNodeMachineState.PackageState == WixToolset.BootstrapperApplicationApi.PackageState.Absent && WixInstallBA.SetupModel.BootstrapperApplicationData != null && WixInstallBA.SetupModel.BootstrapperApplicationData.WixPackageProperties != null)
                         {
                             foreach (var wixPackageProps in WixInstallBA.SetupModel.BootstrapperApplicationData.WixPackageProperties)
                             {

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using WixInstallBA;
 using CompanionProductExtension.Properties;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using WixToolset.BootstrapperApplicationApi;
 using System.IO;
 
 namespace CompanionProductExtension

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security;
 using Microsoft.Win32;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using WixToolset.BootstrapperApplicationApi;
 using System.Windows.Forms;
 using System.Windows;
 using System.Security.Principal;

@@ -1,6 +1,6 @@
 namespace WixInstallBA
 {
-	using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+	using WixToolset.BootstrapperApplicationApi;
     using System;
     using System.Collections.Generic;
 	using System.IO;
@@ -93,8 +93,8 @@ namespace WixInstallBA
                                    true,
                                    false,
                                    new List<LaunchAction>() { LaunchAction.Layout },
-                                   Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Continue),
-                               true, true, default, default, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Continue);
+                                   WixToolset.BootstrapperApplicationApi.Result.Continue),
+                               true, true, default, default, WixToolset.BootstrapperApplicationApi.Result.Continue);
 
                 }
             }

@@ -16,7 +16,7 @@ namespace WixInstallBA
         {
             int? autoExit = CommandLine.GetAutoExitValue();
             if (autoExit == null) { return; }
-            SetupModel.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, $"AutoExitValue is set. Will exit application after {autoExit.Value} seconds.");
+            SetupModel.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, $"AutoExitValue is set. Will exit application after {autoExit.Value} seconds.");
             int countdownSeconds = autoExit.Value;
             System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer
             {

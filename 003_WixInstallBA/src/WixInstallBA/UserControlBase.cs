@@ -5,7 +5,7 @@ namespace WixInstallBA
 	using System.Windows;
     using System.Windows.Controls;
 	using System.Windows.Forms;
-	using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+	using WixToolset.BootstrapperApplicationApi;
 	using WixInstallBA.Properties;
     using WixInstallBAUserControls;
 

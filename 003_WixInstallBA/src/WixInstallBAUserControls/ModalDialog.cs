@@ -6,7 +6,7 @@ namespace WixInstallBAUserControls
 	using System.Windows.Controls;
     using System.Windows.Threading;
     using System.Threading;
-    using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+    using WixToolset.BootstrapperApplicationApi;
     using Microsoft.Win32;
 	using HtmlAgilityPack;
 	using System.Management;
