@@ -21,6 +21,8 @@ namespace WixToolset.BootstrapperApplicationApi
 
     public enum FeatureState { Unknown, Absent, Advertised, Local, Source }
 
+    public enum RequestState { None, ForceAbsent, Absent, Cache, Present, ForcePresent, Repair }
+
     public interface IEngine
     {
         bool ContainsVariable(string name);
@@ -76,6 +78,19 @@ namespace WixToolset.BootstrapperApplicationApi
         public RelatedOperation Operation { get; }
     }
 
+    public class DetectRelatedMsiPackageEventArgs : ResultEventArgs
+    {
+        public DetectRelatedMsiPackageEventArgs(string packageId, string productCode, bool perMachine, Version version, RelatedOperation operation)
+        {
+            PackageId = packageId; ProductCode = productCode; PerMachine = perMachine; Version = version; Operation = operation;
+        }
+        public string PackageId { get; }
+        public string ProductCode { get; }
+        public bool PerMachine { get; }
+        public Version Version { get; }
+        public RelatedOperation Operation { get; }
+    }
+
     public class DetectPackageCompleteEventArgs : StatusEventArgs
     {
         public DetectPackageCompleteEventArgs(string packageId, int status, PackageState state) : base(status) { PackageId = packageId; State = state; }
@@ -94,6 +109,14 @@ namespace WixToolset.BootstrapperApplicationApi
     public class DetectCompleteEventArgs : StatusEventArgs
     {
         public DetectCompleteEventArgs(int status) : base(status) { }
+    }
+
+    public class PlanPackageBeginEventArgs : ResultEventArgs
+    {
+        public PlanPackageBeginEventArgs(string packageId, RequestState state) { PackageId = packageId; State = state; }
+        public string PackageId { get; }
+        /// <summary>The requested state; the BA may change it.</summary>
+        public RequestState State { get; set; }
     }
 
     public class PlanMsiFeatureEventArgs : ResultEventArgs
@@ -127,14 +150,6 @@ namespace WixToolset.BootstrapperApplicationApi
         public string DownloadSource { get; }
     }
 
-    public class ErrorEventArgs : ResultEventArgs
-    {
-        public ErrorEventArgs(string packageId, int errorCode, string errorMessage) { PackageId = packageId; ErrorCode = errorCode; ErrorMessage = errorMessage; }
-        public string PackageId { get; }
-        public int ErrorCode { get; }
-        public string ErrorMessage { get; }
-    }
-
     /// <summary>
     /// The engine's events that a bootstrapper application and its extensions subscribe to.
     /// </summary>
@@ -142,13 +157,14 @@ namespace WixToolset.BootstrapperApplicationApi
     {
         event EventHandler<DetectBeginEventArgs> DetectBegin;
         event EventHandler<DetectRelatedBundleEventArgs> DetectRelatedBundle;
+        event EventHandler<DetectRelatedMsiPackageEventArgs> DetectRelatedMsiPackage;
         event EventHandler<DetectPackageCompleteEventArgs> DetectPackageComplete;
         event EventHandler<DetectMsiFeatureEventArgs> DetectMsiFeature;
         event EventHandler<DetectCompleteEventArgs> DetectComplete;
+        event EventHandler<PlanPackageBeginEventArgs> PlanPackageBegin;
         event EventHandler<PlanMsiFeatureEventArgs> PlanMsiFeature;
         event EventHandler<PlanCompleteEventArgs> PlanComplete;
         event EventHandler<ResolveSourceEventArgs> ResolveSource;
-        event EventHandler<ErrorEventArgs> Error;
         event EventHandler<ApplyCompleteEventArgs> ApplyComplete;
     }
 
@@ -167,13 +183,14 @@ namespace WixToolset.BootstrapperApplicationApi
     {
         public event EventHandler<DetectBeginEventArgs> DetectBegin;
         public event EventHandler<DetectRelatedBundleEventArgs> DetectRelatedBundle;
+        public event EventHandler<DetectRelatedMsiPackageEventArgs> DetectRelatedMsiPackage;
         public event EventHandler<DetectPackageCompleteEventArgs> DetectPackageComplete;
         public event EventHandler<DetectMsiFeatureEventArgs> DetectMsiFeature;
         public event EventHandler<DetectCompleteEventArgs> DetectComplete;
+        public event EventHandler<PlanPackageBeginEventArgs> PlanPackageBegin;
         public event EventHandler<PlanMsiFeatureEventArgs> PlanMsiFeature;
         public event EventHandler<PlanCompleteEventArgs> PlanComplete;
         public event EventHandler<ResolveSourceEventArgs> ResolveSource;
-        public event EventHandler<ErrorEventArgs> Error;
         public event EventHandler<ApplyCompleteEventArgs> ApplyComplete;
 
         protected virtual void OnCreate(CreateEventArgs args) { }
@@ -186,13 +203,14 @@ namespace WixToolset.BootstrapperApplicationApi
 
         protected internal virtual void OnDetectBegin(DetectBeginEventArgs args) => DetectBegin?.Invoke(this, args);
         protected internal virtual void OnDetectRelatedBundle(DetectRelatedBundleEventArgs args) => DetectRelatedBundle?.Invoke(this, args);
+        protected internal virtual void OnDetectRelatedMsiPackage(DetectRelatedMsiPackageEventArgs args) => DetectRelatedMsiPackage?.Invoke(this, args);
         protected internal virtual void OnDetectPackageComplete(DetectPackageCompleteEventArgs args) => DetectPackageComplete?.Invoke(this, args);
         protected internal virtual void OnDetectMsiFeature(DetectMsiFeatureEventArgs args) => DetectMsiFeature?.Invoke(this, args);
         protected internal virtual void OnDetectComplete(DetectCompleteEventArgs args) => DetectComplete?.Invoke(this, args);
+        protected internal virtual void OnPlanPackageBegin(PlanPackageBeginEventArgs args) => PlanPackageBegin?.Invoke(this, args);
         protected internal virtual void OnPlanMsiFeature(PlanMsiFeatureEventArgs args) => PlanMsiFeature?.Invoke(this, args);
         protected internal virtual void OnPlanComplete(PlanCompleteEventArgs args) => PlanComplete?.Invoke(this, args);
         protected internal virtual void OnResolveSource(ResolveSourceEventArgs args) => ResolveSource?.Invoke(this, args);
-        protected internal virtual void OnError(ErrorEventArgs args) => Error?.Invoke(this, args);
         protected internal virtual void OnApplyComplete(ApplyCompleteEventArgs args) => ApplyComplete?.Invoke(this, args);
     }
 }

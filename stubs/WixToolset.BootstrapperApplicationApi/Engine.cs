@@ -135,6 +135,7 @@ namespace WixToolset.BootstrapperApplicationApi
         private readonly Dictionary<string, string> _downloadSources = new Dictionary<string, string>();
         private readonly List<KeyValuePair<string, string>> _features = new List<KeyValuePair<string, string>>();
         private readonly List<string> _packages = new List<string>();
+        private readonly List<string> _plannedPackages = new List<string>();
         private readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
         private readonly Thread _thread;
         private readonly object _logLock = new object();
@@ -272,17 +273,27 @@ namespace WixToolset.BootstrapperApplicationApi
             _work.Add(() =>
             {
                 _plannedAction = action;
-                foreach (var feature in _features)
+                _plannedPackages.Clear();
+                foreach (string package in _packages)
                 {
-                    _application.OnPlanMsiFeature(new PlanMsiFeatureEventArgs(feature.Key, feature.Value, FeatureState.Local));
+                    var args = new PlanPackageBeginEventArgs(package, action == LaunchAction.Uninstall ? RequestState.Absent : RequestState.Present);
+                    _application.OnPlanPackageBegin(args);
+                    if (args.State != RequestState.None)
+                    {
+                        _plannedPackages.Add(package);
+                    }
+                    foreach (var feature in _features.Where(f => f.Key == package))
+                    {
+                        _application.OnPlanMsiFeature(new PlanMsiFeatureEventArgs(package, feature.Value, action == LaunchAction.Uninstall ? FeatureState.Absent : FeatureState.Local));
+                    }
                 }
                 _application.OnPlanComplete(new PlanCompleteEventArgs(0));
             });
         }
 
         /// <summary>
-        /// Asks the application for the source of each package that is not beside the bundle,
-        /// unless uninstalling, then completes; nothing is installed.
+        /// Asks the application for the source of each planned package that is not beside the
+        /// bundle, unless uninstalling, then completes; nothing is installed.
         /// </summary>
         public void Apply(IntPtr hwndParent)
         {
@@ -290,7 +301,7 @@ namespace WixToolset.BootstrapperApplicationApi
             {
                 if (_plannedAction != LaunchAction.Uninstall)
                 {
-                    foreach (string package in _packages)
+                    foreach (string package in _plannedPackages)
                     {
                         string localSource = Path.Combine(GetVariableString("WixBundleSourceProcessFolder"), package);
                         if (!File.Exists(localSource))
@@ -317,6 +328,16 @@ namespace WixToolset.BootstrapperApplicationApi
             }
         }
 
-        public void Dispose() => _work.Dispose();
+        /// <summary>
+        /// Ends the engine thread once its queued work is done.
+        /// </summary>
+        public void Dispose()
+        {
+            if (!_work.IsAddingCompleted)
+            {
+                _work.CompleteAdding();
+            }
+            WaitForQuit();
+        }
     }
 }

@@ -12,6 +12,7 @@ namespace WixInstallBA
         private static string _helpDocumentPath = null;
         private static string _documentFinalPath = null;
         private static bool? _isInitialized = null;
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
 
         /// <summary>
         /// Resolved once and cached: null means not yet looked up, and empty means no help document
@@ -51,13 +52,13 @@ namespace WixInstallBA
                     return _documentFinalPath;
                 }
                 
-                if (Type() == HelpDocumentType.CHM)
+                if (Type() == HelpDocumentType.Chm)
                 {
                     _documentFinalPath = DocumentPath();
                     return _documentFinalPath;
                 }
 
-                if (Type() == HelpDocumentType.ZIP)
+                if (Type() == HelpDocumentType.Zip)
                 {
                     _documentFinalPath = SetupModel.SafeStringVariable("WixExtractedTempFolder");
                     if(!string.IsNullOrEmpty(_documentFinalPath) && !Directory.Exists(_documentFinalPath))
@@ -101,7 +102,7 @@ namespace WixInstallBA
                     return _isInitialized.Value;
                 }
                 
-                if (Type() == HelpDocumentType.ZIP)
+                if (Type() == HelpDocumentType.Zip)
                 {
                     string dstFolder = DocumentFinalPath();
                     if (string.IsNullOrEmpty(dstFolder))
@@ -132,20 +133,20 @@ namespace WixInstallBA
         {
             if (!IsHelpDocument())
             {
-                return HelpDocumentType.NONE;
+                return HelpDocumentType.None;
             }
             
             if (DocumentPath().EndsWith(".zip", StringComparison.InvariantCultureIgnoreCase))
             {
-                return HelpDocumentType.ZIP;
+                return HelpDocumentType.Zip;
             }
 
             if (DocumentPath().EndsWith(".chm", StringComparison.InvariantCultureIgnoreCase))
             {
-                return HelpDocumentType.CHM;
+                return HelpDocumentType.Chm;
             }
 
-            return HelpDocumentType.NONE;
+            return HelpDocumentType.None;
         }
 
         /// <summary>
@@ -228,7 +229,7 @@ namespace WixInstallBA
                 return;
             }
 
-            if (Type() == HelpDocumentType.CHM)
+            if (Type() == HelpDocumentType.Chm)
             {
                 // With no setup view, hh.exe is run and this call blocks until the help window
                 // closes.
@@ -252,7 +253,7 @@ namespace WixInstallBA
                 return;
             }
 
-            if (Type() == HelpDocumentType.ZIP)
+            if (Type() == HelpDocumentType.Zip)
             {
                 if (string.IsNullOrEmpty(childHtml))
                 {

@@ -17,6 +17,7 @@ namespace WixInstallBA
     class BeBoostrapperExtensions
     {
         private List<BeBootstrapperApplication> _bootstrapperExtensions = new List<BeBootstrapperApplication>();
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
 
         public void LoadExtensions(IEnumerable<string> assemblyNames)
         {

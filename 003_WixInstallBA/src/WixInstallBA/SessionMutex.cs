@@ -12,6 +12,7 @@ namespace WixInstallBA
     {
         private Mutex _sessionMutex;
         private static SessionMutex s_sSessionMutex;
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
 
         public bool IsMutexOwned { get => _isMutexOwned; }
 

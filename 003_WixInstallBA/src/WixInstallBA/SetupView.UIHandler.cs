@@ -3,7 +3,7 @@ namespace WixInstallBA
     using System;
     using System.Windows;
     using System.Windows.Controls;
-    using WixInstallBA.CLI;
+    using global::WixInstallBA.CLI;
 
     public abstract class EndUserControlBase : UserControlBase
     {

@@ -65,6 +65,7 @@ namespace WixInstallBA
                                                 typeof(SetupView),
                                                 new PropertyMetadata(LaunchAction.Unknown, IsPlannedActionChangeOccurredCallBack));
         public enum DialogType { HelpDialog, InfoDialog, ErrorDialog, WarningDialog};
+        private static Dispatcher WixInstallBADispatcher => WixInstallBA.WixInstallBADispatcher;
         public SetupView()
         {
             try
@@ -1283,7 +1284,7 @@ namespace WixInstallBA
 
         private void CommandBinding_LaunchHelpExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            BaHelpDocument.Launch();
+            BAHelpDocument.Launch();
         }
 
         private void CommandBinding_CloseExecuted(object sender, ExecutedRoutedEventArgs e)

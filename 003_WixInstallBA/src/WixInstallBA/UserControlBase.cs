@@ -6,12 +6,15 @@ namespace WixInstallBA
     using System.Windows.Controls;
 	using System.Windows.Forms;
 	using WixToolset.BootstrapperApplicationApi;
-	using WixInstallBA.Properties;
+	using global::WixInstallBA.Properties;
     using WixInstallBAUserControls;
 
     public class UserControlBase : System.Windows.Controls.UserControl
     {
         protected static List<ResourceDictionary> s_resourceDictioanry;
+        protected static SetupModel SetupModel => WixInstallBA.SetupModel;
+        protected static SetupViewModel SetupViewModel => WixInstallBA.SetupViewModel;
+        protected static SetupView SetupView => WixInstallBA.SetupView;
         public override void EndInit()
         {
             base.EndInit();
@@ -19,12 +22,12 @@ namespace WixInstallBA
 
         protected virtual void ButtonClick_PageChangeNext(object sender, RoutedEventArgs e)
         {
-            SetupView.ButtonClick_PageChangeNext(sender, e);
+            SetupView.ButtonClick_PageChange_Next(sender, e);
         }
 
         protected virtual void ButtonClick_PageChangeBack(object sender, RoutedEventArgs e)
         {
-            SetupView.ButtonClick_PageChangeBack(sender, e);
+            SetupView.ButtonClick_PageChange_Back(sender, e);
         }
 
         protected virtual void ButtonClick_BrowseFolder(object sender, RoutedEventArgs e)
@@ -68,7 +71,7 @@ namespace WixInstallBA
             System.Windows.Controls.TextBox textBox = button.Tag as System.Windows.Controls.TextBox;
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.DefaultExt = "*.msi";
-            dialog.Filter = string.Format(WixInstallBA.Properties.Resources.OpenDialogFilter, "*.msi", "*.exe");
+            dialog.Filter = string.Format(global::WixInstallBA.Properties.Resources.OpenDialogFilter, "*.msi", "*.exe");
             dialog.InitialDirectory = SetupModel.LayoutDirectory;
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -90,12 +93,12 @@ namespace WixInstallBA
 
         protected virtual void ButtonClick_PageChange_ModalBack(object sender, RoutedEventArgs e, Grid modalPage)
         {
-            SetupView.ButtonClick_PageChange_ModalBack(sender, e, modalPage, true);
+            SetupView.ButtonClick_PageChange_ModalBack(sender, e, true);
         }
 
         protected virtual void ButtonClick_PageChange_ModalBack(object sender, RoutedEventArgs e, Grid modalPage, bool comesFromRight)
         {
-            SetupView.ButtonClick_PageChange_ModalBack(sender, e, modalPage, comesFromRight);
+            SetupView.ButtonClick_PageChange_ModalBack(sender, e, comesFromRight);
         }
 
         protected virtual void ButtonClick_PageChange_Modal(object sender, RoutedEventArgs e, Grid modalPage)

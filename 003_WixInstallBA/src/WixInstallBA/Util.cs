@@ -21,6 +21,7 @@ namespace WixInstallBA
 {
     public static class Util
     {
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
         [DllImport("msi.dll", CharSet = CharSet.Unicode)]
         internal static extern uint MsiGetProductInfo(string szProduct, string szProperty, StringBuilder lpValueBuf, ref uint pcchValueBuf);
 

@@ -25,6 +25,8 @@ namespace WixInstallBA
         private RelayCommand _continueCommand;
         private RelayCommand _cancelCommand;
         private ObservableCollection<string> _warningMessages = new ObservableCollection<string>();
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
+        private static SetupViewModel SetupViewModel => WixInstallBA.SetupViewModel;
 
         public string WarningMessage
         {

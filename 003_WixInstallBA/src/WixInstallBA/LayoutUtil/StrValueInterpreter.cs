@@ -7,7 +7,7 @@ namespace WixInstallBA.LayoutUtil
     /// - Convert for app specific value types
     /// - Wrapper for native C# String to data types converting methods like Boolean.Parse()
     /// </summary>
-    public class StrValueInterpreter
+    public static class StrValueInterpreter
     {
         private const string Yes = "yes";
         private const string No = "no";
@@ -19,7 +19,7 @@ namespace WixInstallBA.LayoutUtil
         /// </summary>
         /// <param name="value">String read from the param.cfg file</param>
         /// <returns>bool value of the input param</returns>
-        public static bool YesNoToBool(string value)
+        public static bool YesNoToBool(this string value)
         {
             // StartsWith, not Equals: any value beginning with "yes" in any case, such as "Yes" or
             // "yesterday", gives true, and "y" gives false. A null value throws instead of

@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using WixToolset.BootstrapperApplicationApi;
+
+namespace WixInstallBA
+{
+    /// <summary>
+    /// What the application knows of this run: the engine and its command, the layout settings,
+    /// the bundle's package data, the planned action and the result to quit with.
+    /// </summary>
+    public class SetupModel : SetupNotifyPropertyChanged
+    {
+        private LaunchAction _plannedAction;
+
+        public SetupModel(IEngine engine, IBootstrapperCommand command)
+        {
+            Engine = engine;
+            Command = command;
+            _plannedAction = command.Action;
+            string dataFile = Path.Combine(SafeStringVariable("WixExtractedTempFolder"), "BootstrapperApplicationData.xml");
+            if (File.Exists(dataFile))
+            {
+                using (var reader = new StreamReader(dataFile))
+                {
+                    BootstrapperApplicationData = (Bentley.InstallFramework.Common.BootstrapperApplicationData)new XmlSerializer(typeof(Bentley.InstallFramework.Common.BootstrapperApplicationData)).Deserialize(reader);
+                }
+            }
+        }
+
+        public IEngine Engine { get; }
+
+        public IBootstrapperCommand Command { get; }
+
+        public Display Display => Command.Display;
+
+        public string LayoutDirectory => Command.LayoutDirectory;
+
+        /// <summary>
+        /// Null when no layout file was found or it could not be read.
+        /// </summary>
+        public LayoutSettings LayoutSettings { get; set; }
+
+        /// <summary>
+        /// Null when the engine wrote no BootstrapperApplicationData.xml.
+        /// </summary>
+        public Bentley.InstallFramework.Common.BootstrapperApplicationData BootstrapperApplicationData { get; }
+
+        public LaunchAction PlannedAction
+        {
+            get => _plannedAction;
+            set
+            {
+                _plannedAction = value;
+                OnPropertyChanged(nameof(PlannedAction));
+            }
+        }
+
+        /// <summary>
+        /// The code the run quits with; negative once the installation has failed or stopped.
+        /// </summary>
+        public int Result { get; set; }
+
+        public bool IsMaintenanceMode { get; set; }
+
+        /// <summary>
+        /// Set through SetupViewModel.IsInstallationCancelled when the user cancels.
+        /// </summary>
+        public bool IsInstallationCancelled { get; internal set; }
+
+        /// <summary>
+        /// The window, or null when the run has no UI.
+        /// </summary>
+        public SetupView SetupView => WixInstallBA.SetupView;
+
+        /// <summary>
+        /// Test-automation paths given on the command line as TestDll=... and TestConfigFile=...
+        /// </summary>
+        public string TestDllPath { get; private set; }
+
+        public string TestConfigFilePath { get; private set; }
+
+        /// <summary>
+        /// Never throws: empty when the variable is unset or cannot be read.
+        /// </summary>
+        public string SafeStringVariable(string name)
+        {
+            try
+            {
+                return Engine.ContainsVariable(name) ? Engine.GetVariableString(name) ?? string.Empty : string.Empty;
+            }
+            catch (Exception ex)
+            {
+                Engine.Log(LogLevel.Error, $"Cannot read variable {name}: {ex.Message}");
+                return string.Empty;
+            }
+        }
+
+        public void SetStringVariable(string name, string value)
+        {
+            Engine.SetVariableString(name, value, false);
+        }
+
+        /// <summary>
+        /// Replaces each [Name] with that variable's value.
+        /// </summary>
+        public string ExpandStringVariables(string format)
+        {
+            return Engine.FormatString(format);
+        }
+
+        /// <summary>
+        /// The value the engine holds for an installer option, empty when there is none.
+        /// </summary>
+        public string GetValueFromInstallerOptionsCache(string name)
+        {
+            return SafeStringVariable(name);
+        }
+
+        /// <summary>
+        /// True when the argument names a test-automation path, which is then kept here rather
+        /// than set as a property or variable.
+        /// </summary>
+        public bool FillTestDllAndConfigFilePaths(string name, string value)
+        {
+            if (string.Equals(name, "TestDll", StringComparison.OrdinalIgnoreCase))
+            {
+                TestDllPath = value;
+                return true;
+            }
+            if (string.Equals(name, "TestConfigFile", StringComparison.OrdinalIgnoreCase))
+            {
+                TestConfigFilePath = value;
+                return true;
+            }
+            return false;
+        }
+    }
+}

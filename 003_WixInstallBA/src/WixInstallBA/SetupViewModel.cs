@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Controls;
+using WixInstallBA.LayoutUtil;
+using WixToolset.BootstrapperApplicationApi;
+
+namespace WixInstallBA
+{
+    /// <summary>
+    /// The window's DataContext: the install state, the planned action and the feature and
+    /// companion lists the pages show.
+    /// </summary>
+    public class SetupViewModel : SetupNotifyPropertyChanged
+    {
+        /// <summary>
+        /// ERROR_INSTALL_USEREXIT, the result of a run the user cancelled.
+        /// </summary>
+        private const int ErrorInstallUserExit = 1602;
+        private readonly SetupModel _model;
+        private InstallState _installState = InstallState.Initializing;
+        private string _nextButtonText;
+        private string _errorMessage;
+        private string _countdownMessage;
+        private bool _isBlurred;
+        private bool _isRebootPendingDeferred;
+        private bool _isDefaultInstallationSequence;
+        private bool _isInternetDownload;
+        private int _illustrationInstance;
+
+        public SetupViewModel(SetupModel model)
+        {
+            _model = model;
+            _model.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(SetupModel.PlannedAction))
+                {
+                    OnPropertyChanged(nameof(PlannedAction));
+                }
+            };
+        }
+
+        public event InstallStateChanged InstallStateChanged;
+
+        public InstallState InstallState
+        {
+            get => _installState;
+            set
+            {
+                _installState = value;
+                OnPropertyChanged(nameof(InstallState));
+                OnPropertyChanged(nameof(IsCancelEnabled));
+                InstallStateChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public LaunchAction PlannedAction
+        {
+            get => _model.PlannedAction;
+            set => _model.PlannedAction = value;
+        }
+
+        public bool IsInstallAction => PlannedAction == LaunchAction.Install;
+
+        public bool IsLayoutAction => PlannedAction == LaunchAction.Layout;
+
+        public bool IsModifyAction => PlannedAction == LaunchAction.Modify;
+
+        /// <summary>
+        /// Nothing passes a cancel on to the engine, so apply cannot be cancelled once begun.
+        /// </summary>
+        public bool IsCancelEnabled => InstallState != InstallState.Applying;
+
+        /// <summary>
+        /// The title-bar close stays off while a modal dialog is up.
+        /// </summary>
+        public bool IsCloseButtonEnabled => !IsBlurred;
+
+        public bool IsBlurred
+        {
+            get => _isBlurred;
+            set
+            {
+                _isBlurred = value;
+                OnPropertyChanged(nameof(IsBlurred));
+                OnPropertyChanged(nameof(IsCloseButtonEnabled));
+            }
+        }
+
+        /// <summary>
+        /// Cancelling ends the run as failed with the user-exit code.
+        /// </summary>
+        public bool IsInstallationCancelled
+        {
+            get => _model.IsInstallationCancelled;
+            set
+            {
+                _model.IsInstallationCancelled = value;
+                OnPropertyChanged(nameof(IsInstallationCancelled));
+                if (value)
+                {
+                    SetInstallFailedWithMessage(ErrorInstallUserExit, Properties.Resources.Status_CancelledInstallation);
+                }
+            }
+        }
+
+        public string NextButtonText
+        {
+            get => _nextButtonText;
+            set { _nextButtonText = value; OnPropertyChanged(nameof(NextButtonText)); }
+        }
+
+        public string ErrorMessage
+        {
+            get => _errorMessage;
+            private set { _errorMessage = value; OnPropertyChanged(nameof(ErrorMessage)); }
+        }
+
+        public string CountdownMessage
+        {
+            get => _countdownMessage;
+            set { _countdownMessage = value; OnPropertyChanged(nameof(CountdownMessage)); }
+        }
+
+        public bool IsRebootPendingDeferred
+        {
+            get => _isRebootPendingDeferred;
+            set { _isRebootPendingDeferred = value; OnPropertyChanged(nameof(IsRebootPendingDeferred)); }
+        }
+
+        /// <summary>
+        /// While set, pages marked IsAdvanced are skipped.
+        /// </summary>
+        public bool IsDefaultInstallationSequence
+        {
+            get => _isDefaultInstallationSequence;
+            set { _isDefaultInstallationSequence = value; OnPropertyChanged(nameof(IsDefaultInstallationSequence)); }
+        }
+
+        public bool IsInternetDownload
+        {
+            get => _isInternetDownload;
+            set { _isInternetDownload = value; OnPropertyChanged(nameof(IsInternetDownload)); }
+        }
+
+        /// <summary>
+        /// Set when the user quits a modal dialog, so the run fails at detect.
+        /// </summary>
+        public bool ForceFailureAtDetect { get; set; }
+
+        public WarningViewModel WarningViewModel { get; set; }
+
+        /// <summary>
+        /// Which illustration the window shows; moving forward, or the progress timer, takes the
+        /// next one.
+        /// </summary>
+        public int IllustrationInstance
+        {
+            get => _illustrationInstance;
+            private set { _illustrationInstance = value; OnPropertyChanged(nameof(IllustrationInstance)); }
+        }
+
+        public ObservableCollection<FeatureViewModel> FeatureNodes { get; } = new ObservableCollection<FeatureViewModel>();
+
+        public Dictionary<string, FeatureViewModel> FeatureIdToFeatureViewModelMap { get; } = new Dictionary<string, FeatureViewModel>(StringComparer.OrdinalIgnoreCase);
+
+        public ObservableCollection<CompanionProductViewModel> CompanionProductsList { get; } = new ObservableCollection<CompanionProductViewModel>();
+
+        public ObservableCollection<CompanionProductViewModel> CompanionProductFeatureList { get; } = new ObservableCollection<CompanionProductViewModel>();
+
+        public void UpdateIllustrationInstance(Grid page, bool forwards)
+        {
+            IllustrationInstance = forwards ? IllustrationInstance + 1 : Math.Max(0, IllustrationInstance - 1);
+        }
+
+        public void SetInstallFailedWithMessage(int errorCode, string message, InstallState installState = InstallState.Failed)
+        {
+            _model.Engine.Log(LogLevel.Error, $"Installation failed with {errorCode}: {message}");
+            _model.Result = errorCode;
+            ErrorMessage = message;
+            InstallState = installState;
+        }
+
+        /// <summary>
+        /// Builds the feature tree from the layout. Optional top-level features whose Id names a
+        /// bundle package are also offered as companions: a companion product when a secondary
+        /// sequence bears its Id, a companion feature otherwise; all of them are selected when
+        /// every companion feature was asked for.
+        /// </summary>
+        public void LoadFeatures(bool selectAllCompanionFeatures)
+        {
+            if (_model.LayoutSettings == null)
+            {
+                return;
+            }
+            foreach (FeatureNodeLayout layout in _model.LayoutSettings.Features)
+            {
+                FeatureViewModel feature = CreateFeature(layout);
+                FeatureNodes.Add(feature);
+                if (FindPackage(layout.Id) == null || feature.IsVital)
+                {
+                    continue;
+                }
+                var secondarySequence = _model.LayoutSettings.SecondarySequences.Find(s => s.Action == layout.Id);
+                var companion = new CompanionProductViewModel(feature, secondarySequence?.Action);
+                (secondarySequence != null ? CompanionProductsList : CompanionProductFeatureList).Add(companion);
+                if (selectAllCompanionFeatures)
+                {
+                    companion.IsSelected = true;
+                }
+            }
+        }
+
+        private FeatureViewModel CreateFeature(FeatureNodeLayout layout)
+        {
+            string name = FindPackage(layout.Id)?.DisplayName;
+            var feature = new FeatureViewModel(layout, string.IsNullOrEmpty(name) ? layout.Id : name);
+            FeatureIdToFeatureViewModelMap[layout.Id] = feature;
+            foreach (FeatureNodeLayout child in layout.Features)
+            {
+                feature.SubFeatures.Add(CreateFeature(child));
+            }
+            return feature;
+        }
+
+        private Bentley.InstallFramework.Common.BootstrapperApplicationDataWixPackageProperties FindPackage(string id)
+        {
+            return _model.BootstrapperApplicationData?.WixPackageProperties?.FirstOrDefault(p => string.Equals(p.Package, id, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}

@@ -1,0 +1,417 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Interop;
+using System.Windows.Threading;
+using WixInstallBA.CLI;
+using WixInstallBA.LayoutUtil;
+using WixToolset.BootstrapperApplicationApi;
+
+namespace WixInstallBA
+{
+    /// <summary>
+    /// The bootstrapper application: it reads the layout settings and the command line, guards
+    /// the session, loads the extensions, shows the window in Full and Passive display, and
+    /// drives detect, plan and apply through the engine's events until it quits with the result.
+    /// </summary>
+    public class WixInstallBA : BootstrapperApplication
+    {
+        /// <summary>
+        /// ERROR_INSTALL_ALREADY_RUNNING and ERROR_PRODUCT_VERSION.
+        /// </summary>
+        private const int ErrorInstallAlreadyRunning = 1618;
+        private const int ErrorProductVersion = 1638;
+        private static int s_planRequested;
+        private readonly List<DetectRelatedBundle> _relatedBundles = new List<DetectRelatedBundle>();
+        private IEngine _engine;
+        private IBootstrapperCommand _command;
+        private DebugParameters _debugParameters;
+        private SessionMutex _sessionMutex;
+
+        public static SetupModel SetupModel { get; private set; }
+
+        public static SetupViewModel SetupViewModel { get; private set; }
+
+        public static SetupView SetupView { get; private set; }
+
+        public static Dispatcher WixInstallBADispatcher { get; private set; }
+
+        public static bool RunningSilent => SetupModel.Display != Display.Full && SetupModel.Display != Display.Passive;
+
+        [STAThread]
+        public static void Main()
+        {
+            ManagedBootstrapperApplication.Run(new WixInstallBA());
+        }
+
+        /// <summary>
+        /// Runs the action on the dispatcher thread and waits for it.
+        /// </summary>
+        public static void ExecuteOnDispatcherThread(Action action)
+        {
+            if (WixInstallBADispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                WixInstallBADispatcher.Invoke(action);
+            }
+        }
+
+        /// <summary>
+        /// Plans the planned action, once however many pages ask for it.
+        /// </summary>
+        public static void Plan()
+        {
+            if (Interlocked.Exchange(ref s_planRequested, 1) == 0)
+            {
+                SetupModel.Engine.Plan(SetupModel.PlannedAction);
+            }
+        }
+
+        protected override void OnCreate(CreateEventArgs args)
+        {
+            base.OnCreate(args);
+            _engine = args.Engine;
+            _command = args.Command;
+        }
+
+        protected override void Run()
+        {
+            if (CommandLine.IsDebuggerRequested(_command))
+            {
+                Debugger.Launch();
+            }
+
+            WixInstallBADispatcher = Dispatcher.CurrentDispatcher;
+            SetupModel = new SetupModel(_engine, _command);
+            SetupViewModel = new SetupViewModel(SetupModel);
+            SetupModel.LayoutSettings = Util.LoadLayoutSettings(_engine);
+            CommandLine.Setup(_engine, SetupModel, _command);
+            CliConfigFile.Setup(_engine, SetupModel);
+            _debugParameters = new DebugParameters(_engine);
+            if (_debugParameters.LaunchDebugger)
+            {
+                Debugger.Launch();
+            }
+
+            var commandLineProperties = new List<string>();
+            CommandLine.ParseCommandLineArguments(ref commandLineProperties, SetupModel.LayoutSettings ?? new LayoutSettings());
+            _engine.Log(LogLevel.Standard, "Layout properties set on the command line: " + string.Join(", ", commandLineProperties));
+            if (SetupModel.LayoutSettings != null)
+            {
+                CliConfigFile.ImportFeaturesProperties();
+                SetupModel.LayoutSettings.Properties.ForEach(property => SetupModel.SetStringVariable(property.Id, property.Value));
+            }
+
+            ApplyDebugParameters();
+            ApplyCulture();
+            SetupViewModel.LoadFeatures(CommandLine.AreAllCompanionFeaturesRequested(_command));
+
+            _sessionMutex = SessionMutex.GetSessionMutex();
+            var extensions = new BeBoostrapperExtensions();
+            BeBootstrapperApplication.Application = this;
+            extensions.LoadExtensions(SetupModel.LayoutSettings?.Extensions);
+            extensions.RegisterExtensions();
+
+            BAHelpDocument.Initialize();
+            if (SetupModel.PlannedAction == LaunchAction.Help)
+            {
+                BAHelpDocument.Launch();
+                _sessionMutex.Dispose();
+                _engine.Quit(0);
+                return;
+            }
+
+            if (SetupModel.Display == Display.Full || SetupModel.Display == Display.Passive)
+            {
+                SetupView = new SetupView();
+                SetupView.ShowAndWait();
+            }
+            StartTestAutomation();
+
+            DetectBegin += OnDetectBegin;
+            DetectRelatedBundle += OnDetectRelatedBundle;
+            DetectRelatedMsiPackage += OnDetectRelatedMsiPackage;
+            DetectPackageComplete += OnDetectPackageComplete;
+            DetectMsiFeature += OnDetectMsiFeature;
+            DetectComplete += OnDetectComplete;
+            PlanPackageBegin += OnPlanPackageBegin;
+            PlanMsiFeature += OnPlanMsiFeature;
+            PlanComplete += OnPlanComplete;
+            ApplyComplete += OnApplyComplete;
+            SetupViewModel.InstallStateChanged += OnInstallStateChanged;
+
+            if (_sessionMutex.IsMutexOwned)
+            {
+                _engine.Detect();
+            }
+            else
+            {
+                SetupViewModel.SetInstallFailedWithMessage(ErrorInstallAlreadyRunning, Properties.Resources.Error_AnotherSessionIsRunning);
+            }
+
+            Dispatcher.Run();
+            _sessionMutex.Dispose();
+            _engine.Quit(SetupModel.Result);
+        }
+
+        /// <summary>
+        /// A debug launch action or maintenance mode replaces the planned action; a debug message
+        /// is logged, and shown in Full display.
+        /// </summary>
+        private void ApplyDebugParameters()
+        {
+            SetupModel.IsMaintenanceMode = _debugParameters.IsMaintenanceMode;
+            if (_debugParameters.IsDebugInstallationMode || _debugParameters.IsMaintenanceMode)
+            {
+                SetupModel.PlannedAction = _debugParameters.PlannedAction;
+            }
+            if (_debugParameters.IsDebugDisplayMessage)
+            {
+                _engine.Log(LogLevel.Standard, "Debug message: " + _debugParameters.DebugDisplayMessage);
+                if (SetupModel.Display == Display.Full)
+                {
+                    System.Windows.MessageBox.Show(_debugParameters.DebugDisplayMessage, SetupModel.SafeStringVariable("WixBundleName"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The strings follow BeBundleCulture from the command line, else the language the bundle
+        /// was installed with, else the user's.
+        /// </summary>
+        private void ApplyCulture()
+        {
+            string bundleCulture = CommandLine.GetCommandArgumentValue(CommandLine.Option.BeBundleCulture);
+            CultureInfo culture = !string.IsNullOrEmpty(bundleCulture) ? CultureInfo.GetCultureInfo(bundleCulture) : Util.GetInstalledLanguage(_engine);
+            if (culture != null)
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+                CultureInfo.DefaultThreadCurrentUICulture = culture;
+            }
+        }
+
+        /// <summary>
+        /// Hands the run to each IBeTestAutomationApplication of the TestDll given on the
+        /// command line, with its TestConfigFile.
+        /// </summary>
+        private void StartTestAutomation()
+        {
+            if (string.IsNullOrEmpty(SetupModel.TestDllPath))
+            {
+                return;
+            }
+            try
+            {
+                foreach (Type type in Assembly.LoadFrom(SetupModel.TestDllPath).GetTypes().Where(t => typeof(IBeTestAutomationApplication).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
+                {
+                    ((IBeTestAutomationApplication)Activator.CreateInstance(type)).StartAutomation(this, SetupModel.TestConfigFilePath);
+                }
+            }
+            catch (Exception ex)
+            {
+                _engine.Log(LogLevel.Error, $"Cannot start test automation from {SetupModel.TestDllPath}: {ex.Message}");
+            }
+        }
+
+        private void OnDetectBegin(object sender, DetectBeginEventArgs e)
+        {
+            SetupModel.IsMaintenanceMode |= e.Installed;
+        }
+
+        private void OnDetectRelatedBundle(object sender, DetectRelatedBundleEventArgs e)
+        {
+            _relatedBundles.Add(new DetectRelatedBundle(e.ProductCode, e.RelationType, e.BundleTag, e.Version));
+        }
+
+        private void OnDetectRelatedMsiPackage(object sender, DetectRelatedMsiPackageEventArgs e)
+        {
+            if (e.Operation == RelatedOperation.MajorUpgrade && SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.PackageId, out FeatureViewModel feature))
+            {
+                feature.IsPackageMajorUpgradeDetected = true;
+            }
+        }
+
+        private void OnDetectPackageComplete(object sender, DetectPackageCompleteEventArgs e)
+        {
+            if (SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.PackageId, out FeatureViewModel feature))
+            {
+                feature.FeatureNodeMachineState = new FeatureNodeStatus(e.State);
+            }
+        }
+
+        private void OnDetectMsiFeature(object sender, DetectMsiFeatureEventArgs e)
+        {
+            if (SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.FeatureId, out FeatureViewModel feature))
+            {
+                feature.FeatureNodeMachineState = new FeatureNodeStatus(e.State);
+            }
+        }
+
+        /// <summary>
+        /// Records what detect found, then plans right away when silent; with a window, the
+        /// window takes its DataContext now and its pages (or, passive, the progress page) follow
+        /// the planned action.
+        /// </summary>
+        private void OnDetectComplete(object sender, DetectCompleteEventArgs e)
+        {
+            if (e.Status < 0)
+            {
+                SetupViewModel.SetInstallFailedWithMessage(e.Status, Properties.Resources.Status_InstallationFailed);
+                return;
+            }
+            if (SetupViewModel.ForceFailureAtDetect)
+            {
+                return;
+            }
+            Version bundleVersion = Util.GetVersionFromString(SetupModel.SafeStringVariable("WixBundleVersion"));
+            if (_relatedBundles.Any(bundle => bundle.RelationType == RelationType.Upgrade && bundleVersion != null && bundle.Version > bundleVersion))
+            {
+                SetupViewModel.SetInstallFailedWithMessage(ErrorProductVersion, string.Format(Properties.Resources.Error_HigherVersionFound, SetupModel.SafeStringVariable("WixBundleName")), InstallState.DetectedNewer);
+                return;
+            }
+
+            SetupViewModel.InstallState = SetupModel.IsMaintenanceMode ? InstallState.DetectedPresent : InstallState.DetectedAbsent;
+            SetupViewModel.IsRebootPendingDeferred = SetupModel.SafeStringVariable("RebootPending") == "1";
+            if (SetupModel.IsMaintenanceMode && (SetupModel.PlannedAction == LaunchAction.Install || SetupModel.PlannedAction == LaunchAction.Unknown))
+            {
+                SetupModel.PlannedAction = LaunchAction.Modify;
+            }
+
+            if (SetupView == null)
+            {
+                Plan();
+                return;
+            }
+            ExecuteOnDispatcherThread(() =>
+            {
+                SetupView.DataContext = SetupViewModel;
+                if (SetupModel.Display == Display.Full && SetupViewModel.InstallState == InstallState.DetectedPresent)
+                {
+                    SetupView.UpdateCurrentPageAndUISequence(StrValueInterpreter.ActionToStr(SetupModel.PlannedAction));
+                }
+                if (_debugParameters.IsDebugLaunchDialog)
+                {
+                    SetupView.ShowPage(_debugParameters.DebugDialogName);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A package that is also a feature of the tree is planned only when that feature is
+        /// checked.
+        /// </summary>
+        private void OnPlanPackageBegin(object sender, PlanPackageBeginEventArgs e)
+        {
+            if (SetupModel.PlannedAction != LaunchAction.Uninstall && SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.PackageId, out FeatureViewModel feature) && !feature.IsChecked)
+            {
+                e.State = RequestState.None;
+            }
+        }
+
+        private void OnPlanMsiFeature(object sender, PlanMsiFeatureEventArgs e)
+        {
+            if (SetupModel.PlannedAction != LaunchAction.Uninstall && SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.FeatureId, out FeatureViewModel feature))
+            {
+                e.State = feature.IsChecked ? FeatureState.Local : FeatureState.Absent;
+            }
+        }
+
+        /// <summary>
+        /// Before applying, waits for the user's answer to a warning raised so far: Cancel ends
+        /// the run, anything else applies.
+        /// </summary>
+        private void OnPlanComplete(object sender, PlanCompleteEventArgs e)
+        {
+            if (e.Status < 0)
+            {
+                SetupViewModel.SetInstallFailedWithMessage(e.Status, Properties.Resources.MSG_FAILED_PLANNING);
+                return;
+            }
+
+            WarningViewModel warning = SetupViewModel.WarningViewModel;
+            if (warning != null)
+            {
+                ShowPage("WarningPage");
+                warning.WaitForResult();
+                SetupViewModel.WarningViewModel = null;
+                warning.Dispose();
+                if (warning.Result == Result.Cancel)
+                {
+                    SetupViewModel.IsInstallationCancelled = true;
+                    return;
+                }
+                ShowPage("ProgressPage");
+            }
+
+            SetupViewModel.InstallState = InstallState.Applying;
+            IntPtr hwnd = IntPtr.Zero;
+            if (SetupView != null)
+            {
+                ExecuteOnDispatcherThread(() => hwnd = new WindowInteropHelper(SetupView).Handle);
+            }
+            _engine.Apply(hwnd);
+        }
+
+        /// <summary>
+        /// Writes the export or feature-cache file, from the feature tree when a window ran.
+        /// </summary>
+        private void OnApplyComplete(object sender, ApplyCompleteEventArgs e)
+        {
+            if (e.Status < 0)
+            {
+                SetupViewModel.SetInstallFailedWithMessage(e.Status, Properties.Resources.Status_InstallationFailed);
+                return;
+            }
+            if (SetupView != null)
+            {
+                CliConfigFile.PopulateExportDictionary(SetupViewModel);
+            }
+            if (CliConfigFile.IsExport || CliConfigFile.IsFeatureCachingEnabled)
+            {
+                _engine.Log(LogLevel.Standard, "Export: " + CliConfigFile.ExportFeaturesProperties());
+            }
+            SetupViewModel.InstallState = InstallState.Applied;
+        }
+
+        /// <summary>
+        /// At the end of the run the session is released; Full display shows the finish or error
+        /// page, Passive closes its window, and a silent run stops.
+        /// </summary>
+        private void OnInstallStateChanged(object sender, EventArgs e)
+        {
+            InstallState state = SetupViewModel.InstallState;
+            if (state != InstallState.Applied && state != InstallState.Failed && state != InstallState.DetectedNewer)
+            {
+                return;
+            }
+            _sessionMutex.ReleaseMutex();
+            if (SetupModel.Display == Display.Full)
+            {
+                ShowPage(state == InstallState.Applied ? "FinishPage" : "ErrorPage");
+            }
+            else if (SetupView != null)
+            {
+                WixInstallBADispatcher.BeginInvoke(new Action(SetupView.Close));
+            }
+            else
+            {
+                WixInstallBADispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
+            }
+        }
+
+        private static void ShowPage(string pageName)
+        {
+            if (SetupView != null)
+            {
+                ExecuteOnDispatcherThread(() => SetupView.ShowPage(pageName));
+            }
+        }
+    }
+}
