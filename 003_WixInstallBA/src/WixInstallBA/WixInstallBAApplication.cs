@@ -21,8 +21,9 @@ namespace WixInstallBA
     public class WixInstallBA : BootstrapperApplication
     {
         /// <summary>
-        /// ERROR_INSTALL_ALREADY_RUNNING and ERROR_PRODUCT_VERSION.
+        /// ERROR_INSTALL_FAILURE, ERROR_INSTALL_ALREADY_RUNNING and ERROR_PRODUCT_VERSION.
         /// </summary>
+        private const int ErrorInstallFailure = 1603;
         private const int ErrorInstallAlreadyRunning = 1618;
         private const int ErrorProductVersion = 1638;
         private static int s_planRequested;
@@ -257,7 +258,8 @@ namespace WixInstallBA
         /// <summary>
         /// Records what detect found, then plans right away when silent; with a window, the
         /// window takes its DataContext now and its pages (or, passive, the progress page) follow
-        /// the planned action.
+        /// the planned action. Applications still running stop a quiet run, and in Full display
+        /// put the running-processes page first.
         /// </summary>
         private void OnDetectComplete(object sender, DetectCompleteEventArgs e)
         {
@@ -283,6 +285,12 @@ namespace WixInstallBA
             {
                 SetupModel.PlannedAction = LaunchAction.Modify;
             }
+            string runningApplications = PromptCloseApplication.GetRunningProcess();
+            if (!string.IsNullOrEmpty(runningApplications) && RunningSilent)
+            {
+                SetupViewModel.SetInstallFailedWithMessage(ErrorInstallFailure, string.Format(Properties.Resources.Error_ApplicationIsRunning, runningApplications));
+                return;
+            }
 
             if (SetupView == null)
             {
@@ -299,6 +307,10 @@ namespace WixInstallBA
                 if (_debugParameters.IsDebugLaunchDialog)
                 {
                     SetupView.ShowPage(_debugParameters.DebugDialogName);
+                }
+                if (SetupModel.Display == Display.Full && !string.IsNullOrEmpty(runningApplications))
+                {
+                    SetupView.ButtonClick_PageChange_Modal(SetupView, null, SetupView.GetPageByName("RunningProcessesPage"));
                 }
             });
         }

@@ -70,7 +70,7 @@ namespace WixInstallBAUserControls
             this.Message = message;
             this.Visibility = Visibility.Visible;
             this._retryFunction = retryFunction;
-            this._parentElement.IsEnabled = true;
+            this._parentElement.IsEnabled = false;
             this._hideRequest = false;
             // Nested message pump: each pass runs pending Background-priority work, so input and
             // rendering are processed before the loop checks the hide flag again.

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace WixInstallBA
+{
+    /// <summary>
+    /// Checks again which of the running applications that the running-applications extension
+    /// published at detect are still running.
+    /// </summary>
+    public static class PromptCloseApplication
+    {
+        /// <summary>
+        /// Window titles or executable names, separated by ';', as the extension lists them.
+        /// </summary>
+        public const string RunningApplicationsVariable = "LCSBentleyRunningApps";
+
+        public static string GetRunningProcess()
+        {
+            return GetRunningProcess(WixInstallBA.SetupModel.SafeStringVariable(RunningApplicationsVariable));
+        }
+
+        /// <summary>
+        /// The listed applications that a running process still matches, by its main window
+        /// title or its executable name (case-insensitive), one a line; empty when none.
+        /// </summary>
+        public static string GetRunningProcess(string runningApplications)
+        {
+            var running = new List<string>();
+            Process[] processes = Process.GetProcesses();
+            foreach (string application in runningApplications.Split(';').Where(name => name.Length > 0))
+            {
+                if (processes.Any(process => IsApplication(process, application)))
+                {
+                    running.Add(application);
+                }
+            }
+            return string.Join(Environment.NewLine, running);
+        }
+
+        private static bool IsApplication(Process process, string application)
+        {
+            try
+            {
+                return string.Equals(process.ProcessName, Path.GetFileNameWithoutExtension(application), StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(process.MainWindowTitle.Trim(), application, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (InvalidOperationException)
+            {
+                // The process has exited meanwhile.
+                return false;
+            }
+        }
+    }
+}
