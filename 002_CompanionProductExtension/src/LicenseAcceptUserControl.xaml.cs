@@ -14,7 +14,7 @@ namespace CompanionProductExtension
     {
         private void ButtonClick_PageChange_Cancel(object sender, RoutedEventArgs e)
         {
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Cancel(sender, e);
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_CancelPage(sender, e);
         }
 
         #region LicenseAcceptUserControl
@@ -26,7 +26,7 @@ namespace CompanionProductExtension
             InitializeComponent();
 
             MainApplicationConfigureButton.Visibility = System.Windows.Visibility.Hidden;
-            string LicensingAgreeement = SetupPagesLib.Properties.Resources.AcceptCheckBoxCompanionApp_Title;
+            string LicensingAgreeement = Properties.Resources.AcceptCheckBoxCompanionApp_Title;
 
             if (!string.IsNullOrEmpty(LicensingAgreeement))
             {
@@ -160,7 +160,7 @@ namespace CompanionProductExtension
                     }
 
                     WixInstallBA.WixInstallBA.SetupView.UpdateSecondaryProductUISequenceItems(seqQuence);
-                    WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChangeNext(sender, e);
+                    WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Next(sender, e);
                     break;
 
                 }
@@ -217,7 +217,7 @@ namespace CompanionProductExtension
             // The primary UI sequence for the planned action is set before moving on, so Next
             // follows that sequence.
             WixInstallBA.WixInstallBA.SetupView.UpdatePrimaryUISequence(WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString());
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChangeNext(sender, e);    
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Next(sender, e);    
         }
         #endregion
 

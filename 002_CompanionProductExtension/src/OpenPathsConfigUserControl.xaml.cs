@@ -187,7 +187,7 @@ namespace CompanionProductExtension
 
         private void ButtonClick_PageChange_Cancel(object sender, RoutedEventArgs e)
         {
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Cancel(sender, e);
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_CancelPage(sender, e);
         }
 
         private void ButtonClick_PageChange_SaveExit(object sender, RoutedEventArgs e)

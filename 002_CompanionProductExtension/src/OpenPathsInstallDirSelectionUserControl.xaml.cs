@@ -45,6 +45,7 @@ namespace CompanionProductExtension
 
         	// Required to initialize variables
             InitializeComponent();
+            TextInstallDirectory.Text = WixInstallBA.SetupModel.SafeStringVariable("InstallDirectory");
 
             //Hide Shield Icon
             ShieldIcon.Visibility = Visibility.Collapsed;
@@ -95,6 +96,7 @@ namespace CompanionProductExtension
         {
             //Disable ActionButton to prevent further clicks
             ActionButton.IsEnabled = false;
+            WixInstallBA.SetupModel.SetStringVariable("InstallDirectory", TextInstallDirectory.Text);
 
             //Move on to the progress page
             WixInstallBA.SetupView.ButtonClick_PageChange_ProgressPage(sender, e);
@@ -102,7 +104,7 @@ namespace CompanionProductExtension
 
         private void ButtonClick_PageChange_Cancel(object sender, RoutedEventArgs e)
         {
-            WixInstallBA.SetupView.ButtonClick_PageChange_Cancel(sender, e);
+            WixInstallBA.SetupView.ButtonClick_PageChange_CancelPage(sender, e);
         }
 
         /// <summary>
@@ -159,23 +161,23 @@ namespace CompanionProductExtension
                 switch (WixInstallBA.SetupModel.PlannedAction)
                 {
                     case LaunchAction.Install:
-                        actionName = SetupPagesLib.Properties.Resources.ActionButtonName_Install;
-                        toolTip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Install;
+                        actionName = Properties.Resources.ActionButtonName_Install;
+                        toolTip = Properties.Resources.ActionButtonToolTip_Install;
 
                         instance.ShieldIcon.Visibility = Visibility.Visible;
                         instance.ActionButtonText.Text = actionName;
                         instance.ActionButton.ToolTip = toolTip;
                         break;
                     case LaunchAction.Layout:
-                        actionName = SetupPagesLib.Properties.Resources.ActionButtonName_Layout;
-                        toolTip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Layout;
+                        actionName = Properties.Resources.ActionButtonName_Layout;
+                        toolTip = Properties.Resources.ActionButtonToolTip_Layout;
 
                         instance.ActionButtonText.Text = actionName;
                         instance.ActionButton.ToolTip = toolTip;
                         break;
                     case LaunchAction.Modify:
-                        actionName = SetupPagesLib.Properties.Resources.ActionButtonName_Modify;
-                        toolTip = SetupPagesLib.Properties.Resources.ActionButtonToolTip_Modify;
+                        actionName = Properties.Resources.ActionButtonName_Modify;
+                        toolTip = Properties.Resources.ActionButtonToolTip_Modify;
 
                         instance.ShieldIcon.Visibility = Visibility.Visible;
                         instance.ActionButtonText.Text = actionName;
@@ -354,7 +356,7 @@ namespace CompanionProductExtension
                                 }
                                 if (wixPackageProps.Package.Equals(cpView.PackageID, StringComparison.InvariantCultureIgnoreCase) && wixPackageProps.Permanent.Contains("yes"))
                                 {
-                                    cpView.IsCompanionProductSelecatable = false;
+                                    cpView.IsCompanionFeatureSelecatable = false;
                                     cpView.ErrorMessageVisibility = true;
                                     cpView.IsSelected = false;
                                     cpView.ErrorMessage = Properties.Resources.CompanionFeature_AlreadyInstalled;
@@ -370,7 +372,7 @@ namespace CompanionProductExtension
                                 {
                                     if (wixPackageProps.Compressed.Contains("no"))
                                     {
-                                        cpView.IsCompanionProductSelecatable = true;
+                                        cpView.IsCompanionFeatureSelecatable = true;
                                     }
                                     else if (System.IO.File.Exists(WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource")))
                                     {

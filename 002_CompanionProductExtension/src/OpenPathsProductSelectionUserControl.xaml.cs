@@ -7,6 +7,7 @@ using WixInstallBA;
 using CompanionProductExtension.Properties;
 using WixToolset.BootstrapperApplicationApi;
 using System.IO;
+using BootstrapperApplicationDataWixPackageProperties = Bentley.InstallFramework.Common.BootstrapperApplicationDataWixPackageProperties;
 
 namespace CompanionProductExtension
 {
@@ -213,7 +214,7 @@ namespace CompanionProductExtension
                                                     string file = Path.GetFileName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                                     item.IsCompanionProductSelecatable = false;
                                                     item.IsSelected = false;
-                                                    string message = string.Format(Resources.CompanionProduct_BundleNotAvailable, file, WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
+                                                    string message = string.Format(Properties.Resources.CompanionProduct_BundleNotAvailable, file, WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                                     item.ErrorMessage = message;
                                                     item.ErrorMessageVisibility = true;
                                                     break;
@@ -257,12 +258,12 @@ namespace CompanionProductExtension
                                                 item.IsCompanionFeatureSelecatable = true;
                                                 item.ErrorMessageVisibility = true;
                                                 item.IsSelected = true;
-                                                item.ErrorMessage = Resources.CompanionFeature_UninstallMessage;
+                                                item.ErrorMessage = Properties.Resources.CompanionFeature_UninstallMessage;
                                                 break;
                                             }
                                             if (property.Permanent.Contains("yes"))
                                             {
-                                                item.IsCompanionProductSelecatable = false;
+                                                item.IsCompanionFeatureSelecatable = false;
                                                 item.ErrorMessageVisibility = true;
                                                 item.IsSelected = false;
                                                 item.ErrorMessage = Properties.Resources.CompanionFeature_AlreadyInstalled;
@@ -286,7 +287,7 @@ namespace CompanionProductExtension
                                         {
                                             if (property.Compressed.Contains("no"))
                                             {
-                                                item.IsCompanionProductSelecatable = true;
+                                                item.IsCompanionFeatureSelecatable = true;
                                             }
                                             else if (File.Exists(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource")))
                                             {
@@ -302,7 +303,7 @@ namespace CompanionProductExtension
                                                     string file = Path.GetFileName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                                     item.IsCompanionFeatureSelecatable = false;
                                                     item.IsSelected = false;
-                                                    string message = string.Format(Resources.CompanionFeature_BundleNotAvailable, file, WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
+                                                    string message = string.Format(Properties.Resources.CompanionFeature_BundleNotAvailable, file, WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                                     item.ErrorMessage = message;
                                                     item.ErrorMessageVisibility = true;
                                                 }
@@ -416,7 +417,7 @@ namespace CompanionProductExtension
         /// <param name="e"></param>
         private void ButtonClick_PageChange_Cancel(object sender, RoutedEventArgs e)
         {
-           WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Cancel(sender, e);
+           WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_CancelPage(sender, e);
         }
         #endregion
 

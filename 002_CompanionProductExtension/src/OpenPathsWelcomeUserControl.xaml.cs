@@ -18,7 +18,7 @@ namespace CompanionProductExtension
         /// </summary>
         private void ButtonClick_PageChange_Cancel(object sender, RoutedEventArgs e)
         {
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Cancel(sender, e);
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_CancelPage(sender, e);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace CompanionProductExtension
                     // The product's pages are loaded before advancing so that Next lands on them.
                     WixInstallBA.WixInstallBA.SetupView.UpdateSecondaryProductUISequenceItems(activeSecondarySeq);
 
-                    WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChangeNext(sender, e);
+                    WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Next(sender, e);
                     break;
                 }
             }

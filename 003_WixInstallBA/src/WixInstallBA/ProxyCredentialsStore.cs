@@ -13,5 +13,7 @@ namespace WixInstallBA
         /// The credentials given so far, or null.
         /// </summary>
         public static NetworkCredential LoadCredentials() => s_credentials;
+
+        public static void SaveCredentials(NetworkCredential credentials) => s_credentials = credentials;
     }
 }

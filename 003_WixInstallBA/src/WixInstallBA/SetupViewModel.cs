@@ -28,6 +28,7 @@ namespace WixInstallBA
         private bool _isDefaultInstallationSequence;
         private bool _isInternetDownload;
         private int _illustrationInstance;
+        private WarningViewModel _warningViewModel;
 
         public SetupViewModel(SetupModel model)
         {
@@ -149,7 +150,11 @@ namespace WixInstallBA
         /// </summary>
         public bool ForceFailureAtDetect { get; set; }
 
-        public WarningViewModel WarningViewModel { get; set; }
+        public WarningViewModel WarningViewModel
+        {
+            get => _warningViewModel;
+            set { _warningViewModel = value; OnPropertyChanged(nameof(WarningViewModel)); }
+        }
 
         /// <summary>
         /// Which illustration the window shows; moving forward, or the progress timer, takes the

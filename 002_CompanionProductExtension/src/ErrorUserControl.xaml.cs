@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace CompanionProductExtension
+{
+    /// <summary>
+    /// The page shown when the setup failed, with the reason.
+    /// </summary>
+    public partial class ErrorUserControl : WixInstallBA.EndUserControlBase
+    {
+        public ErrorUserControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
