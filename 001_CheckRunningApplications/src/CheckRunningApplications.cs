@@ -14,9 +14,9 @@ namespace CheckRunningApplications
     {
         #region Properties
 
-        private Engine m_engine = null;
+        private IEngine m_engine = null;
 
-        private BootstrapperApplication Application { get; set; }
+        private IDefaultBootstrapperApplication Application { get; set; }
         #endregion
 
         public void LogMessage(string message)
@@ -44,17 +44,17 @@ namespace CheckRunningApplications
 
         #region IBootstrapperApplication Methods
 
-        public void Register(BootstrapperApplication baApplication)
+        public void Register(IDefaultBootstrapperApplication baApplication)
         {
             // Every display mode that is listed is registered, so in practice this covers all the
             // normal Display values.
-            if (baApplication.Command.Display == Display.Passive
-                    || baApplication.Command.Display == Display.None
-                    || baApplication.Command.Display == Display.Full // If we are displaying the bootstrapper UI, check for running apps
+            if (WixInstallBA.WixInstallBA.SetupModel.Command.Display == Display.Passive
+                    || WixInstallBA.WixInstallBA.SetupModel.Command.Display == Display.None
+                    || WixInstallBA.WixInstallBA.SetupModel.Command.Display == Display.Full // If we are displaying the bootstrapper UI, check for running apps
                 )
             {
                 Application = baApplication;
-                m_engine = Application.Engine;
+                m_engine = WixInstallBA.WixInstallBA.SetupModel.Engine;
                 baApplication.DetectBegin += new EventHandler<DetectBeginEventArgs>(baApplication_DetectBegin);
                 baApplication.DetectRelatedBundle += new EventHandler<DetectRelatedBundleEventArgs>(baApplication_DetectRelatedBundle);
                 // Messages are forwarded only after m_engine is set, so earlier messages go
@@ -89,7 +89,7 @@ namespace CheckRunningApplications
                     LogMessage(string.Format("baApplication_DetectRelatedBundle: Setting BeCurrentPackageIsUpgraded=1 for RelationType={0}, Operation={1}, PerMachine={2}, ProductCode={3}, Result={4}, Version={5}, Action={6}",
                         e.RelationType, e.Operation, e.PerMachine, e.ProductCode, e.Result, e.Version, WixInstallBA.WixInstallBA.SetupModel.Command.Action));
 
-                    m_engine.StringVariables["BeCurrentPackageIsUpgraded"] = "1";
+                    m_engine.SetVariableString("BeCurrentPackageIsUpgraded", "1", false);
                 }
             }
         }
@@ -108,10 +108,10 @@ namespace CheckRunningApplications
                 var runningProcesses = string.Join(";", runningProcessNames.ToArray());
                 // Names are joined with ';', so a window title that contains ';' will look like
                 // two entries to anything that reads this variable.
-                m_engine.StringVariables["LCSBentleyRunningApps"] = runningProcesses;
+                m_engine.SetVariableString("LCSBentleyRunningApps", runningProcesses, false);
                 LogMessage($"Setting WiX variable LCSBentleyRunningApps to '{runningProcesses}'");
 
-                if (Application.Command.Display == Display.None)
+                if (WixInstallBA.WixInstallBA.SetupModel.Command.Display == Display.None)
                 {
                     LogMessage("The installer will be stopped because running Bentley applications were found.");
                 }
