@@ -353,11 +353,10 @@ namespace CheckRunningApplications
                         while (reader.Read())
                         {
                             var returnValue = new RunningProductInfo();
-                            // The direct int cast needs the columns to be stored as SQLite INTEGER
-                            // that fits in Int32. Any other type throws and ends reading for that
-                            // file.
-                            returnValue.ProductId = (int)reader["ProductId"];
-                            returnValue.ProcessId = (int)reader["ProcessId"];
+                            // SQLite gives INTEGER columns as Int64; a value that is not a number
+                            // or does not fit in Int32 throws and ends reading for that file.
+                            returnValue.ProductId = Convert.ToInt32(reader["ProductId"]);
+                            returnValue.ProcessId = Convert.ToInt32(reader["ProcessId"]);
 
                             runningProcesses.Add(returnValue);
                             SendMessage("Found product with ProductId = {0}, ProcessId = {1} which is running the License Service", returnValue.ProductId, returnValue.ProcessId);
