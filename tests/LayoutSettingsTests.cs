@@ -44,6 +44,7 @@ namespace WixInstallBA.Tests
                 Assert.Equal("EMMEWindowsDefenderPage", layout.SecondarySequences.Single(s => s.Action == "EMME").Sequence);
                 Assert.Equal("Samples", layout.Features[0].Features.Single().Id);
                 Assert.True(bundle.Engine.EvaluateCondition(layout.Pages[1].Condition));
+                Assert.Equal(Path.GetFileName(typeof(global::CheckRunningApplications.CheckRunningApplications).Assembly.Location), layout.Extensions.Single());
             }
         }
 
