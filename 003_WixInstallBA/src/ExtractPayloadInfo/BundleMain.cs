@@ -11,6 +11,7 @@ using WixToolset.Data;
 using WixToolset.Dtf.WindowsInstaller;
 using Logos.Utility;
 using WixInstallBA;
+using Util = Bentley.InstallFramework.Common.Util;
 
 namespace ExtractPayloadInfo
 {

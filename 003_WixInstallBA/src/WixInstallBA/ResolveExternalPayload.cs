@@ -17,6 +17,9 @@ namespace WixInstallBA
     public class ResolveExternalPayload
     {
         private static readonly TimeSpan s_maxWaitTime = TimeSpan.FromSeconds(1);
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
+        private static SetupViewModel SetupViewModel => WixInstallBA.SetupViewModel;
+        private static System.Windows.Threading.Dispatcher WixInstallBADispatcher => WixInstallBA.WixInstallBADispatcher;
         /// <summary>
         /// Non-null means a proxy authentication prompt was raised and lookups must block until
         /// ClearWaitForProxyAuthentication sets and clears it. Shutdown also clears it, so waiters

@@ -20,6 +20,7 @@ namespace WixInstallBA
         // To resolved multiple package now, one by one.
         private List<string> _packageForWhichUrlIsResolved = new List<string>();
         private bool _isResolvedSources;
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
                 /// <summary>
         /// while we are in a proxy server based environment, we need to ask user first if we need to
         /// authenticate the proxy.

@@ -11,7 +11,16 @@ namespace WixInstallBA
     /// </summary>
     public class SetupModel : SetupNotifyPropertyChanged
     {
+        /// <summary>
+        /// The short-link key of the page that lists the updates each Windows version needs.
+        /// </summary>
+        private const string KbRequirementKey = "KBRequirement";
+        /// <summary>
+        /// Any value keeps the run off the internet.
+        /// </summary>
+        private const string RestrictInternetVariable = "BeRestrictInternet";
         private LaunchAction _plannedAction;
+        private bool _isRestrictedInternetErrorShown;
 
         public SetupModel(IEngine engine, IBootstrapperCommand command)
         {
@@ -74,6 +83,18 @@ namespace WixInstallBA
         public SetupView SetupView => WixInstallBA.SetupView;
 
         /// <summary>
+        /// Resolves the prerequisite-service packages' download sources; the Proxy page retries
+        /// it with the user's credentials.
+        /// </summary>
+        public ResolveSource_PreReqService PreReqService { get; } = new ResolveSource_PreReqService();
+
+        /// <summary>
+        /// The page whose KBList table KbCheck reads, resolved through the short-link service;
+        /// empty without internet.
+        /// </summary>
+        public string KbRequirementUrl => ResolveExternalPayload.Instance.ResolveKburl(KbRequirementKey);
+
+        /// <summary>
         /// Test-automation paths given on the command line as TestDll=... and TestConfigFile=...
         /// </summary>
         public string TestDllPath { get; private set; }
@@ -115,6 +136,33 @@ namespace WixInstallBA
         public string GetValueFromInstallerOptionsCache(string name)
         {
             return SafeStringVariable(name);
+        }
+
+        /// <summary>
+        /// True when the run may not use the internet (BeRestrictInternet has a value); the
+        /// action that asked is logged.
+        /// </summary>
+        public bool IsActionInternetRestricted(string action)
+        {
+            if (string.IsNullOrEmpty(SafeStringVariable(RestrictInternetVariable)))
+            {
+                return false;
+            }
+            Engine.Log(LogLevel.Standard, $"{action}: internet use is restricted by {RestrictInternetVariable}");
+            return true;
+        }
+
+        /// <summary>
+        /// Logs that the action needed the internet; in Full display the user is also told, once.
+        /// </summary>
+        public void DisplayRestrictedInternetError(string action)
+        {
+            Engine.Log(LogLevel.Error, $"{action}: {Properties.Resources.InternetConnection_Needed}");
+            if (Display == Display.Full && !_isRestrictedInternetErrorShown)
+            {
+                _isRestrictedInternetErrorShown = true;
+                WixInstallBA.ExecuteOnDispatcherThread(() => System.Windows.MessageBox.Show(SetupView, Properties.Resources.InternetConnection_Needed, SafeStringVariable("WixBundleName")));
+            }
         }
 
         /// <summary>

@@ -9,13 +9,15 @@ namespace WixInstallBA
 	using HtmlAgilityPack;
 	using System.Data;
 	using System.Management;
-	using WixInstallBA.Properties;
+	using global::WixInstallBA.Properties;
 	using Microsoft.Win32;
 
 	class KbCheck : SetupNotifyPropertyChanged
     {
         internal const String BeSkipKbCheckProperty = "BeSkipKBCheck";
-        const String BeKbNotFoundProperty = "BeKBNotFound";
+        internal const String BeKbNotFoundProperty = "BeKBNotFound";
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
+        private static SetupViewModel SetupViewModel => WixInstallBA.SetupViewModel;
 
         /// <summary>
         /// Matches by case-insensitive substring of each HotFixID, so "kb123" also matches

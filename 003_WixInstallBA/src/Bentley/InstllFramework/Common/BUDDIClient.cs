@@ -70,8 +70,8 @@ namespace Bentley.InstllFramework.Common
 
             BUDDIResponse buddiRes = JsonConvert.DeserializeObject<BUDDIResponse>(json);
             // A reply whose result is missing throws here, and the exception reaches the caller.
-            m_resolvedURLs[urlName] = buddiRes.result.url;
-            return buddiRes.result.url;
+            m_resolvedURLs[urlName] = buddiRes.result.Url;
+            return buddiRes.result.Url;
         }
     }
 }

@@ -61,6 +61,11 @@ namespace Bentley.InstllFramework.Common
         private readonly int _region;
         public const string BuddiUrl = "https://directory.example/WebService/GetUrl?url={0}&region={1}";
         public const string AkaDomain = "links.example";
+        /// <summary>
+        /// Scheme and host of the short links: the appSettings value BuddiLinkHost of the
+        /// application config, else https://links.example.
+        /// </summary>
+        private static readonly string s_linkHost = System.Configuration.ConfigurationManager.AppSettings["BuddiLinkHost"] ?? "https://" + AkaDomain;
 		
         public BuddiClient(int region = 0)
         {
@@ -69,7 +74,7 @@ namespace Bentley.InstllFramework.Common
 
         public string GetUrl(string buddiKey)
         {
-			return string.Format("https://{0}/{1}/{2}", AkaDomain, buddiKey, _region);
+			return string.Format("{0}/{1}/{2}", s_linkHost, buddiKey, _region);
         }
     }
 }
