@@ -3,7 +3,8 @@
 // (Debian's msitools), and the queries are answered from it here. Only the SQL these callers
 // send is understood:
 //   SELECT `Col`[, `Col`...] | * FROM `Table` [WHERE `Col` = ?|'text'|number [AND ...]]
-// Backquotes are optional, keywords ignore case, and each ? takes the next parameter in order.
+// Backquotes are optional, keywords ignore case, and each ? takes the next field of the Record
+// given with the query, in order.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,16 +35,16 @@ namespace WixToolset.Dtf.WindowsInstaller
         /// The Value of the named row of the Property table, or null when there is no such row.
         /// </summary>
         public string ExecutePropertyQuery(string property) =>
-            ExecuteStringQuery("SELECT `Value` FROM `Property` WHERE `Property` = ?", property).FirstOrDefault();
+            ExecuteStringQuery("SELECT `Value` FROM `Property` WHERE `Property` = ?", new Record(property)).FirstOrDefault();
 
         /// <summary>
         /// Runs a SELECT and returns the selected fields of every matching row, row after row, in
         /// table order. A null field is returned as null. Comparisons are exact (ordinal), and a
-        /// parameter is compared by its invariant-culture text.
+        /// field of <paramref name="record"/> is compared by its invariant-culture text.
         /// </summary>
-        public IList<string> ExecuteStringQuery(string sql, params object[] parameters)
+        public IList<string> ExecuteStringQuery(string sql, Record record)
         {
-            var query = Select.Parse(sql, parameters ?? new object[0]);
+            var query = Select.Parse(sql, record?.Fields ?? new object[0]);
             var table = GetTable(query.Table);
             var columns = query.Columns ?? table.Columns;
             foreach (var column in columns.Concat(query.Where.Select(w => w.Key)))

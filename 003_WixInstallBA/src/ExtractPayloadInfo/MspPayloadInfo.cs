@@ -77,9 +77,10 @@ namespace ExtractPayloadInfo
                             property =>
                             {
                                 string query = "SELECT `Value` FROM `MsiPatchMetadata` WHERE `Property`=?";
-                                // Only the first matching row is used. When a property has no row,
+                                // The property name is bound to the ? through a record. Only the
+                                // first matching row is used. When a property has no row,
                                 // indexing throws, and the catch in the constructor fails the run.
-                                string value = database.ExecuteStringQuery(query, property.Key)[0];
+                                string value = database.ExecuteStringQuery(query, new Record(property.Key))[0];
 
                                 return new Attribute
                                 {

@@ -82,6 +82,14 @@ namespace WixInstallBA
                     // nested bundles.
                     if (!File.Exists(payloadPath))
                     {
+                        // Without internet, or when the resolver has no link, there is no URL.
+                        if (string.IsNullOrEmpty(payloadURL))
+                        {
+                            WixInstallBA.SetupModel.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard,
+                                $"Bundle '{bundle.FileName}' dependency '{packageDependency.Name}' has no download URL, it will not be downloaded.");
+                            continue;
+                        }
+
                         string root = Path.GetPathRoot(payloadPath);
                         if (!string.IsNullOrEmpty(root) && packageDependency.Size > new DriveInfo(root).AvailableFreeSpace)
                         {

@@ -90,13 +90,12 @@ namespace WixInstallBA
                        
                     WarningViewModel.SetWarningMessage(string.Format(
                                    Resources.warnKbRequiredForInstallDeploymentImage,
-                                   string.Join(", ",missingKBs.ToArray()),
+                                   string.Join(", ",missingKBs.ToArray())),
                                    false,
                                    true,
                                    false,
                                    new List<LaunchAction>() { LaunchAction.Layout },
-                                   WixToolset.BootstrapperApplicationApi.Result.Continue),
-                               true, true, default, default, WixToolset.BootstrapperApplicationApi.Result.Continue);
+                                   WixToolset.BootstrapperApplicationApi.Result.Continue);
 
                 }
             }
@@ -413,8 +412,7 @@ namespace WixInstallBA
                 return;
             }
 
-            // string.Format(";", missingKbs) has no placeholder, so it always yields ";".
-            SetupModel.Engine.Log(LogLevel.Standard, "ShowMessageBoxForSilentInstallation: Display=" + string.Format(";", missingKbs) + ", Missing Kb=" + SetupModel.Command.Display.ToString());
+            SetupModel.Engine.Log(LogLevel.Standard, "ShowMessageBoxForSilentInstallation: Display=" + SetupModel.Command.Display.ToString() + ", Missing Kb=" + missingKbs);
             string message = "Install " + missingKbs + " before continuing the installation.";
 
             _ = System.Windows.Forms.MessageBox.Show(message,

@@ -1,0 +1,14 @@
+// STAND-IN for the Windows Installer record, with only the member this project calls: the
+// fields a query's ? markers are bound to, in order (see Database.ExecuteStringQuery).
+namespace WixToolset.Dtf.WindowsInstaller
+{
+    public class Record
+    {
+        public Record(params object[] fields)
+        {
+            Fields = fields;
+        }
+
+        internal object[] Fields { get; }
+    }
+}
