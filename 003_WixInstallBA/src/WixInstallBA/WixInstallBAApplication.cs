@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Interop;
@@ -144,7 +146,10 @@ namespace WixInstallBA
             PlanPackageBegin += OnPlanPackageBegin;
             PlanMsiFeature += OnPlanMsiFeature;
             PlanComplete += OnPlanComplete;
+            ResolveSource += OnResolveSource;
             ApplyComplete += OnApplyComplete;
+            ResolveExternalPayload.Instance.ProxyAuthenticationNeeded += OnProxyAuthenticationNeeded;
+            SetupModel.PreReqService.OnResolveSourceFailedNeedProxyAuthentication += OnProxyAuthenticationNeeded;
             SetupViewModel.InstallStateChanged += OnInstallStateChanged;
 
             if (_sessionMutex.IsMutexOwned)
@@ -238,11 +243,20 @@ namespace WixInstallBA
             }
         }
 
+        /// <summary>
+        /// Also hands each prerequisite-service package that is not installed, under the
+        /// ReferenceId of its layout feature, to the prerequisite service's query.
+        /// </summary>
         private void OnDetectPackageComplete(object sender, DetectPackageCompleteEventArgs e)
         {
             if (SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.PackageId, out FeatureViewModel feature))
             {
                 feature.FeatureNodeMachineState = new FeatureNodeStatus(e.State);
+            }
+            if (e.State == PackageState.Absent && IdentifyPayloadType.IsPreReqSvcPackage(e.PackageId))
+            {
+                FeatureNodeLayout prerequisite = SetupModel.LayoutSettings.Features.First(f => string.Equals(f.Id, e.PackageId, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(f.ReferenceId));
+                SetupModel.PreReqService.Add(prerequisite.ReferenceId, e.PackageId);
             }
         }
 
@@ -283,6 +297,10 @@ namespace WixInstallBA
             {
                 SetupModel.PlannedAction = LaunchAction.Modify;
             }
+            if (!_engine.ContainsVariable(KbCheck.BeSkipKbCheckProperty) && !CheckKbs())
+            {
+                return;
+            }
 
             if (SetupView == null)
             {
@@ -301,6 +319,27 @@ namespace WixInstallBA
                     SetupView.ShowPage(_debugParameters.DebugDialogName);
                 }
             });
+        }
+
+        /// <summary>
+        /// Checks the Windows updates the bundle needs: a layout run only warns; an install with
+        /// a window fails when one is missing, and a quiet one says so in a message box. False
+        /// when the check failed the run.
+        /// </summary>
+        private bool CheckKbs()
+        {
+            var kbCheck = new KbCheck();
+            if (_command.Action == LaunchAction.Layout)
+            {
+                kbCheck.KbCheckWarningInLayoutMode();
+                return true;
+            }
+            kbCheck.CheckKbStatus();
+            if (RunningSilent)
+            {
+                kbCheck.ShowMessageBoxForSilentInstallation(SetupModel.SafeStringVariable(KbCheck.BeKbNotFoundProperty));
+            }
+            return SetupViewModel.InstallState != InstallState.Failed;
         }
 
         /// <summary>
@@ -360,7 +399,37 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// Writes the export or feature-cache file, from the feature tree when a window ran.
+        /// Sets the download source of a package that is not beside the bundle: a
+        /// prerequisite-service package's comes from the prerequisite service, which sets those
+        /// of all such packages at once; an on-demand package's from the resolver service.
+        /// </summary>
+        private void OnResolveSource(object sender, ResolveSourceEventArgs e)
+        {
+            if (IdentifyPayloadType.IsPreReqSvcPackage(e.PackageOrContainerId))
+            {
+                SetupModel.PreReqService.ConnectAndUpdateDownloadSource();
+                return;
+            }
+            string url = IdentifyPayloadType.IsOnDemandPackage(e.PackageOrContainerId);
+            if (!string.IsNullOrEmpty(url))
+            {
+                NetworkCredential credentials = ResolveExternalPayload.Instance.OriginalCredentials;
+                _engine.SetDownloadSource(e.PackageOrContainerId, e.PayloadId, url, credentials?.UserName ?? string.Empty, credentials?.Password ?? string.Empty);
+            }
+        }
+
+        /// <summary>
+        /// A proxy that asks for credentials brings up the Proxy page.
+        /// </summary>
+        private static void OnProxyAuthenticationNeeded(object sender, EventArgs e)
+        {
+            ShowPage("ProxyPage");
+        }
+
+        /// <summary>
+        /// Writes the export or feature-cache file, from the feature tree when a window ran. A
+        /// layout run first lays out, beside each payload that is itself a bundle, that bundle's
+        /// external payloads, unless DisableRecursiveLayout is set.
         /// </summary>
         private void OnApplyComplete(object sender, ApplyCompleteEventArgs e)
         {
@@ -368,6 +437,25 @@ namespace WixInstallBA
             {
                 SetupViewModel.SetInstallFailedWithMessage(e.Status, Properties.Resources.Status_InstallationFailed);
                 return;
+            }
+            if (SetupModel.PlannedAction == LaunchAction.Layout && !_engine.ContainsVariable(RecursiveLayout.DisableRecursiveLayoutProperty))
+            {
+                try
+                {
+                    foreach (var payload in SetupModel.BootstrapperApplicationData?.WixPayloadProperties ?? Enumerable.Empty<Bentley.InstallFramework.Common.BootstrapperApplicationDataWixPayloadProperties>())
+                    {
+                        string payloadPath = Path.Combine(SetupModel.LayoutDirectory, payload.Name);
+                        if (RecursiveLayout.GetBundleInfo(payloadPath) != null)
+                        {
+                            RecursiveLayout.DownloadBundleDependencies(payloadPath);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    SetupViewModel.SetInstallFailedWithMessage(ex.HResult, ex.Message);
+                    return;
+                }
             }
             if (SetupView != null)
             {
