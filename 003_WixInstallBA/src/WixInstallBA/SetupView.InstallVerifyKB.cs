@@ -9,13 +9,15 @@ namespace WixInstallBA
 	using HtmlAgilityPack;
 	using System.Data;
 	using System.Management;
-	using WixInstallBA.Properties;
+	using global::WixInstallBA.Properties;
 	using Microsoft.Win32;
 
 	class KbCheck : SetupNotifyPropertyChanged
     {
         internal const String BeSkipKbCheckProperty = "BeSkipKBCheck";
-        const String BeKbNotFoundProperty = "BeKBNotFound";
+        internal const String BeKbNotFoundProperty = "BeKBNotFound";
+        private static SetupModel SetupModel => WixInstallBA.SetupModel;
+        private static SetupViewModel SetupViewModel => WixInstallBA.SetupViewModel;
 
         /// <summary>
         /// Matches by case-insensitive substring of each HotFixID, so "kb123" also matches
@@ -88,13 +90,12 @@ namespace WixInstallBA
                        
                     WarningViewModel.SetWarningMessage(string.Format(
                                    Resources.warnKbRequiredForInstallDeploymentImage,
-                                   string.Join(", ",missingKBs.ToArray()),
+                                   string.Join(", ",missingKBs.ToArray())),
                                    false,
                                    true,
                                    false,
                                    new List<LaunchAction>() { LaunchAction.Layout },
-                                   WixToolset.BootstrapperApplicationApi.Result.Continue),
-                               true, true, default, default, WixToolset.BootstrapperApplicationApi.Result.Continue);
+                                   WixToolset.BootstrapperApplicationApi.Result.Continue);
 
                 }
             }
@@ -411,8 +412,7 @@ namespace WixInstallBA
                 return;
             }
 
-            // string.Format(";", missingKbs) has no placeholder, so it always yields ";".
-            SetupModel.Engine.Log(LogLevel.Standard, "ShowMessageBoxForSilentInstallation: Display=" + string.Format(";", missingKbs) + ", Missing Kb=" + SetupModel.Command.Display.ToString());
+            SetupModel.Engine.Log(LogLevel.Standard, "ShowMessageBoxForSilentInstallation: Display=" + SetupModel.Command.Display.ToString() + ", Missing Kb=" + missingKbs);
             string message = "Install " + missingKbs + " before continuing the installation.";
 
             _ = System.Windows.Forms.MessageBox.Show(message,
