@@ -1,6 +1,8 @@
-using System.Windows;
+using System;
 using System.Net;
+using System.Windows;
 using WixInstallBA;
+using WixToolset.BootstrapperApplicationApi;
 
 namespace CompanionProductExtension
 {
@@ -14,9 +16,27 @@ namespace CompanionProductExtension
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Connects the resolver and the prerequisite service again with the credentials, which
+        /// lets the waiting download go on; when the proxy refuses them, the page stays.
+        /// </summary>
         private void ButtonClick_Retry(object sender, RoutedEventArgs e)
         {
-            ProxyCredentialsStore.SaveCredentials(new NetworkCredential(ProxyUserName.Text, ProxyPassword.Password));
+            var credentials = new NetworkCredential(ProxyUserName.Text, ProxyPassword.Password);
+            ProxyCredentialsStore.SaveCredentials(credentials);
+            try
+            {
+                ResolveExternalPayload.Instance.TryBuddiConnection(credentials);
+                if (!WixInstallBA.WixInstallBA.SetupModel.PreReqService.IsDownloadSourcesResolved)
+                {
+                    WixInstallBA.WixInstallBA.SetupModel.PreReqService.TryConnectingBentleyServer(credentials);
+                }
+            }
+            catch (Exception ex)
+            {
+                WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "Proxy authentication failed: " + ex.Message);
+                return;
+            }
             WixInstallBA.WixInstallBA.SetupView.ShowPage("ProgressPage");
         }
 
