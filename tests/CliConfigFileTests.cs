@@ -40,16 +40,16 @@ namespace WixInstallBA.Tests
 
                 string exportFile = Path.Combine(exportFolder, "export.json");
                 JObject exported = JObject.Parse(File.ReadAllText(exportFile));
-                Assert.Equal(new[] { "Samples=Unchecked", "EMME=Checked", "Viewer=Unchecked" }, exported["features"].Select(f => f["Id"] + "=" + f["Selected"]));
+                Assert.Equal(new[] { "Samples=Unchecked", "EMME=Unchecked", "Viewer=Unchecked" }, exported["features"].Select(f => f["Id"] + "=" + f["Selected"]));
                 Assert.Equal(new[] { @"InstallDirectory=D:\Apps", @"ConfigurationDirectory=C:\ProgramData\Product\Configuration" }, exported["properties"].Select(p => p["Id"] + "=" + p["Value"]));
 
                 exported["features"].Single(f => (string)f["Id"] == "Viewer")["Selected"] = "CheckedPartially";
-                exported["features"].Single(f => (string)f["Id"] == "EMME")["Selected"] = "Unchecked";
+                exported["features"].Single(f => (string)f["Id"] == "EMME")["Selected"] = "Checked";
                 File.WriteAllText(exportFile, exported.ToString());
                 using (var bundle = new TestBundle($"ImportFeaturesProperties={exportFile}"))
                 {
                     Start(bundle);
-                    Assert.Equal(new[] { "no", "no", "yes" }, new[] { "Samples", "EMME", "Viewer" }.Select(id => Selected(bundle, id)));
+                    Assert.Equal(new[] { "no", "yes", "yes" }, new[] { "Samples", "EMME", "Viewer" }.Select(id => Selected(bundle, id)));
                     Assert.Equal(@"D:\Apps", bundle.Engine.GetVariableString("InstallDirectory"));
                 }
             }
@@ -74,7 +74,7 @@ namespace WixInstallBA.Tests
                 Assert.Equal(Properties.Resources.HelpMenu_ExportSuccess_BodyText, CliConfigFile.ExportFeaturesProperties());
 
                 JObject exported = JObject.Parse(File.ReadAllText(Path.Combine(exportFolder, "export.json")));
-                Assert.Equal(new[] { "Samples=Unchecked", "EMME=Checked", "Viewer=Checked" }, exported["features"].Select(f => f["Id"] + "=" + f["Selected"]));
+                Assert.Equal(new[] { "Samples=Unchecked", "EMME=Unchecked", "Viewer=Checked" }, exported["features"].Select(f => f["Id"] + "=" + f["Selected"]));
             }
             Directory.Delete(exportFolder, true);
         }

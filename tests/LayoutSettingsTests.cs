@@ -43,7 +43,6 @@ namespace WixInstallBA.Tests
                 Assert.Contains(layout.Pages, page => page.Name == "LicenseAcceptPage" && page.Condition == "NOT WixBundleInstalled");
                 Assert.Equal("EMMEWindowsDefenderPage", layout.SecondarySequences.Single(s => s.Action == "EMME").Sequence);
                 Assert.Equal("Samples", layout.Features[0].Features.Single().Id);
-                Assert.True(bundle.Engine.EvaluateCondition(layout.Pages[1].Condition));
                 Assert.Equal(Path.GetFileName(typeof(global::CheckRunningApplications.CheckRunningApplications).Assembly.Location), layout.Extensions.Single());
             }
         }

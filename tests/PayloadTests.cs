@@ -82,11 +82,12 @@ namespace WixInstallBA.Tests
         }
 
         /// <summary>
-        /// DownloadBundleDependencies resolves the payloads that extRes.bin maps to an id, and
-        /// recurses into those GetBundleInfo finds to be bundles.
+        /// What the nested layout rests on: the payloads extRes.bin maps to an id (the ones
+        /// DownloadBundleDependencies resolves) and which payloads GetBundleInfo finds to be
+        /// bundles (the ones it recurses into).
         /// </summary>
         [Fact]
-        public void LayoutResolvesMappedPayloadsAndRecursesIntoNestedBundlesOnly()
+        public void LayoutFindsTheMappedPayloadsAndOnlyNestedBundlesToRecurseInto()
         {
             using (var bundle = new BundleMain(LayOutProduct()))
             {

@@ -17,8 +17,9 @@ namespace CompanionProductExtension
         }
 
         /// <summary>
-        /// Connects the resolver and the prerequisite service again with the credentials, which
-        /// lets the waiting download go on; when the proxy refuses them, the page stays.
+        /// Connects the resolver and the prerequisite service again with the credentials, then
+        /// goes back to the page it was shown over; a download waiting for the resolver goes on.
+        /// When the proxy refuses them, the page stays.
         /// </summary>
         private void ButtonClick_Retry(object sender, RoutedEventArgs e)
         {
@@ -37,7 +38,7 @@ namespace CompanionProductExtension
                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "Proxy authentication failed: " + ex.Message);
                 return;
             }
-            WixInstallBA.WixInstallBA.SetupView.ShowPage("ProgressPage");
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_ModalBack(this, null);
         }
 
         private void ButtonClick_PageChange_Cancel(object sender, RoutedEventArgs e)

@@ -30,7 +30,7 @@ namespace WixToolset.BootstrapperApplicationApi
 
         /// <summary>
         /// Burn's switches become the action and display; every other argument is passed on in
-        /// CommandLine.
+        /// CommandLine. A layout goes to the application's folder unless /layout names one.
         /// </summary>
         public static BootstrapperCommand FromArguments(IEnumerable<string> args)
         {
@@ -53,6 +53,7 @@ namespace WixToolset.BootstrapperApplicationApi
                     case "help": case "?": action = LaunchAction.Help; break;
                     case "layout":
                         action = LaunchAction.Layout;
+                        layoutDirectory = AppDomain.CurrentDomain.BaseDirectory;
                         if (i + 1 < list.Count && !list[i + 1].StartsWith("/") && !list[i + 1].StartsWith("-") && !list[i + 1].Contains("="))
                         {
                             layoutDirectory = Path.GetFullPath(list[++i]);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 
 namespace WixInstallBA
@@ -44,7 +43,8 @@ namespace WixInstallBA
         {
             try
             {
-                return string.Equals(process.ProcessName, Path.GetFileNameWithoutExtension(application), StringComparison.OrdinalIgnoreCase)
+                string executable = application.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? application.Substring(0, application.Length - 4) : application;
+                return string.Equals(process.ProcessName, executable, StringComparison.OrdinalIgnoreCase)
                     || string.Equals(process.MainWindowTitle.Trim(), application, StringComparison.OrdinalIgnoreCase);
             }
             catch (InvalidOperationException)

@@ -15,9 +15,9 @@ namespace WixInstallBA
     public class SetupViewModel : SetupNotifyPropertyChanged
     {
         /// <summary>
-        /// ERROR_INSTALL_USEREXIT, the result of a run the user cancelled.
+        /// ERROR_INSTALL_USEREXIT as an HRESULT, the result of a run the user cancelled.
         /// </summary>
-        private const int ErrorInstallUserExit = 1602;
+        private const int ErrorInstallUserExit = unchecked((int)0x80070642);
         private readonly SetupModel _model;
         private InstallState _installState = InstallState.Initializing;
         private string _nextButtonText;

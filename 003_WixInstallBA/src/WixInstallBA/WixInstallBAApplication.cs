@@ -23,11 +23,12 @@ namespace WixInstallBA
     public class WixInstallBA : BootstrapperApplication
     {
         /// <summary>
-        /// ERROR_INSTALL_FAILURE, ERROR_INSTALL_ALREADY_RUNNING and ERROR_PRODUCT_VERSION.
+        /// ERROR_INSTALL_FAILURE, ERROR_INSTALL_ALREADY_RUNNING and ERROR_PRODUCT_VERSION as
+        /// HRESULTs, negative like the engine's failures, so a failed result stops the pages.
         /// </summary>
-        private const int ErrorInstallFailure = 1603;
-        private const int ErrorInstallAlreadyRunning = 1618;
-        private const int ErrorProductVersion = 1638;
+        private const int ErrorInstallFailure = unchecked((int)0x80070643);
+        private const int ErrorInstallAlreadyRunning = unchecked((int)0x80070652);
+        private const int ErrorProductVersion = unchecked((int)0x80070666);
         private static int s_planRequested;
         private readonly List<DetectRelatedBundle> _relatedBundles = new List<DetectRelatedBundle>();
         private IEngine _engine;
@@ -195,7 +196,16 @@ namespace WixInstallBA
         private void ApplyCulture()
         {
             string bundleCulture = CommandLine.GetCommandArgumentValue(CommandLine.Option.BeBundleCulture);
-            CultureInfo culture = !string.IsNullOrEmpty(bundleCulture) ? CultureInfo.GetCultureInfo(bundleCulture) : Util.GetInstalledLanguage(_engine);
+            CultureInfo culture;
+            try
+            {
+                culture = !string.IsNullOrEmpty(bundleCulture) ? CultureInfo.GetCultureInfo(bundleCulture) : Util.GetInstalledLanguage(_engine);
+            }
+            catch (CultureNotFoundException ex)
+            {
+                _engine.Log(LogLevel.Error, ex.Message);
+                culture = null;
+            }
             if (culture != null)
             {
                 Thread.CurrentThread.CurrentUICulture = culture;
@@ -401,6 +411,11 @@ namespace WixInstallBA
                 ShowPage("ProgressPage");
             }
 
+            if (SetupViewModel.InstallState == InstallState.Failed)
+            {
+                // Cancelled while planning or at the warning.
+                return;
+            }
             SetupViewModel.InstallState = InstallState.Applying;
             IntPtr hwnd = IntPtr.Zero;
             if (SetupView != null)
@@ -431,11 +446,14 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// A proxy that asks for credentials brings up the Proxy page.
+        /// A proxy that asks for credentials brings up the Proxy page over the current one.
         /// </summary>
         private static void OnProxyAuthenticationNeeded(object sender, EventArgs e)
         {
-            ShowPage("ProxyPage");
+            if (SetupView != null)
+            {
+                ExecuteOnDispatcherThread(() => SetupView.ButtonClick_PageChange_Modal(SetupView, null, SetupView.GetPageByName("ProxyPage")));
+            }
         }
 
         /// <summary>
@@ -494,6 +512,9 @@ namespace WixInstallBA
             _sessionMutex.ReleaseMutex();
             if (SetupModel.Display == Display.Full)
             {
+                // A run that fails before detect completes has not given the window its
+                // DataContext yet; the error page binds to it.
+                ExecuteOnDispatcherThread(() => SetupView.DataContext = SetupViewModel);
                 ShowPage(state == InstallState.Applied ? "FinishPage" : "ErrorPage");
             }
             else if (SetupView != null)
