@@ -133,7 +133,6 @@ namespace WixToolset.BootstrapperApplicationApi
         private readonly BootstrapperApplication _application;
         private readonly IBootstrapperCommand _command;
         private readonly Dictionary<string, string> _variables = new Dictionary<string, string>();
-        private readonly Dictionary<string, string> _downloadSources = new Dictionary<string, string>();
         private readonly List<KeyValuePair<string, string>> _features = new List<KeyValuePair<string, string>>();
         private readonly List<string> _packages = new List<string>();
         private readonly List<string> _plannedPackages = new List<string>();
@@ -248,7 +247,6 @@ namespace WixToolset.BootstrapperApplicationApi
 
         public void SetDownloadSource(string packageOrContainerId, string payloadId, string url, string user, string password)
         {
-            lock (_downloadSources) _downloadSources[payloadId ?? packageOrContainerId] = url;
             Log(LogLevel.Standard, $"Download source of {packageOrContainerId}/{payloadId} set to {url}");
         }
 
