@@ -264,9 +264,9 @@ namespace WixInstallBA
             {
                 feature.FeatureNodeMachineState = new FeatureNodeStatus(e.State);
             }
-            if (e.State == PackageState.Absent && IdentifyPayloadType.IsPreReqSvcPackage(e.PackageId))
+            FeatureNodeLayout prerequisite = SetupModel.LayoutSettings?.Features.FirstOrDefault(f => string.Equals(f.Id, e.PackageId, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(f.ReferenceId));
+            if (e.State == PackageState.Absent && prerequisite != null)
             {
-                FeatureNodeLayout prerequisite = SetupModel.LayoutSettings.Features.First(f => string.Equals(f.Id, e.PackageId, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(f.ReferenceId));
                 SetupModel.PreReqService.Add(prerequisite.ReferenceId, e.PackageId);
             }
         }
@@ -514,8 +514,11 @@ namespace WixInstallBA
             {
                 // A run that fails before detect completes has not given the window its
                 // DataContext yet; the error page binds to it.
-                ExecuteOnDispatcherThread(() => SetupView.DataContext = SetupViewModel);
-                ShowPage(state == InstallState.Applied ? "FinishPage" : "ErrorPage");
+                ExecuteOnDispatcherThread(() =>
+                {
+                    SetupView.DataContext = SetupViewModel;
+                    SetupView.ShowPage(state == InstallState.Applied ? "FinishPage" : "ErrorPage");
+                });
             }
             else if (SetupView != null)
             {
