@@ -75,6 +75,8 @@ namespace CompanionProductExtension
 
             // Read existing license configuration
             GetExistingLicenseSelection();
+            // The rule holds from the start too: a first run has no selection, so no SelectionChanged.
+            NextButton.IsEnabled = SaveExitButton.IsEnabled = IsNextPermitted();
         }
 
         private static string _localAppDataDir = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);

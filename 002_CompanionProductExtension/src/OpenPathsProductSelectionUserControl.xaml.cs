@@ -23,11 +23,21 @@ namespace CompanionProductExtension
         public OpenPathsProductSelectionUserControl()
         {
             InitializeComponent();
+        }
+        #endregion
 
+        #region FeaturePage_DataContextChanged
+        /// <summary>
+        /// FeaturePage_DataContextChanged
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void FeaturePage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
             // For install, modify and repair, each companion product's mapped feature entry starts
             // out selected and checked exactly when that feature is already present on the
             // machine. The page therefore opens showing the current machine state rather than a
-            // default.
+            // default. The window gives its DataContext once detect has found that state.
             if (WixInstallBA.WixInstallBA.SetupModel.PlannedAction == LaunchAction.Install ||
                 WixInstallBA.WixInstallBA.SetupModel.PlannedAction == LaunchAction.Modify ||
                 WixInstallBA.WixInstallBA.SetupModel.PlannedAction == LaunchAction.Repair
@@ -43,17 +53,7 @@ namespace CompanionProductExtension
                     }
                 }
             }
-        }
-        #endregion
 
-        #region FeaturePage_DataContextChanged
-        /// <summary>
-        /// FeaturePage_DataContextChanged
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private void FeaturePage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
-        {
             // Each time the data context changes, this binding is rebuilt so that the
             // PlannedAction dependency property follows the new context's PlannedAction.
             // SetBinding replaces the previous binding. Every change of value then runs

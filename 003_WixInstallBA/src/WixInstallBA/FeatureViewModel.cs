@@ -121,7 +121,6 @@ namespace WixInstallBA
     /// </summary>
     public class CompanionProductViewModel : SetupNotifyPropertyChanged
     {
-        private bool _isSelected;
         private bool _isCompanionProductSelecatable = true;
         private bool _isCompanionFeatureSelecatable = true;
         private string _errorMessage;
@@ -135,7 +134,8 @@ namespace WixInstallBA
             PackageID = featureViewModel.Id;
             CheckBoxContent = featureViewModel.Name;
             SecSeqName = secSeqName;
-            _isSelected = featureViewModel.IsChecked;
+            // The row shows its feature's check, so what is ticked is what is planned.
+            FeatureViewModel.FeatureStateChanged += (object sender, EventArgs args) => OnPropertyChanged(nameof(IsSelected));
         }
 
         public FeatureViewModel FeatureViewModel { get; }
@@ -151,13 +151,8 @@ namespace WixInstallBA
         /// </summary>
         public bool IsSelected
         {
-            get => _isSelected;
-            set
-            {
-                _isSelected = value;
-                FeatureViewModel.IsChecked = value;
-                OnPropertyChanged(nameof(IsSelected));
-            }
+            get => FeatureViewModel.IsChecked;
+            set => FeatureViewModel.IsChecked = value;
         }
 
         public bool IsCompanionProductSelecatable

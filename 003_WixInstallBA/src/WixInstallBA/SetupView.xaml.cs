@@ -307,7 +307,7 @@ namespace WixInstallBA
         }
         public void ButtonClick_CancelApplication(object sender, RoutedEventArgs e)
         {
-            SetupViewModel setupViewModel = this.DataContext as SetupViewModel;
+            SetupViewModel setupViewModel = WixInstallBA.SetupViewModel;
             if (setupViewModel != null)
             {
                 setupViewModel.IsInstallationCancelled = true;
@@ -1082,6 +1082,7 @@ namespace WixInstallBA
         }
 
         // This is the window's creating thread, we need to set the event only after the window load is complete.
+        // Its dispatcher raises Loaded, so it keeps running while this waits, as ModalDialog.ShowHandlerDialog does.
         public void ShowAndWait()
         {
             if (_uiWindowLoadThread == null)
@@ -1091,7 +1092,10 @@ namespace WixInstallBA
 
             _uiWindowLoadThread.Reset();
             Show();
-            _uiWindowLoadThread.WaitOne();
+            while (!_uiWindowLoadThread.WaitOne(20))
+            {
+                Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate { }));
+            }
         }
 
         /// <summary>
@@ -1290,7 +1294,7 @@ namespace WixInstallBA
         private void CommandBinding_CloseExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             // Do nothing if custom modal dialog is the most recent one present
-            if (this.DataContext is not SetupViewModel { IsCloseButtonEnabled: true })
+            if (!WixInstallBA.SetupViewModel.IsCloseButtonEnabled)
             {
                 return;
             }

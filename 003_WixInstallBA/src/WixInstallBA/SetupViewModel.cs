@@ -90,7 +90,8 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// Cancelling ends the run as failed with the user-exit code.
+        /// Cancelling ends the run as failed with the user-exit code, and answers a pending
+        /// warning with Cancel, so the engine thread waiting for it goes on.
         /// </summary>
         public bool IsInstallationCancelled
         {
@@ -102,6 +103,7 @@ namespace WixInstallBA
                 if (value)
                 {
                     SetInstallFailedWithMessage(ErrorInstallUserExit, Properties.Resources.Status_CancelledInstallation);
+                    WarningViewModel?.CancelCommand.Execute(null);
                 }
             }
         }

@@ -7,10 +7,13 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using WixInstallBA.CLI;
 using WixInstallBA.LayoutUtil;
+using WixInstallBAUserControls;
 using WixToolset.BootstrapperApplicationApi;
 
 namespace WixInstallBA
@@ -283,7 +286,7 @@ namespace WixInstallBA
         /// Records what detect found, then plans right away when silent; with a window, the
         /// window takes its DataContext now and its pages (or, passive, the progress page) follow
         /// the planned action. Applications still running stop a quiet run, and in Full display
-        /// put the running-processes page first.
+        /// the running-processes page comes first, before any page can plan.
         /// </summary>
         private void OnDetectComplete(object sender, DetectCompleteEventArgs e)
         {
@@ -292,7 +295,7 @@ namespace WixInstallBA
                 SetupViewModel.SetInstallFailedWithMessage(e.Status, Properties.Resources.Status_InstallationFailed);
                 return;
             }
-            if (SetupViewModel.ForceFailureAtDetect)
+            if (SetupViewModel.ForceFailureAtDetect || SetupModel.IsInstallationCancelled)
             {
                 return;
             }
@@ -327,6 +330,10 @@ namespace WixInstallBA
             }
             ExecuteOnDispatcherThread(() =>
             {
+                if (SetupModel.Display == Display.Full && !string.IsNullOrEmpty(runningApplications) && !CloseRunningApplications(runningApplications))
+                {
+                    return;
+                }
                 SetupView.DataContext = SetupViewModel;
                 if (SetupModel.Display == Display.Full && SetupViewModel.InstallState == InstallState.DetectedPresent)
                 {
@@ -336,11 +343,27 @@ namespace WixInstallBA
                 {
                     SetupView.ShowPage(_debugParameters.DebugDialogName);
                 }
-                if (SetupModel.Display == Display.Full && !string.IsNullOrEmpty(runningApplications))
-                {
-                    SetupView.ButtonClick_PageChange_Modal(SetupView, null, SetupView.GetPageByName("RunningProcessesPage"));
-                }
             });
+        }
+
+        /// <summary>
+        /// Shows the running-processes page and waits in its dialog: Retry goes back to the page
+        /// it was shown over once none of the applications is left, Cancel ends the run. False
+        /// when the run was cancelled.
+        /// </summary>
+        private static bool CloseRunningApplications(string runningApplications)
+        {
+            Grid page = SetupView.GetPageByName("RunningProcessesPage");
+            SetupView.ButtonClick_PageChange_Modal(SetupView, null, page);
+            var dialog = (CloseAppModalDialog)page.FindName("CloseAppDialog");
+            dialog.SetParent((UIElement)page.FindName("RunningProcessesText"));
+            if (!dialog.ShowHandlerDialog(runningApplications))
+            {
+                SetupView.ButtonClick_CancelApplication(SetupView, null);
+                return false;
+            }
+            SetupView.ButtonClick_PageChange_ModalBack(SetupView, null);
+            return true;
         }
 
         /// <summary>
@@ -365,20 +388,33 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// A package that is also a feature of the tree is planned only when that feature is
-        /// checked.
+        /// A package that is also a feature of the tree and is not checked is skipped, but removed
+        /// by Modify when it is installed; Repair keeps what is installed.
         /// </summary>
         private void OnPlanPackageBegin(object sender, PlanPackageBeginEventArgs e)
         {
-            if (SetupModel.PlannedAction != LaunchAction.Uninstall && SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.PackageId, out FeatureViewModel feature) && !feature.IsChecked)
+            if (SetupModel.PlannedAction == LaunchAction.Uninstall || !SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.PackageId, out FeatureViewModel feature) || feature.IsChecked)
+            {
+                return;
+            }
+            bool installed = feature.FeatureNodeMachineState.Present;
+            if (installed && SetupModel.PlannedAction == LaunchAction.Modify)
+            {
+                e.State = RequestState.Absent;
+            }
+            else if (!installed || SetupModel.PlannedAction != LaunchAction.Repair)
             {
                 e.State = RequestState.None;
             }
         }
 
+        /// <summary>
+        /// A feature of the tree follows its check, except that Repair keeps what is installed.
+        /// </summary>
         private void OnPlanMsiFeature(object sender, PlanMsiFeatureEventArgs e)
         {
-            if (SetupModel.PlannedAction != LaunchAction.Uninstall && SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.FeatureId, out FeatureViewModel feature))
+            if (SetupModel.PlannedAction != LaunchAction.Uninstall && SetupViewModel.FeatureIdToFeatureViewModelMap.TryGetValue(e.FeatureId, out FeatureViewModel feature)
+                && !(SetupModel.PlannedAction == LaunchAction.Repair && feature.FeatureNodeMachineState.Present))
             {
                 e.State = feature.IsChecked ? FeatureState.Local : FeatureState.Absent;
             }
