@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.ServiceModel;
 using System.Windows;
 using WixInstallBA;
 using WixToolset.BootstrapperApplicationApi;
@@ -17,28 +18,42 @@ namespace CompanionProductExtension
         }
 
         /// <summary>
-        /// Connects the resolver and the prerequisite service again with the credentials, then
-        /// goes back to the page it was shown over; a download waiting for the resolver goes on.
-        /// When the proxy refuses them, the page stays.
+        /// Connects again, with the credentials, what waits for them: the resolver and the
+        /// prerequisite service's packages. The page stays while the proxy still refuses;
+        /// otherwise it goes back to the page it was shown over, and the waiting downloads go on
+        /// (a prerequisite service that fails otherwise leaves its packages without a source).
         /// </summary>
         private void ButtonClick_Retry(object sender, RoutedEventArgs e)
         {
             var credentials = new NetworkCredential(ProxyUserName.Text, ProxyPassword.Password);
             ProxyCredentialsStore.SaveCredentials(credentials);
+            ResolveSource_PreReqService preReqService = WixInstallBA.WixInstallBA.SetupModel.PreReqService;
             try
             {
-                ResolveExternalPayload.Instance.TryBuddiConnection(credentials);
-                if (!WixInstallBA.WixInstallBA.SetupModel.PreReqService.IsDownloadSourcesResolved)
+                if (ResolveExternalPayload.Instance.WaitingForProxyAuthentication)
                 {
-                    WixInstallBA.WixInstallBA.SetupModel.PreReqService.TryConnectingBentleyServer(credentials);
+                    ResolveExternalPayload.Instance.TryBuddiConnection(credentials);
+                }
+                if (preReqService.IsWaitingForProxyAuthentication)
+                {
+                    preReqService.TryConnectingBentleyServer(credentials);
+                    preReqService.IsWaitingForProxyAuthentication = false;
                 }
             }
             catch (Exception ex)
             {
-                WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "Proxy authentication failed: " + ex.Message);
-                return;
+                WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "ButtonClick_Retry: Connecting with the proxy credentials failed: " + ex.Message);
+                // A refusing proxy keeps the packages waiting; any other failure leaves them
+                // without a source.
+                if (!(ex is WebException) && !(ex is ProtocolException))
+                {
+                    preReqService.IsWaitingForProxyAuthentication = false;
+                }
             }
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_ModalBack(this, null);
+            if (!ResolveExternalPayload.Instance.WaitingForProxyAuthentication && !preReqService.IsWaitingForProxyAuthentication)
+            {
+                WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_ModalBack(this, null);
+            }
         }
 
         private void ButtonClick_PageChange_Cancel(object sender, RoutedEventArgs e)

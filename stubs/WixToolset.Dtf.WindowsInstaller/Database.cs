@@ -28,7 +28,7 @@ namespace WixToolset.Dtf.WindowsInstaller
         {
             if (!File.Exists(path))
                 throw new FileNotFoundException("Installer database not found.", path);
-            _path = path;
+            _path = path.Replace('\\', Path.DirectorySeparatorChar);
         }
 
         /// <summary>

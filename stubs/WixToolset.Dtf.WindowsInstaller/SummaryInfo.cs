@@ -24,7 +24,7 @@ namespace WixToolset.Dtf.WindowsInstaller
 
             // msiinfo prints one "Label: value" line per property present, and exits 0 with no
             // output when it cannot open the file.
-            string output = Msiinfo.Run("suminfo", path);
+            string output = Msiinfo.Run("suminfo", path.Replace('\\', Path.DirectorySeparatorChar));
             if (output.Trim().Length == 0)
                 throw new InvalidDataException($"'{path}' is not an installer package.");
 

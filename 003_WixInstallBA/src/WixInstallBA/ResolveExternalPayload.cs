@@ -380,7 +380,9 @@ namespace WixInstallBA
             {
                 // Blocks while a proxy prompt is pending, so the connection state read next
                 // reflects the new credentials.
-                WaitForProxyAuthentication();
+                // A silent run has no page to ask, so it goes on without the wait.
+                if (!WixInstallBA.RunningSilent)
+                    WaitForProxyAuthentication();
                 if (!IsInternet)
                 {
                     SetupModel.Engine.Log(LogLevel.Standard, "No Internet Connection, cannot resolve url for PackageId " + payloadPackageId);
@@ -398,7 +400,8 @@ namespace WixInstallBA
             Initialize();
             lock (this)
             {
-                WaitForProxyAuthentication();
+                if (!WixInstallBA.RunningSilent)
+                    WaitForProxyAuthentication();
                 if (!IsInternet)
                 {
                     SetupModel.Engine.Log(LogLevel.Standard, string.Format("No Internet Connection, cannot resolve URL for PackageId '{0}'", payloadPackageId));
@@ -552,7 +555,8 @@ namespace WixInstallBA
             Initialize();
             lock (this)
             {
-                WaitForProxyAuthentication();
+                if (!WixInstallBA.RunningSilent)
+                    WaitForProxyAuthentication();
                 if (!IsInternet)
                 {
                     SetupModel.Engine.Log(LogLevel.Standard, "No Internet Connection, cannot resolve url for PackageId " + packageId + ", PreReqId " + preReqId);

@@ -29,6 +29,12 @@ namespace WixInstallBA
 
         public bool IsDownloadSourcesResolved { get { return _isResolvedSources; } }
 
+        /// <summary>
+        /// Set when the proxy asked for credentials; the packages wait for the Proxy page's
+        /// answer until its Retry clears it.
+        /// </summary>
+        public bool IsWaitingForProxyAuthentication { get; set; }
+
         public void Add(string prgId, string packageId)
             {
             // A repeated program id appends the package id with ';' so every package mapped to it
@@ -275,6 +281,7 @@ namespace WixInstallBA
                 // Listeners are told, and the result stays unresolved.
                 SetupModel.Engine.Log(LogLevel.Verbose, string.Format("TryConnectingBentleyServer: ProtocolException {0}", protocolExc.Message));
                 // The proxy server may require authentication.
+                IsWaitingForProxyAuthentication = true;
                 OnConnectingFailedNeedProxyAuthentication();
                 return _isResolvedSources;
                 }

@@ -464,13 +464,19 @@ namespace WixInstallBA
         /// <summary>
         /// Sets the download source of a package that is not beside the bundle: a
         /// prerequisite-service package's comes from the prerequisite service, which sets those
-        /// of all such packages at once; an on-demand package's from the resolver service.
+        /// of all such packages at once; an on-demand package's from the resolver service. When
+        /// the proxy asks for credentials, a window's Proxy page is answered first: its Retry
+        /// sets the sources, or the run is cancelled.
         /// </summary>
         private void OnResolveSource(object sender, ResolveSourceEventArgs e)
         {
             if (IdentifyPayloadType.IsPreReqSvcPackage(e.PackageOrContainerId))
             {
                 SetupModel.PreReqService.ConnectAndUpdateDownloadSource();
+                while (SetupView != null && SetupModel.PreReqService.IsWaitingForProxyAuthentication && !SetupModel.IsInstallationCancelled)
+                {
+                    Thread.Sleep(250);
+                }
                 return;
             }
             string url = IdentifyPayloadType.IsOnDemandPackage(e.PackageOrContainerId);
