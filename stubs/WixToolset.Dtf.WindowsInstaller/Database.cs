@@ -1,10 +1,9 @@
 // STAND-IN for the Windows Installer database API, with only the members this project calls.
-// There is no Windows Installer on Linux: each table is read whole by "msiinfo export -s"
-// (Debian's msitools), and the queries are answered from it here. Only the SQL these callers
-// send is understood:
-//   SELECT `Col`[, `Col`...] | * FROM `Table` [WHERE `Col` = ?|'text'|number [AND ...]]
-// Backquotes are optional, keywords ignore case, and each ? takes the next field of the Record
-// given with the query, in order.
+// There is no Windows Installer on Linux: the table a query names is read whole by
+// "msiinfo export -s" (Debian's msitools), and the query is answered from it here. Only the one
+// shape of query these callers send is understood:
+//   SELECT `Col` FROM `Table` WHERE `Col` = ?
+// where the ? takes the one field of the Record given with the query.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,6 +20,9 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// </summary>
     public class Database : IDisposable
     {
+        private static readonly Regex s_query =
+            new Regex(@"^SELECT `(\w+)` FROM `(\w+)` WHERE `(\w+)`\s*=\s*\?$");
+
         private readonly string _path;
         private readonly Dictionary<string, Table> _tables = new Dictionary<string, Table>();
 
@@ -38,24 +40,39 @@ namespace WixToolset.Dtf.WindowsInstaller
             ExecuteStringQuery("SELECT `Value` FROM `Property` WHERE `Property` = ?", new Record(property)).FirstOrDefault();
 
         /// <summary>
-        /// Runs a SELECT and returns the selected fields of every matching row, row after row, in
-        /// table order. A null field is returned as null. Comparisons are exact (ordinal), and a
-        /// field of <paramref name="record"/> is compared by its invariant-culture text.
+        /// Runs the query and returns the selected field of every row whose WHERE column equals
+        /// the field of <paramref name="record"/>, in table order. A null field is returned as
+        /// null. The comparison is exact (ordinal), with the record's field taken as its
+        /// invariant-culture text. Any other query throws NotSupportedException.
         /// </summary>
         public IList<string> ExecuteStringQuery(string sql, Record record)
         {
-            var query = Select.Parse(sql, record?.Fields ?? new object[0]);
-            var table = GetTable(query.Table);
-            var columns = query.Columns ?? table.Columns;
-            foreach (var column in columns.Concat(query.Where.Select(w => w.Key)))
-                if (!table.Columns.Contains(column))
-                    throw new InvalidOperationException($"Table '{query.Table}' has no column '{column}'.");
+            Match query = s_query.Match(sql);
+            if (!query.Success)
+            {
+                throw new NotSupportedException("This stand-in does not understand the query: " + sql);
+            }
+            string column = query.Groups[1].Value;
+            string tableName = query.Groups[2].Value;
+            string whereColumn = query.Groups[3].Value;
+            string value = Convert.ToString(record.Fields[0], CultureInfo.InvariantCulture);
+
+            Table table = GetTable(tableName);
+            foreach (string name in new[] { column, whereColumn })
+            {
+                if (!table.Columns.Contains(name))
+                {
+                    throw new InvalidOperationException($"Table '{tableName}' has no column '{name}'.");
+                }
+            }
 
             var result = new List<string>();
             foreach (var row in table.Rows)
             {
-                if (query.Where.All(w => Get(row, w.Key) == w.Value))
-                    result.AddRange(columns.Select(c => Get(row, c)));
+                if (Get(row, whereColumn) == value)
+                {
+                    result.Add(Get(row, column));
+                }
             }
             return result;
         }
@@ -147,80 +164,6 @@ namespace WixToolset.Dtf.WindowsInstaller
                     row[names[n]] = fields[n];
                 return row;
             }
-        }
-
-        /// <summary>
-        /// A parsed SELECT: the table, the columns (null for *) and the equality tests, with every
-        /// ? already replaced by its parameter.
-        /// </summary>
-        private class Select
-        {
-            public string Table;
-            public List<string> Columns;
-            public List<KeyValuePair<string, string>> Where = new List<KeyValuePair<string, string>>();
-
-            private static readonly Regex s_token = new Regex(@"\s*(`[^`]*`|'[^']*'|-?\d+|\w+|[,=*?])");
-
-            public static Select Parse(string sql, object[] parameters)
-            {
-                var tokens = new List<string>();
-                int at = 0;
-                for (var m = s_token.Match(sql); m.Success && m.Index == at; m = m.NextMatch())
-                {
-                    tokens.Add(m.Groups[1].Value);
-                    at = m.Index + m.Length;
-                }
-                if (sql.Substring(at).Trim().Length != 0)
-                    throw Unsupported(sql);
-
-                var query = new Select();
-                int t = 0, parameter = 0;
-                string Next() => t < tokens.Count ? tokens[t++] : throw Unsupported(sql);
-                bool Keyword(string word)
-                {
-                    if (t == tokens.Count || !string.Equals(tokens[t], word, StringComparison.OrdinalIgnoreCase)) return false;
-                    t++;
-                    return true;
-                }
-                string Name(string token) => token.StartsWith("`") ? token.Trim('`') :
-                    Regex.IsMatch(token, @"^[A-Za-z_]\w*$") ? token : throw Unsupported(sql);
-
-                if (!Keyword("SELECT")) throw Unsupported(sql);
-                if (Keyword("*")) { }
-                else
-                {
-                    query.Columns = new List<string> { Name(Next()) };
-                    while (Keyword(",")) query.Columns.Add(Name(Next()));
-                }
-                if (!Keyword("FROM")) throw Unsupported(sql);
-                query.Table = Name(Next());
-                if (Keyword("WHERE"))
-                {
-                    do
-                    {
-                        string column = Name(Next());
-                        if (!Keyword("=")) throw Unsupported(sql);
-                        string value = Next();
-                        if (value == "?")
-                        {
-                            if (parameter >= parameters.Length)
-                                throw new ArgumentException($"The query has more ? than the {parameters.Length} parameter(s) given.");
-                            object bound = parameters[parameter++];
-                            value = bound == null ? null : Convert.ToString(bound, CultureInfo.InvariantCulture);
-                        }
-                        else if (value.StartsWith("'")) value = value.Substring(1, value.Length - 2);
-                        else if (!Regex.IsMatch(value, @"^-?\d+$")) throw Unsupported(sql);
-                        query.Where.Add(new KeyValuePair<string, string>(column, value));
-                    } while (Keyword("AND"));
-                }
-                if (t != tokens.Count) throw Unsupported(sql);
-                if (parameter != parameters.Length)
-                    throw new ArgumentException($"The query has {parameter} ? but {parameters.Length} parameter(s) were given.");
-                return query;
-            }
-
-            private static NotSupportedException Unsupported(string sql) =>
-                new NotSupportedException("This stand-in does not understand the query: " + sql);
         }
     }
 }

@@ -1,5 +1,5 @@
 // STAND-IN for the Windows Installer record, with only the member this project calls: the
-// fields a query's ? markers are bound to, in order (see Database.ExecuteStringQuery).
+// field a query's ? is bound to (see Database.ExecuteStringQuery).
 namespace WixToolset.Dtf.WindowsInstaller
 {
     public class Record
