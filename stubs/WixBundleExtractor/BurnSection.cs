@@ -10,28 +10,19 @@
 //       e_lfanew+20   uint16 SizeOfOptionalHeader
 //     section table at e_lfanew + 24 + SizeOfOptionalHeader, 40 bytes per section:
 //       +0  8-byte name, NUL-padded (".wixburn" fills all 8)
-//       +16 uint32 SizeOfRawData     (at least 52 for .wixburn)
 //       +20 uint32 PointerToRawData  (file offset of the section's data)
-//   .wixburn section data
+//   .wixburn section data (52 bytes; the fields not listed are not read)
 //     +0  uint32 magic 0x00F14300
-//     +4  uint32 version, 2
-//     +8  16 bytes  bundle GUID (not read)
 //     +24 uint32 engine size: file offset where the UX container starts
-//     +28 uint32 original checksum (not read)
-//     +32 uint32 original signature offset (not read)
-//     +36 uint32 original signature size (not read)
-//     +40 uint32 container format, 1 = cabinet
-//     +44 uint32 container count, at least 1 (the UX container, then attached containers)
+//     +44 uint32 container count (the UX container, then attached containers)
 //     +48 uint32 UX container size
-//     +52 uint32 size of each further attached container (not read)
 //   UX container: the file's bytes [engine size, engine size + UX container size), a Microsoft
-//   cabinet (starting "MSCF").
+//   cabinet.
 //
 // A minimal test file: a 64-byte DOS header ("MZ", e_lfanew = 64), "PE\0\0" and a COFF header
 // with NumberOfSections = 1 and SizeOfOptionalHeader = 0, one 40-byte section header
-// ".wixburn" (SizeOfRawData 52, PointerToRawData 128), zero padding to 128, the 52 bytes above
-// (engine size 180 = 128 + 52), then the cabinet.
-using System;
+// ".wixburn" (PointerToRawData 128), zero padding to 128, the 52 bytes above (engine size
+// 180 = 128 + 52), then the cabinet.
 using System.IO;
 using System.Text;
 using WixToolset.Data;
@@ -41,12 +32,8 @@ namespace WixToolset.BundleExtractor
     internal class BurnSection
     {
         public const int ErrorNotABundle = 339;
-        public const int ErrorCorruptBundle = 340;
 
         private const uint Magic = 0x00F14300;
-        private const uint Version = 2;
-        private const uint CabinetFormat = 1;
-        private const int SectionDataSize = 52;
 
         /// <summary>File offset of the UX container.</summary>
         public long UXContainerOffset { get; private set; }
@@ -56,8 +43,7 @@ namespace WixToolset.BundleExtractor
 
         /// <summary>
         /// Reads the .wixburn section of the bundle. A file that is not a PE image, has no
-        /// .wixburn section or no container throws WixException 339; a bundle whose section or
-        /// container cannot be read throws WixException 340.
+        /// .wixburn section, no Burn magic in it or no container throws WixException 339.
         /// </summary>
         public static BurnSection Read(string bundlePath)
         {
@@ -85,50 +71,33 @@ namespace WixToolset.BundleExtractor
                     stream.Position = sectionTable + 40 * i;
                     if (Encoding.ASCII.GetString(reader.ReadBytes(8)) != ".wixburn")
                         continue;
-                    stream.Position += 8;
-                    long rawSize = reader.ReadUInt32();
+                    stream.Position += 12;
                     long rawOffset = reader.ReadUInt32();
-                    return ReadSection(bundlePath, stream, reader, rawOffset, rawSize);
+                    return ReadSection(bundlePath, stream, reader, rawOffset);
                 }
                 throw NotABundle(bundlePath, "it has no .wixburn section");
             }
         }
 
-        private static BurnSection ReadSection(string bundlePath, Stream stream, BinaryReader reader, long offset, long size)
+        private static BurnSection ReadSection(string bundlePath, Stream stream, BinaryReader reader, long offset)
         {
-            if (size < SectionDataSize || offset + SectionDataSize > stream.Length)
-                throw Corrupt(bundlePath, "its .wixburn section is too short");
             stream.Position = offset;
             if (reader.ReadUInt32() != Magic)
                 throw NotABundle(bundlePath, "its .wixburn section has no Burn signature");
-            uint version = reader.ReadUInt32();
-            if (version != Version)
-                throw Corrupt(bundlePath, $"its .wixburn section has version {version}, not {Version}");
 
             stream.Position = offset + 24;
             long engineSize = reader.ReadUInt32();
-            stream.Position = offset + 40;
-            uint format = reader.ReadUInt32();
+            stream.Position = offset + 44;
             uint containerCount = reader.ReadUInt32();
             long uxSize = reader.ReadUInt32();
 
             if (containerCount == 0)
                 throw NotABundle(bundlePath, "it has no attached container");
-            if (format != CabinetFormat)
-                throw Corrupt(bundlePath, $"its containers have format {format}, not cabinet");
-            if (uxSize < 4 || engineSize + uxSize > stream.Length)
-                throw Corrupt(bundlePath, "its UX container runs past the end of the file");
-            stream.Position = engineSize;
-            if (reader.ReadUInt32() != 0x4643534D)
-                throw Corrupt(bundlePath, "its UX container is not a cabinet");
 
             return new BurnSection { UXContainerOffset = engineSize, UXContainerSize = uxSize };
         }
 
         private static WixException NotABundle(string path, string why) =>
             new WixException(new WixError(ErrorNotABundle, $"'{path}' is not a WiX bundle: {why}."));
-
-        private static WixException Corrupt(string path, string why) =>
-            new WixException(new WixError(ErrorCorruptBundle, $"The WiX bundle '{path}' cannot be read: {why}."));
     }
 }
