@@ -1,9 +1,9 @@
 // STAND-IN for the Burn engine (the host program that loads a bootstrapper application). It is
 // a plain in-process engine that does the host's part and installs nothing: it keeps the
-// variables, formats "[Name]" references, evaluates simple conditions, maps the process command
-// line to an action and display, and raises the detect, plan and apply events in order on its
-// own thread. Packages and features are read from BootstrapperApplicationData.xml beside the
-// application, when there is one, and are all detected absent.
+// variables, formats "[Name]" references, evaluates conditions of the form "[NOT ]Name", maps the
+// process command line to an action and display, and raises the detect, plan and apply events in
+// order on its own thread. Packages and features are read from BootstrapperApplicationData.xml
+// beside the application, when there is one, and are all detected absent.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -204,37 +204,19 @@ namespace WixToolset.BootstrapperApplicationApi
         }
 
         /// <summary>
-        /// Supports the forms the layout file uses: terms joined by OR and AND (OR binds
-        /// looser), each a variable name (true when set, non-empty and not "0"), optionally
-        /// preceded by NOT, or a comparison Name = "value" / Name &lt;&gt; "value" (case-sensitive).
+        /// Supports the form the layout file uses: a variable name (true when set, non-empty and
+        /// not "0"), optionally preceded by NOT.
         /// </summary>
         public bool EvaluateCondition(string condition)
         {
-            if (string.IsNullOrWhiteSpace(condition))
+            Match term = Regex.Match(condition, "^(NOT )?([A-Za-z_][A-Za-z0-9_.]*)$");
+            if (!term.Success)
             {
-                return true;
+                throw new ArgumentException("Unsupported condition: " + condition);
             }
-            return Regex.Split(condition, @"\s+OR\s+").Any(any => Regex.Split(any, @"\s+AND\s+").All(EvaluateTerm));
-        }
-
-        private bool EvaluateTerm(string term)
-        {
-            term = term.Trim();
-            if (term.StartsWith("NOT ", StringComparison.Ordinal))
-            {
-                return !EvaluateTerm(term.Substring(4));
-            }
-            Match comparison = Regex.Match(term, "^([A-Za-z_][A-Za-z0-9_.]*)\\s*(=|<>)\\s*\"(.*)\"$");
-            if (comparison.Success)
-            {
-                string value = ContainsVariable(comparison.Groups[1].Value) ? GetVariableString(comparison.Groups[1].Value) : string.Empty;
-                return (value == comparison.Groups[3].Value) == (comparison.Groups[2].Value == "=");
-            }
-            if (!Regex.IsMatch(term, "^[A-Za-z_][A-Za-z0-9_.]*$"))
-            {
-                throw new ArgumentException("Unsupported condition: " + term);
-            }
-            return ContainsVariable(term) && GetVariableString(term) != string.Empty && GetVariableString(term) != "0";
+            string name = term.Groups[2].Value;
+            bool set = ContainsVariable(name) && GetVariableString(name) != string.Empty && GetVariableString(name) != "0";
+            return term.Groups[1].Success ? !set : set;
         }
 
         public void Log(LogLevel level, string message)
