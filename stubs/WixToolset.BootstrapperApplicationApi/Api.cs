@@ -80,28 +80,33 @@ namespace WixToolset.BootstrapperApplicationApi
 
     public class DetectRelatedMsiPackageEventArgs : ResultEventArgs
     {
-        public DetectRelatedMsiPackageEventArgs(string packageId, string productCode, bool perMachine, Version version, RelatedOperation operation)
+        public DetectRelatedMsiPackageEventArgs(string packageId, RelatedOperation operation)
         {
-            PackageId = packageId; ProductCode = productCode; PerMachine = perMachine; Version = version; Operation = operation;
+            PackageId = packageId;
+            Operation = operation;
         }
         public string PackageId { get; }
-        public string ProductCode { get; }
-        public bool PerMachine { get; }
-        public Version Version { get; }
         public RelatedOperation Operation { get; }
     }
 
-    public class DetectPackageCompleteEventArgs : StatusEventArgs
+    public class DetectPackageCompleteEventArgs : ResultEventArgs
     {
-        public DetectPackageCompleteEventArgs(string packageId, int status, PackageState state) : base(status) { PackageId = packageId; State = state; }
+        public DetectPackageCompleteEventArgs(string packageId, PackageState state)
+        {
+            PackageId = packageId;
+            State = state;
+        }
         public string PackageId { get; }
         public PackageState State { get; }
     }
 
     public class DetectMsiFeatureEventArgs : ResultEventArgs
     {
-        public DetectMsiFeatureEventArgs(string packageId, string featureId, FeatureState state) { PackageId = packageId; FeatureId = featureId; State = state; }
-        public string PackageId { get; }
+        public DetectMsiFeatureEventArgs(string featureId, FeatureState state)
+        {
+            FeatureId = featureId;
+            State = state;
+        }
         public string FeatureId { get; }
         public FeatureState State { get; }
     }
@@ -121,8 +126,11 @@ namespace WixToolset.BootstrapperApplicationApi
 
     public class PlanMsiFeatureEventArgs : ResultEventArgs
     {
-        public PlanMsiFeatureEventArgs(string packageId, string featureId, FeatureState state) { PackageId = packageId; FeatureId = featureId; State = state; }
-        public string PackageId { get; }
+        public PlanMsiFeatureEventArgs(string featureId, FeatureState state)
+        {
+            FeatureId = featureId;
+            State = state;
+        }
         public string FeatureId { get; }
         /// <summary>The requested state; the BA may change it.</summary>
         public FeatureState State { get; set; }
@@ -140,14 +148,13 @@ namespace WixToolset.BootstrapperApplicationApi
 
     public class ResolveSourceEventArgs : ResultEventArgs
     {
-        public ResolveSourceEventArgs(string packageOrContainerId, string payloadId, string localSource, string downloadSource)
+        public ResolveSourceEventArgs(string packageOrContainerId, string payloadId)
         {
-            PackageOrContainerId = packageOrContainerId; PayloadId = payloadId; LocalSource = localSource; DownloadSource = downloadSource;
+            PackageOrContainerId = packageOrContainerId;
+            PayloadId = payloadId;
         }
         public string PackageOrContainerId { get; }
         public string PayloadId { get; }
-        public string LocalSource { get; }
-        public string DownloadSource { get; }
     }
 
     /// <summary>
@@ -202,8 +209,6 @@ namespace WixToolset.BootstrapperApplicationApi
         internal void RunApplication() => Run();
 
         protected internal virtual void OnDetectBegin(DetectBeginEventArgs args) => DetectBegin?.Invoke(this, args);
-        protected internal virtual void OnDetectRelatedBundle(DetectRelatedBundleEventArgs args) => DetectRelatedBundle?.Invoke(this, args);
-        protected internal virtual void OnDetectRelatedMsiPackage(DetectRelatedMsiPackageEventArgs args) => DetectRelatedMsiPackage?.Invoke(this, args);
         protected internal virtual void OnDetectPackageComplete(DetectPackageCompleteEventArgs args) => DetectPackageComplete?.Invoke(this, args);
         protected internal virtual void OnDetectMsiFeature(DetectMsiFeatureEventArgs args) => DetectMsiFeature?.Invoke(this, args);
         protected internal virtual void OnDetectComplete(DetectCompleteEventArgs args) => DetectComplete?.Invoke(this, args);

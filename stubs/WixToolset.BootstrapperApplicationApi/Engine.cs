@@ -241,9 +241,9 @@ namespace WixToolset.BootstrapperApplicationApi
                 {
                     foreach (var feature in _features.Where(f => f.Key == package))
                     {
-                        _application.OnDetectMsiFeature(new DetectMsiFeatureEventArgs(package, feature.Value, FeatureState.Absent));
+                        _application.OnDetectMsiFeature(new DetectMsiFeatureEventArgs(feature.Value, FeatureState.Absent));
                     }
-                    _application.OnDetectPackageComplete(new DetectPackageCompleteEventArgs(package, 0, PackageState.Absent));
+                    _application.OnDetectPackageComplete(new DetectPackageCompleteEventArgs(package, PackageState.Absent));
                 }
                 _application.OnDetectComplete(new DetectCompleteEventArgs(0));
             });
@@ -265,7 +265,7 @@ namespace WixToolset.BootstrapperApplicationApi
                     }
                     foreach (var feature in _features.Where(f => f.Key == package))
                     {
-                        _application.OnPlanMsiFeature(new PlanMsiFeatureEventArgs(package, feature.Value, action == LaunchAction.Uninstall ? FeatureState.Absent : FeatureState.Local));
+                        _application.OnPlanMsiFeature(new PlanMsiFeatureEventArgs(feature.Value, action == LaunchAction.Uninstall ? FeatureState.Absent : FeatureState.Local));
                     }
                 }
                 _application.OnPlanComplete(new PlanCompleteEventArgs(0));
@@ -287,7 +287,7 @@ namespace WixToolset.BootstrapperApplicationApi
                         string localSource = Path.Combine(GetVariableString("WixBundleSourceProcessFolder"), package);
                         if (!File.Exists(localSource))
                         {
-                            _application.OnResolveSource(new ResolveSourceEventArgs(package, package, localSource, null));
+                            _application.OnResolveSource(new ResolveSourceEventArgs(package, package));
                         }
                     }
                 }
