@@ -53,13 +53,20 @@ namespace WixToolset.BootstrapperApplicationApi
 
     public class StatusEventArgs : ResultEventArgs
     {
-        public StatusEventArgs(int status) { Status = status; }
+        public StatusEventArgs(int status)
+        {
+            Status = status;
+        }
         public int Status { get; }
     }
 
     public class DetectBeginEventArgs : ResultEventArgs
     {
-        public DetectBeginEventArgs(bool installed, int packageCount) { Installed = installed; PackageCount = packageCount; }
+        public DetectBeginEventArgs(bool installed, int packageCount)
+        {
+            Installed = installed;
+            PackageCount = packageCount;
+        }
         public bool Installed { get; }
         public int PackageCount { get; }
     }
@@ -68,7 +75,12 @@ namespace WixToolset.BootstrapperApplicationApi
     {
         public DetectRelatedBundleEventArgs(string productCode, RelationType relationType, string bundleTag, bool perMachine, Version version, RelatedOperation operation)
         {
-            ProductCode = productCode; RelationType = relationType; BundleTag = bundleTag; PerMachine = perMachine; Version = version; Operation = operation;
+            ProductCode = productCode;
+            RelationType = relationType;
+            BundleTag = bundleTag;
+            PerMachine = perMachine;
+            Version = version;
+            Operation = operation;
         }
         public string ProductCode { get; }
         public RelationType RelationType { get; }
@@ -118,7 +130,11 @@ namespace WixToolset.BootstrapperApplicationApi
 
     public class PlanPackageBeginEventArgs : ResultEventArgs
     {
-        public PlanPackageBeginEventArgs(string packageId, RequestState state) { PackageId = packageId; State = state; }
+        public PlanPackageBeginEventArgs(string packageId, RequestState state)
+        {
+            PackageId = packageId;
+            State = state;
+        }
         public string PackageId { get; }
         /// <summary>The requested state; the BA may change it.</summary>
         public RequestState State { get; set; }
@@ -177,7 +193,11 @@ namespace WixToolset.BootstrapperApplicationApi
 
     public class CreateEventArgs : EventArgs
     {
-        public CreateEventArgs(IEngine engine, IBootstrapperCommand command) { Engine = engine; Command = command; }
+        public CreateEventArgs(IEngine engine, IBootstrapperCommand command)
+        {
+            Engine = engine;
+            Command = command;
+        }
         public IEngine Engine { get; }
         public IBootstrapperCommand Command { get; }
     }

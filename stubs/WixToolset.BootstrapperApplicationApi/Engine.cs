@@ -20,7 +20,10 @@ namespace WixToolset.BootstrapperApplicationApi
     {
         public BootstrapperCommand(LaunchAction action, Display display, string commandLine, string layoutDirectory = null)
         {
-            Action = action; Display = display; CommandLine = commandLine; LayoutDirectory = layoutDirectory;
+            Action = action;
+            Display = display;
+            CommandLine = commandLine;
+            LayoutDirectory = layoutDirectory;
         }
 
         public LaunchAction Action { get; }
@@ -45,12 +48,28 @@ namespace WixToolset.BootstrapperApplicationApi
                 string name = arg.Length > 1 && (arg[0] == '/' || arg[0] == '-') ? arg.Substring(1).ToLowerInvariant() : null;
                 switch (name)
                 {
-                    case "q": case "quiet": case "s": case "silent": display = Display.None; break;
-                    case "passive": display = Display.Passive; break;
-                    case "uninstall": action = LaunchAction.Uninstall; break;
-                    case "modify": action = LaunchAction.Modify; break;
-                    case "repair": action = LaunchAction.Repair; break;
-                    case "help": case "?": action = LaunchAction.Help; break;
+                    case "q":
+                    case "quiet":
+                    case "s":
+                    case "silent":
+                        display = Display.None;
+                        break;
+                    case "passive":
+                        display = Display.Passive;
+                        break;
+                    case "uninstall":
+                        action = LaunchAction.Uninstall;
+                        break;
+                    case "modify":
+                        action = LaunchAction.Modify;
+                        break;
+                    case "repair":
+                        action = LaunchAction.Repair;
+                        break;
+                    case "help":
+                    case "?":
+                        action = LaunchAction.Help;
+                        break;
                     case "layout":
                         action = LaunchAction.Layout;
                         layoutDirectory = AppDomain.CurrentDomain.BaseDirectory;
@@ -59,7 +78,9 @@ namespace WixToolset.BootstrapperApplicationApi
                             layoutDirectory = Path.GetFullPath(list[++i]);
                         }
                         break;
-                    default: rest.Add(arg.Contains(" ") ? "\"" + arg + "\"" : arg); break;
+                    default:
+                        rest.Add(arg.Contains(" ") ? "\"" + arg + "\"" : arg);
+                        break;
                 }
             }
             return new BootstrapperCommand(action, display, string.Join(" ", rest), layoutDirectory);
@@ -154,7 +175,13 @@ namespace WixToolset.BootstrapperApplicationApi
             _variables["WixBundleOriginalSourceFolder"] = baFolder;
             _variables["WixBundleLog"] = Path.Combine(Path.GetTempPath(), name + ".log");
             ReadPackages(Path.Combine(baFolder, "BootstrapperApplicationData.xml"));
-            _thread = new Thread(() => { foreach (var work in _work.GetConsumingEnumerable()) work(); }) { IsBackground = true, Name = "Engine" };
+            _thread = new Thread(() =>
+            {
+                foreach (var work in _work.GetConsumingEnumerable())
+                {
+                    work();
+                }
+            }) { IsBackground = true, Name = "Engine" };
             _thread.Start();
         }
 

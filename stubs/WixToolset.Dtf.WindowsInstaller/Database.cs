@@ -134,7 +134,11 @@ namespace WixToolset.Dtf.WindowsInstaller
                 int i = values + ") VALUES (".Length;
                 while (i < line.Length && line[i] != ')')
                 {
-                    if (line[i] == ',' || line[i] == ' ') { i++; continue; }
+                    if (line[i] == ',' || line[i] == ' ')
+                    {
+                        i++;
+                        continue;
+                    }
                     var field = new StringBuilder();
                     if (line[i] == '\'')
                     {

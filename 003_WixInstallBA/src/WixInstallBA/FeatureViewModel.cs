@@ -10,13 +10,10 @@ namespace WixInstallBA
     /// One node of the feature tree, built from a FeatureNodeLayout. IsChecked decides whether
     /// the feature is planned; FeatureNodeMachineState holds what detect found on the machine.
     /// </summary>
-    public class FeatureViewModel : SetupNotifyPropertyChanged
+    public class FeatureViewModel
     {
         private bool _isChecked;
-        private bool _isSelected;
         private bool _isSelectionEnabled;
-        private int _backupState;
-        private FeatureNodeStatus _featureNodeMachineState = new FeatureNodeStatus(FeatureState.Unknown);
 
         public FeatureViewModel(FeatureNodeLayout layout, string name)
         {
@@ -24,7 +21,7 @@ namespace WixInstallBA
             Name = name;
             IsVital = !layout.Optional.YesNoToBool();
             _isChecked = IsVital || layout.Selected.YesNoToBool();
-            _isSelected = _isChecked;
+            IsSelected = _isChecked;
             _isSelectionEnabled = !IsVital;
         }
 
@@ -47,20 +44,11 @@ namespace WixInstallBA
             set
             {
                 _isChecked = value;
-                OnPropertyChanged(nameof(IsChecked));
                 FeatureStateChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        public bool IsSelected
-        {
-            get => _isSelected;
-            set
-            {
-                _isSelected = value;
-                OnPropertyChanged(nameof(IsSelected));
-            }
-        }
+        public bool IsSelected { get; set; }
 
         public bool IsSelectionEnabled
         {
@@ -68,20 +56,11 @@ namespace WixInstallBA
             set
             {
                 _isSelectionEnabled = value;
-                OnPropertyChanged(nameof(IsSelectionEnabled));
                 FeatureStateChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        public int BackupState
-        {
-            get => _backupState;
-            set
-            {
-                _backupState = value;
-                OnPropertyChanged(nameof(BackupState));
-            }
-        }
+        public int BackupState { get; set; }
 
         /// <summary>
         /// Unchecked when the feature is not checked, Checked when it and its whole subtree are,
@@ -104,15 +83,7 @@ namespace WixInstallBA
         /// </summary>
         public bool IsPackageMajorUpgradeDetected { get; set; }
 
-        public FeatureNodeStatus FeatureNodeMachineState
-        {
-            get => _featureNodeMachineState;
-            set
-            {
-                _featureNodeMachineState = value;
-                OnPropertyChanged(nameof(FeatureNodeMachineState));
-            }
-        }
+        public FeatureNodeStatus FeatureNodeMachineState { get; set; } = new FeatureNodeStatus(FeatureState.Unknown);
     }
 
     /// <summary>
@@ -158,13 +129,21 @@ namespace WixInstallBA
         public bool IsCompanionProductSelecatable
         {
             get => _isCompanionProductSelecatable;
-            set { _isCompanionProductSelecatable = value; OnPropertyChanged(nameof(IsCompanionProductSelecatable)); }
+            set
+            {
+                _isCompanionProductSelecatable = value;
+                OnPropertyChanged(nameof(IsCompanionProductSelecatable));
+            }
         }
 
         public bool IsCompanionFeatureSelecatable
         {
             get => _isCompanionFeatureSelecatable;
-            set { _isCompanionFeatureSelecatable = value; OnPropertyChanged(nameof(IsCompanionFeatureSelecatable)); }
+            set
+            {
+                _isCompanionFeatureSelecatable = value;
+                OnPropertyChanged(nameof(IsCompanionFeatureSelecatable));
+            }
         }
 
         public bool IsVisible { get; } = true;
@@ -172,25 +151,41 @@ namespace WixInstallBA
         public string ErrorMessage
         {
             get => _errorMessage;
-            set { _errorMessage = value; OnPropertyChanged(nameof(ErrorMessage)); }
+            set
+            {
+                _errorMessage = value;
+                OnPropertyChanged(nameof(ErrorMessage));
+            }
         }
 
         public bool ErrorMessageVisibility
         {
             get => _errorMessageVisibility;
-            set { _errorMessageVisibility = value; OnPropertyChanged(nameof(ErrorMessageVisibility)); }
+            set
+            {
+                _errorMessageVisibility = value;
+                OnPropertyChanged(nameof(ErrorMessageVisibility));
+            }
         }
 
         public string CompanionUpgradeMessage
         {
             get => _companionUpgradeMessage;
-            set { _companionUpgradeMessage = value; OnPropertyChanged(nameof(CompanionUpgradeMessage)); }
+            set
+            {
+                _companionUpgradeMessage = value;
+                OnPropertyChanged(nameof(CompanionUpgradeMessage));
+            }
         }
 
         public bool CompanionUpgradeMessageVisibility
         {
             get => _companionUpgradeMessageVisibility;
-            set { _companionUpgradeMessageVisibility = value; OnPropertyChanged(nameof(CompanionUpgradeMessageVisibility)); }
+            set
+            {
+                _companionUpgradeMessageVisibility = value;
+                OnPropertyChanged(nameof(CompanionUpgradeMessageVisibility));
+            }
         }
     }
 }

@@ -16,17 +16,13 @@ namespace WixInstallBA
         /// </summary>
         public const string RunningApplicationsVariable = "LCSBentleyRunningApps";
 
-        public static string GetRunningProcess()
-        {
-            return GetRunningProcess(WixInstallBA.SetupModel.SafeStringVariable(RunningApplicationsVariable));
-        }
-
         /// <summary>
         /// The listed applications that a running process still matches, by its main window
         /// title or its executable name (case-insensitive), one a line; empty when none.
         /// </summary>
-        public static string GetRunningProcess(string runningApplications)
+        public static string GetRunningProcess()
         {
+            string runningApplications = WixInstallBA.SetupModel.SafeStringVariable(RunningApplicationsVariable);
             var running = new List<string>();
             Process[] processes = Process.GetProcesses();
             foreach (string application in runningApplications.Split(';').Where(name => name.Length > 0))

@@ -112,7 +112,7 @@ namespace WixInstallBA
             }
             catch (Exception ex)
             {
-                Engine.Log(LogLevel.Error, $"Cannot read variable {name}: {ex.Message}");
+                Engine.Log(LogLevel.Error, $"SafeStringVariable: Cannot read variable {name}: {ex.Message}");
                 return string.Empty;
             }
         }

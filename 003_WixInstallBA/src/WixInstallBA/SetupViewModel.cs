@@ -20,14 +20,8 @@ namespace WixInstallBA
         private const int ErrorInstallUserExit = unchecked((int)0x80070642);
         private readonly SetupModel _model;
         private InstallState _installState = InstallState.Initializing;
-        private string _nextButtonText;
         private string _errorMessage;
         private string _countdownMessage;
-        private bool _isBlurred;
-        private bool _isRebootPendingDeferred;
-        private bool _isDefaultInstallationSequence;
-        private bool _isInternetDownload;
-        private int _illustrationInstance;
         private WarningViewModel _warningViewModel;
 
         public SetupViewModel(SetupModel model)
@@ -50,8 +44,6 @@ namespace WixInstallBA
             set
             {
                 _installState = value;
-                OnPropertyChanged(nameof(InstallState));
-                OnPropertyChanged(nameof(IsCancelEnabled));
                 InstallStateChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -78,16 +70,7 @@ namespace WixInstallBA
         /// </summary>
         public bool IsCloseButtonEnabled => !IsBlurred;
 
-        public bool IsBlurred
-        {
-            get => _isBlurred;
-            set
-            {
-                _isBlurred = value;
-                OnPropertyChanged(nameof(IsBlurred));
-                OnPropertyChanged(nameof(IsCloseButtonEnabled));
-            }
-        }
+        public bool IsBlurred { get; set; }
 
         /// <summary>
         /// Cancelling ends the run as failed with the user-exit code, and answers a pending
@@ -99,7 +82,6 @@ namespace WixInstallBA
             set
             {
                 _model.IsInstallationCancelled = value;
-                OnPropertyChanged(nameof(IsInstallationCancelled));
                 if (value)
                 {
                     SetInstallFailedWithMessage(ErrorInstallUserExit, Properties.Resources.Status_CancelledInstallation);
@@ -108,44 +90,42 @@ namespace WixInstallBA
             }
         }
 
-        public string NextButtonText
-        {
-            get => _nextButtonText;
-            set { _nextButtonText = value; OnPropertyChanged(nameof(NextButtonText)); }
-        }
+        /// <summary>
+        /// The Next button's wording for the last page; no page shows it.
+        /// </summary>
+        public string NextButtonText { get; set; }
 
         public string ErrorMessage
         {
             get => _errorMessage;
-            private set { _errorMessage = value; OnPropertyChanged(nameof(ErrorMessage)); }
+            private set
+            {
+                _errorMessage = value;
+                OnPropertyChanged(nameof(ErrorMessage));
+            }
         }
 
         public string CountdownMessage
         {
             get => _countdownMessage;
-            set { _countdownMessage = value; OnPropertyChanged(nameof(CountdownMessage)); }
+            set
+            {
+                _countdownMessage = value;
+                OnPropertyChanged(nameof(CountdownMessage));
+            }
         }
 
-        public bool IsRebootPendingDeferred
-        {
-            get => _isRebootPendingDeferred;
-            set { _isRebootPendingDeferred = value; OnPropertyChanged(nameof(IsRebootPendingDeferred)); }
-        }
+        public bool IsRebootPendingDeferred { get; set; }
 
         /// <summary>
         /// While set, pages marked IsAdvanced are skipped.
         /// </summary>
-        public bool IsDefaultInstallationSequence
-        {
-            get => _isDefaultInstallationSequence;
-            set { _isDefaultInstallationSequence = value; OnPropertyChanged(nameof(IsDefaultInstallationSequence)); }
-        }
+        public bool IsDefaultInstallationSequence { get; set; }
 
-        public bool IsInternetDownload
-        {
-            get => _isInternetDownload;
-            set { _isInternetDownload = value; OnPropertyChanged(nameof(IsInternetDownload)); }
-        }
+        /// <summary>
+        /// Set once the resolver service has been asked; nothing reads it.
+        /// </summary>
+        public bool IsInternetDownload { get; set; }
 
         /// <summary>
         /// Set when the user quits a modal dialog, so the run fails at detect.
@@ -155,17 +135,11 @@ namespace WixInstallBA
         public WarningViewModel WarningViewModel
         {
             get => _warningViewModel;
-            set { _warningViewModel = value; OnPropertyChanged(nameof(WarningViewModel)); }
-        }
-
-        /// <summary>
-        /// Which illustration the window shows; moving forward, or the progress timer, takes the
-        /// next one.
-        /// </summary>
-        public int IllustrationInstance
-        {
-            get => _illustrationInstance;
-            private set { _illustrationInstance = value; OnPropertyChanged(nameof(IllustrationInstance)); }
+            set
+            {
+                _warningViewModel = value;
+                OnPropertyChanged(nameof(WarningViewModel));
+            }
         }
 
         public ObservableCollection<FeatureViewModel> FeatureNodes { get; } = new ObservableCollection<FeatureViewModel>();
@@ -176,14 +150,17 @@ namespace WixInstallBA
 
         public ObservableCollection<CompanionProductViewModel> CompanionProductFeatureList { get; } = new ObservableCollection<CompanionProductViewModel>();
 
+        /// <summary>
+        /// The window has no illustrations (none ship with it), so a page change has none to
+        /// update.
+        /// </summary>
         public void UpdateIllustrationInstance(Grid page, bool forwards)
         {
-            IllustrationInstance = forwards ? IllustrationInstance + 1 : Math.Max(0, IllustrationInstance - 1);
         }
 
         public void SetInstallFailedWithMessage(int errorCode, string message, InstallState installState = InstallState.Failed)
         {
-            _model.Engine.Log(LogLevel.Error, $"Installation failed with {errorCode}: {message}");
+            _model.Engine.Log(LogLevel.Error, $"SetInstallFailedWithMessage: Installation failed with {errorCode}: {message}");
             _model.Result = errorCode;
             ErrorMessage = message;
             InstallState = installState;

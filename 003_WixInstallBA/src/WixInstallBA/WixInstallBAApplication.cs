@@ -109,7 +109,7 @@ namespace WixInstallBA
 
             var commandLineProperties = new List<string>();
             CommandLine.ParseCommandLineArguments(ref commandLineProperties, SetupModel.LayoutSettings ?? new LayoutSettings());
-            _engine.Log(LogLevel.Standard, "Layout properties set on the command line: " + string.Join(", ", commandLineProperties));
+            _engine.Log(LogLevel.Standard, "Run: Layout properties set on the command line: " + string.Join(", ", commandLineProperties));
             if (SetupModel.LayoutSettings != null)
             {
                 CliConfigFile.ImportFeaturesProperties();
@@ -138,6 +138,8 @@ namespace WixInstallBA
             if (SetupModel.Display == Display.Full || SetupModel.Display == Display.Passive)
             {
                 SetupView = new SetupView();
+                // The default templates of SetupPanelLayout and CircularLoadingIndicator, for every page.
+                SetupView.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/WixInstallBA;component/Themes/Generic.xaml", UriKind.Relative) });
                 SetupView.ShowAndWait();
             }
             StartTestAutomation();
@@ -184,7 +186,7 @@ namespace WixInstallBA
             }
             if (_debugParameters.IsDebugDisplayMessage)
             {
-                _engine.Log(LogLevel.Standard, "Debug message: " + _debugParameters.DebugDisplayMessage);
+                _engine.Log(LogLevel.Standard, "ApplyDebugParameters: Debug message: " + _debugParameters.DebugDisplayMessage);
                 if (SetupModel.Display == Display.Full)
                 {
                     System.Windows.MessageBox.Show(_debugParameters.DebugDisplayMessage, SetupModel.SafeStringVariable("WixBundleName"));
@@ -206,7 +208,7 @@ namespace WixInstallBA
             }
             catch (CultureNotFoundException ex)
             {
-                _engine.Log(LogLevel.Error, ex.Message);
+                _engine.Log(LogLevel.Error, "ApplyCulture: " + ex.Message);
                 culture = null;
             }
             if (culture != null)
@@ -235,7 +237,7 @@ namespace WixInstallBA
             }
             catch (Exception ex)
             {
-                _engine.Log(LogLevel.Error, $"Cannot start test automation from {SetupModel.TestDllPath}: {ex.Message}");
+                _engine.Log(LogLevel.Error, $"StartTestAutomation: Cannot start test automation from {SetupModel.TestDllPath}: {ex.Message}");
             }
         }
 
@@ -535,7 +537,7 @@ namespace WixInstallBA
             }
             if (CliConfigFile.IsExport || CliConfigFile.IsFeatureCachingEnabled)
             {
-                _engine.Log(LogLevel.Standard, "Export: " + CliConfigFile.ExportFeaturesProperties());
+                _engine.Log(LogLevel.Standard, "OnApplyComplete: Export: " + CliConfigFile.ExportFeaturesProperties());
             }
             SetupViewModel.InstallState = InstallState.Applied;
         }

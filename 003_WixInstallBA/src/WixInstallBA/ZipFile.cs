@@ -26,7 +26,7 @@ namespace WixInstallBA
             }
             catch (Exception ex)
             {
-                WixInstallBA.SetupModel?.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Error, $"Cannot unzip {_path} to {destinationFolder}: {ex.Message}");
+                WixInstallBA.SetupModel?.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Error, $"UnzipFiles: Cannot unzip {_path} to {destinationFolder}: {ex.Message}");
                 return false;
             }
         }
