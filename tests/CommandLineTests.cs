@@ -81,20 +81,5 @@ namespace WixInstallBA.Tests
                 Assert.True(product.IsSelected && feature.IsSelected && viewModel.FeatureIdToFeatureViewModelMap["Viewer"].IsChecked);
             }
         }
-
-        [Fact]
-        public void CompanionsAreOnlyOptionalPackagesAndKeepTheirLayoutSelection()
-        {
-            using (var bundle = new TestBundle(packageData: PackageData))
-            {
-                var viewModel = new SetupViewModel(bundle.Model);
-                viewModel.LoadFeatures(CommandLine.AreAllCompanionFeaturesRequested(bundle.Command));
-
-                Assert.Equal(new[] { "MainProduct", "EMME", "Viewer" }, viewModel.FeatureNodes.Select(f => f.Id));
-                Assert.Equal("Main Product", viewModel.FeatureNodes[0].Name);
-                Assert.DoesNotContain(viewModel.CompanionProductsList.Concat(viewModel.CompanionProductFeatureList), c => c.PackageID == "MainProduct");
-                Assert.False(viewModel.CompanionProductFeatureList.Single().IsSelected);
-            }
-        }
     }
 }

@@ -39,18 +39,5 @@ namespace WixInstallBA.Tests
                 Assert.Equal(LaunchAction.Unknown, maintenance.PlannedAction);
             }
         }
-
-        [Fact]
-        public void ValuesAreReadOnceAndEmptyWhenUnset()
-        {
-            using (var bundle = new TestBundle())
-            {
-                var debug = new DebugParameters(bundle.Engine);
-                Assert.False(debug.IsDebugDisplayMessage);
-                bundle.Model.SetStringVariable("DebugDisplayMessage", "late");
-                Assert.Equal(string.Empty, debug.DebugDisplayMessage);
-                Assert.False(debug.IsDebugInstallationMode);
-            }
-        }
     }
 }

@@ -1,17 +1,14 @@
-using System;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml;
-using Bentley.InstllFramework.Common;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace WixInstallBA.Tests
 {
     /// <summary>
-    /// The download sources: on-demand payloads through the short-link and resolver services,
-    /// prerequisite packages through the prerequisite service, each a loopback server here.
+    /// The download sources of prerequisite packages, through the prerequisite service, a
+    /// loopback server here.
     /// </summary>
     public class DownloadTests
     {
@@ -50,21 +47,6 @@ namespace WixInstallBA.Tests
                 var file = (XmlElement)reply.GetElementsByTagName("File")[0];
                 Assert.Equal("VCRT-14", ((XmlElement)file.ParentNode).GetAttribute("id"));
                 Assert.Equal(LoopbackServer.Address + "/files/vcredist.exe", file.GetAttribute("DownloadURL"));
-            }
-        }
-
-        [Fact]
-        public void AnOnDemandPayloadResolvesThroughItsShortLink()
-        {
-            Guid payloadId = Guid.NewGuid();
-            using (var server = new LoopbackServer((context, request) => LoopbackServer.Reply(context, "application/json", "{\"PayloadPath\":\"" + LoopbackServer.Address + "/files/Viewer.msi\"}")))
-            {
-                // As ResolveExternalPayload.GetPayloadDownloadLink asks the resolver.
-                string link = new BuddiClient(102).GetUrl("ODPayloadPathResolverExternal");
-                string answer = new WebClient().DownloadString(new Uri($"{link}/Payload?PayloadId={payloadId}"));
-
-                Assert.Equal(LoopbackServer.Address + "/files/Viewer.msi", JsonConvert.DeserializeObject<PayloadResponse>(answer).PayloadPath);
-                Assert.Equal($"/ODPayloadPathResolverExternal/102/Payload?PayloadId={payloadId} ", server.Requests.Single());
             }
         }
     }

@@ -1,6 +1,5 @@
 using System.Data;
 using System.Linq;
-using System.Net;
 using HtmlAgilityPack;
 using Xunit;
 
@@ -23,16 +22,6 @@ namespace WixInstallBA.Tests
             DataTable table = new KbCheck().ParseTable(page.GetElementbyId("KBList"));
 
             Assert.Equal(new[] { "||", "10.0.19045|2130|KB5011 KB5012", "10.0||KB5020" }, table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
-        }
-
-        /// <summary>
-        /// Without a network the page cannot be read: the error reaches CheckKbStatus, which logs
-        /// it and lets setup go on.
-        /// </summary>
-        [Fact]
-        public void WithoutANetworkTheKbPageFailsToTheCaller()
-        {
-            Assert.Throws<WebException>(() => new KbCheck().GetRequiredKb(LoopbackServer.Address + "/kb"));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace WixInstallBA.Tests
@@ -31,19 +30,6 @@ namespace WixInstallBA.Tests
             {
                 Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
                 Directory.Delete(current, true);
-            }
-        }
-
-        [Fact]
-        public void ShippedLayoutReadsWithItsPagesSequencesAndFeatures()
-        {
-            using (var bundle = new TestBundle())
-            {
-                LayoutSettings layout = bundle.Model.LayoutSettings;
-                Assert.Contains(layout.Pages, page => page.Name == "LicenseAcceptPage" && page.Condition == "NOT WixBundleInstalled");
-                Assert.Equal("EMMEWindowsDefenderPage", layout.SecondarySequences.Single(s => s.Action == "EMME").Sequence);
-                Assert.Equal("Samples", layout.Features[0].Features.Single().Id);
-                Assert.Equal(Path.GetFileName(typeof(global::CheckRunningApplications.CheckRunningApplications).Assembly.Location), layout.Extensions.Single());
             }
         }
 

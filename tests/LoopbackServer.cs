@@ -8,8 +8,8 @@ using System.Threading;
 namespace WixInstallBA.Tests
 {
     /// <summary>
-    /// An HTTP server on this machine, at the address the tests' App.config gives the short links
-    /// and the prerequisite service. It answers each request with the given handler until
+    /// An HTTP server on this machine, at the address the tests' App.config gives the
+    /// prerequisite service. It answers each request with the given handler until
     /// disposed, and keeps each request's path and query with its body.
     /// </summary>
     internal sealed class LoopbackServer : IDisposable
@@ -43,10 +43,9 @@ namespace WixInstallBA.Tests
 
         public List<string> Requests { get; } = new List<string>();
 
-        public static void Reply(HttpListenerContext context, string contentType, string body, int status = 200)
+        public static void Reply(HttpListenerContext context, string contentType, string body)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(body);
-            context.Response.StatusCode = status;
             context.Response.ContentType = contentType;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
         }
