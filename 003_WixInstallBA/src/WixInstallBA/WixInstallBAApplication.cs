@@ -391,7 +391,8 @@ namespace WixInstallBA
 
         /// <summary>
         /// A package that is also a feature of the tree and is not checked is skipped, but removed
-        /// by Modify when it is installed; Repair keeps what is installed.
+        /// by Modify when it is installed and a window let the user untick it; Repair, and a run
+        /// without a window, keep what is installed.
         /// </summary>
         private void OnPlanPackageBegin(object sender, PlanPackageBeginEventArgs e)
         {
@@ -400,7 +401,7 @@ namespace WixInstallBA
                 return;
             }
             bool installed = feature.FeatureNodeMachineState.Present;
-            if (installed && SetupModel.PlannedAction == LaunchAction.Modify)
+            if (installed && SetupModel.PlannedAction == LaunchAction.Modify && SetupView != null)
             {
                 e.State = RequestState.Absent;
             }
