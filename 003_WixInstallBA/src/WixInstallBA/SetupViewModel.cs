@@ -61,9 +61,10 @@ namespace WixInstallBA
         public bool IsModifyAction => PlannedAction == LaunchAction.Modify;
 
         /// <summary>
-        /// Nothing passes a cancel on to the engine, so apply cannot be cancelled once begun.
+        /// Nothing passes a cancel on to the engine, so apply cannot be cancelled once begun,
+        /// except while a download waits for the Proxy page: cancelling ends that wait.
         /// </summary>
-        public bool IsCancelEnabled => InstallState != InstallState.Applying;
+        public bool IsCancelEnabled => InstallState != InstallState.Applying || _model.PreReqService.IsWaitingForProxyAuthentication || ResolveExternalPayload.Instance.WaitingForProxyAuthentication;
 
         /// <summary>
         /// The title-bar close stays off while a modal dialog is up.

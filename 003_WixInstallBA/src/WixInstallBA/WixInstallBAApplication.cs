@@ -508,6 +508,11 @@ namespace WixInstallBA
         /// </summary>
         private void OnApplyComplete(object sender, ApplyCompleteEventArgs e)
         {
+            if (SetupModel.IsInstallationCancelled)
+            {
+                // Cancelled at the Proxy page during apply: the run has already failed.
+                return;
+            }
             if (e.Status < 0)
             {
                 SetupViewModel.SetInstallFailedWithMessage(e.Status, Properties.Resources.Status_InstallationFailed);
