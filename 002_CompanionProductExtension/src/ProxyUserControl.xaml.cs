@@ -50,7 +50,7 @@ namespace CompanionProductExtension
                     preReqService.IsWaitingForProxyAuthentication = false;
                 }
             }
-            if (!ResolveExternalPayload.Instance.WaitingForProxyAuthentication && !preReqService.IsWaitingForProxyAuthentication)
+            if (!WixInstallBA.WixInstallBA.SetupModel.IsWaitingForProxyAuthentication)
             {
                 WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_ModalBack(this, null);
             }

@@ -89,6 +89,12 @@ namespace WixInstallBA
         public ResolveSource_PreReqService PreReqService { get; } = new ResolveSource_PreReqService();
 
         /// <summary>
+        /// Whether a download waits for the Proxy page: the resolver's or the prerequisite
+        /// service's packages.
+        /// </summary>
+        public bool IsWaitingForProxyAuthentication => ResolveExternalPayload.Instance.WaitingForProxyAuthentication || PreReqService.IsWaitingForProxyAuthentication;
+
+        /// <summary>
         /// The page whose KBList table KbCheck reads, resolved through the short-link service;
         /// empty without internet.
         /// </summary>

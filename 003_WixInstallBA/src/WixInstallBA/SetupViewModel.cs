@@ -64,7 +64,7 @@ namespace WixInstallBA
         /// Nothing passes a cancel on to the engine, so apply cannot be cancelled once begun,
         /// except while a download waits for the Proxy page: cancelling ends that wait.
         /// </summary>
-        public bool IsCancelEnabled => InstallState != InstallState.Applying || _model.PreReqService.IsWaitingForProxyAuthentication || ResolveExternalPayload.Instance.WaitingForProxyAuthentication;
+        public bool IsCancelEnabled => InstallState != InstallState.Applying || _model.IsWaitingForProxyAuthentication;
 
         /// <summary>
         /// The title-bar close stays off while a modal dialog is up.
