@@ -231,10 +231,10 @@ namespace WixInstallBA
                 // can be read.
                 request.AllowAutoRedirect = false;
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                // The header is read before Close, since a closed response's headers throw.
+                string location = response.Headers["Location"];
                 response.Close();
-                // Headers stay readable after Close, because they are already parsed into the
-                // response object.
-                return response.Headers["Location"];
+                return location;
             }
             catch (WebException webException)
             {
@@ -601,14 +601,16 @@ namespace WixInstallBA
                     if (_expect100Continue != null)
                         ServicePointManager.Expect100Continue = (bool)_expect100Continue;
 
-                    // Four attempts in all. The same client object is used for every attempt,
-                    // including after Close.
+                    // Four attempts in all. Each retry takes a new client, since the one before
+                    // is closed or faulted.
                     for (int retryCount = 0; retryCount <= MaxConnectRetry; retryCount++)
                     {
                         if (retryCount != 0)
                         {
                             SetupModel.Engine.Log(LogLevel.Error, string.Format("Failed to resolve download URL for PreRequisiteID = {0}, PackageId = {1}, RetryCount {2}, Waiting", preReqId, packageId, retryCount));
                             Thread.Sleep(s_maxWaitTime);
+                            prerequisiteServiceClient.Abort();
+                            prerequisiteServiceClient = new PrerequisiteServiceClient();
                         }
                         try
                         {
@@ -628,7 +630,10 @@ namespace WixInstallBA
                 }
                 finally
                 {
-                    if (prerequisiteServiceClient != null)
+                    // A faulted client throws on Dispose, so it is aborted instead.
+                    if (prerequisiteServiceClient?.State == System.ServiceModel.CommunicationState.Faulted)
+                        prerequisiteServiceClient.Abort();
+                    else if (prerequisiteServiceClient != null)
                         ((IDisposable)prerequisiteServiceClient).Dispose();
                 }
             }
