@@ -740,8 +740,8 @@ namespace WixInstallBA
 
             if (secBackwardSequence.Count != 0)
             {
-                // Dictionary.Add throws if this name is already stored.
-                _gridTosecondarySequenceUserControlMap.Add(secSeqName, secBackwardSequence);
+                // A sequence loaded again replaces the one stored under its name.
+                _gridTosecondarySequenceUserControlMap[secSeqName] = secBackwardSequence;
             }
         }
 
@@ -954,11 +954,11 @@ namespace WixInstallBA
         // This function manages specific pages navigation of the secondary product pages as part of  a shared UI scenario
         public Grid FindNextSecondaryProductPage(string sequenceName, bool movingForward = true)
         {
-            // Loads the named secondary sequence only while the forward stack is empty.
-            // GetSecondarySequence returns null for an unknown name.
+            // Loads the named secondary sequence only while the forward stack is empty; an unknown
+            // name leaves it empty.
             if (_secForwardSequence.Count == 0)
             {
-                _secForwardSequence = GetSecondarySequence(sequenceName);
+                _secForwardSequence = GetSecondarySequence(sequenceName) ?? new Stack<Grid>();
             }
 
             var pageStack = movingForward ? _secForwardSequence : _secBackwardSequence;
