@@ -32,7 +32,7 @@ namespace WixInstallBA.Tests
             string exportFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             try
             {
-                using (var bundle = new TestBundle($"ExportFeaturesProperties={exportFolder} InstallDirectory=D:\\Apps"))
+                using (var bundle = new TestBundle($"ExportFeaturesProperties={exportFolder} InstallDirectory=D:\\Apps ConfigurationDirectory=D:\\Data\\[Sub] Sub=Config"))
                 {
                     Start(bundle);
                     Assert.Equal(Properties.Resources.HelpMenu_ExportSuccess_BodyText, CliConfigFile.ExportFeaturesProperties());
@@ -41,7 +41,7 @@ namespace WixInstallBA.Tests
                 string exportFile = Path.Combine(exportFolder, "export.json");
                 JObject exported = JObject.Parse(File.ReadAllText(exportFile));
                 Assert.Equal(new[] { "Samples=Unchecked", "EMME=Unchecked", "Viewer=Unchecked" }, exported["features"].Select(f => f["Id"] + "=" + f["Selected"]));
-                Assert.Equal(new[] { @"InstallDirectory=D:\Apps", @"ConfigurationDirectory=C:\ProgramData\Product\Configuration" }, exported["properties"].Select(p => p["Id"] + "=" + p["Value"]));
+                Assert.Equal(new[] { @"InstallDirectory=D:\Apps", @"ConfigurationDirectory=D:\Data\Config" }, exported["properties"].Select(p => p["Id"] + "=" + p["Value"]));
 
                 exported["features"].Single(f => (string)f["Id"] == "Viewer")["Selected"] = "CheckedPartially";
                 exported["features"].Single(f => (string)f["Id"] == "EMME")["Selected"] = "Checked";

@@ -203,7 +203,7 @@ namespace WixInstallBA.CLI
                 // further references stay literal.
                 if (propertyValue.Contains('[') && propertyValue.Contains(']'))
                 {
-                    var valueOfValue = propertyValue.Replace("[", string.Empty).Split(']').First();
+                    var valueOfValue = propertyValue.Split('[')[1].Split(']').First();
                     var actualValue = s_engine.GetVariableString(valueOfValue);
                     propertyValue = propertyValue.Replace("[" + valueOfValue + "]", actualValue);
                 }
