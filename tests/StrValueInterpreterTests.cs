@@ -1,3 +1,4 @@
+using System;
 using WixInstallBA.LayoutUtil;
 using WixToolset.BootstrapperApplicationApi;
 using Xunit;
@@ -20,6 +21,12 @@ namespace WixInstallBA.Tests
             Assert.True(StrValueInterpreter.YesNoToBool("Yes"));
             Assert.False(StrValueInterpreter.YesNoToBool("y"));
             Assert.Equal("no", StrValueInterpreter.BoolToYesNo(false));
+        }
+
+        [Fact]
+        public void ATwoFieldVersionGetsBuildZero()
+        {
+            Assert.Equal(new Version(1, 2, 0), Util.GetThreeFieldVersion("1.2"));
         }
     }
 }

@@ -43,7 +43,8 @@ namespace WixInstallBA
             if (version == null)
                 return null;
 
-            return new Version(version.Major, version.Minor, version.Build);
+            // A two-field version has Build -1, which the constructor refuses; its build is 0.
+            return new Version(version.Major, version.Minor, Math.Max(version.Build, 0));
         }
 
         /// <summary>
@@ -177,7 +178,7 @@ namespace WixInstallBA
             try
             {
                 var ico = new System.Windows.Media.Imaging.BitmapImage();
-                var bmp = systemIcon.ToBitmap();
+                using var bmp = systemIcon.ToBitmap();
 
                 // The stream is disposed on leaving this block, so OnLoad caching is needed to
                 // decode the image during EndInit, before the stream is closed.
