@@ -90,8 +90,9 @@ namespace WixInstallBA
                             continue;
                         }
 
+                        // DriveInfo takes only a drive, so a network share's free space is not checked.
                         string root = Path.GetPathRoot(payloadPath);
-                        if (!string.IsNullOrEmpty(root) && packageDependency.Size > new DriveInfo(root).AvailableFreeSpace)
+                        if (!string.IsNullOrEmpty(root) && !root.StartsWith(@"\\") && packageDependency.Size > new DriveInfo(root).AvailableFreeSpace)
                         {
                             // The HRESULT carried here is the Win32 disk-full error wrapped as an
                             // HRESULT.
