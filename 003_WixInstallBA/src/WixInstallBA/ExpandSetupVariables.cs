@@ -39,9 +39,9 @@ namespace WixInstallBA
             try
             {
                 var expandedString = WixInstallBA.SetupModel.ExpandStringVariables(this.FormattedString);
-                // The expanded text is used only when it sorts after the original under CompareTo;
+                // The expanded text is used when the expansion changed the text and left some;
                 // otherwise FallBackValue is returned, which may be null.
-                return expandedString.CompareTo(this.FormattedString) > 0 ? expandedString : this.FallBackValue;
+                return !string.IsNullOrEmpty(expandedString) && expandedString != this.FormattedString ? expandedString : this.FallBackValue;
             }
             catch
             {
