@@ -153,13 +153,13 @@ namespace WixInstallBAControls
             this._parentElement.IsEnabled = false;
 
             this._hideRequest = false;
+            this._result = false;
 
             // Pumps the dispatcher at Background priority so the UI keeps handling input while
             // this call waits; the 20 ms sleep keeps the loop from spinning.
             while (!this._hideRequest)
             {
-                // Stops waiting once the dispatcher shuts down and returns whatever result is
-                // stored.
+                // Stops waiting once the dispatcher shuts down and returns false.
                 if (this.Dispatcher.HasShutdownStarted || this.Dispatcher.HasShutdownFinished)
                 {
                     break;

@@ -47,14 +47,14 @@ namespace WixInstallBAUserControls
             this.Visibility = System.Windows.Visibility.Visible;
             _parent.IsEnabled = false;
             _hideRequest = false;
+            _result = false;
 
             while (!_hideRequest)
             {
                 // HACK: Stop the thread if the application is about to close
                 if (this.Dispatcher.HasShutdownStarted || this.Dispatcher.HasShutdownFinished)
                 {
-                    // A shutdown exit returns whatever _result held, which is false unless an
-                    // earlier show ended with success.
+                    // A shutdown exit returns false.
                     break;
                 }
 

@@ -72,6 +72,7 @@ namespace WixInstallBAUserControls
             this._retryFunction = retryFunction;
             this._parentElement.IsEnabled = false;
             this._hideRequest = false;
+            this._result = false;
             // Nested message pump: each pass runs pending Background-priority work, so input and
             // rendering are processed before the loop checks the hide flag again.
             while (!this._hideRequest)
