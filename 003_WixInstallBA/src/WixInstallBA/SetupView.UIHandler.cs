@@ -7,18 +7,20 @@ namespace WixInstallBA
 
     public abstract class EndUserControlBase : UserControlBase
     {
+        private System.Windows.Threading.DispatcherTimer _autoExitTimer;
 
         /// <summary>
-        /// Starts an auto-exit countdown when the command line gives an exit delay. The event fires
-        /// on every visibility change, so each change starts another timer.
+        /// Starts an auto-exit countdown when the command line gives an exit delay and the page
+        /// is shown; hiding the page stops it, and showing it again starts it anew.
         /// </summary>
         protected void EndUserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            _autoExitTimer?.Stop();
             int? autoExit = CommandLine.GetAutoExitValue();
-            if (autoExit == null) { return; }
+            if (autoExit == null || !(bool)e.NewValue) { return; }
             SetupModel.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, $"AutoExitValue is set. Will exit application after {autoExit.Value} seconds.");
             int countdownSeconds = autoExit.Value;
-            System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer
+            System.Windows.Threading.DispatcherTimer timer = _autoExitTimer = new System.Windows.Threading.DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(1)
             };
