@@ -159,7 +159,7 @@ namespace WixInstallBA
                 }
                 // Matching ignores case, so "Uninstall" and "UNINSTALL" both map to Uninstall; an
                 // unrecognised value falls back to Install rather than failing.
-                switch (this._engine.GetVariableString(s_debugLaunchActionParameterName).ToLower())
+                switch (this._engine.GetVariableString(s_debugLaunchActionParameterName).ToLowerInvariant())
                 {
                     case "install":
                         this._plannedAction = LaunchAction.Install;

@@ -43,7 +43,7 @@ namespace WixInstallBA.CLI
         {//Example /BeBundleCulture=en-us would return en-us
             var argument = GetCommandArgument(option);
             if (argument is not null && argument.Contains('='))
-                return argument.Split('=')[1];
+                return argument.Substring(argument.IndexOf('=') + 1);
             return null;
         }
 
@@ -68,7 +68,7 @@ namespace WixInstallBA.CLI
                     // support StdBA style args with name=value
                     var argName = arg.Substring(0, separtorIndex);
                     var argValue = arg.Substring(separtorIndex + 1, arg.Length - separtorIndex - 1);
-                    s_engine.Log(LogLevel.Error, $"CommandLineArgs: Name={argName},Value={argValue}");
+                    s_engine.Log(LogLevel.Standard, $"CommandLineArgs: Name={argName},Value={argValue}");
                     if (string.IsNullOrEmpty(argName) || string.IsNullOrEmpty(argValue))
                         continue; // skip these names
                     else if (s_setupModel.FillTestDllAndConfigFilePaths(argName, argValue))

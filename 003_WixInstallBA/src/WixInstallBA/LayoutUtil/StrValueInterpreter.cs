@@ -71,7 +71,7 @@ namespace WixInstallBA.LayoutUtil
         {
             // Lower-casing and trimming first lets " Full " and "FULL" match "full". A null value
             // throws here, and anything unmatched maps to Display.Unknown rather than failing.
-            value = value.ToLower().Trim();
+            value = value.ToLowerInvariant().Trim();
 
             switch (value)
             {
@@ -118,7 +118,7 @@ namespace WixInstallBA.LayoutUtil
             // Matching is case-insensitive and ignores surrounding spaces, so "UpdateReplace" and
             // " updatereplace " both map to UpdateReplace. Null throws, and unmatched text gives
             // LaunchAction.Unknown.
-            switch (action.ToLower().Trim())
+            switch (action.ToLowerInvariant().Trim())
             {
                 case "install":
                     return WixToolset.BootstrapperApplicationApi.LaunchAction.Install;
