@@ -31,7 +31,6 @@ namespace ExtractPayloadInfo
             _bundleFilePath = bundleFilePath;
             // A fresh GUID per instance keeps concurrent runs apart.
             _outFolder = Path.Combine(Path.GetTempPath(), "BE", Guid.NewGuid().ToString());
-            // Nothing deletes this folder, only _outFolder.
             _outTempFolder = Path.Combine(Path.GetTempPath(), "BA", Guid.NewGuid().ToString());
         }
 
@@ -176,6 +175,10 @@ namespace ExtractPayloadInfo
             if (Directory.Exists(_outFolder))
             {
                 Directory.Delete(_outFolder, true);
+            }
+            if (Directory.Exists(_outTempFolder))
+            {
+                Directory.Delete(_outTempFolder, true);
             }
         }
     }

@@ -174,12 +174,15 @@ namespace WixInstallBA
                         //get rid of everything after the ".exe"
                         browser = browser.Substring(0, browser.LastIndexOf(".exe") + 4);
                     }
-                    key.Close();
                 }
             }
             catch
             {
                 return string.Empty;
+            }
+            finally
+            {
+                key?.Close();
             }
 
             return browser;

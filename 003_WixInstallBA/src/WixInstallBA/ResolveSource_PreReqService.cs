@@ -139,6 +139,7 @@ namespace WixInstallBA
                     WebRequest.DefaultWebProxy.Credentials = new NetworkCredential(userName, networkCredentials.Password, domain);
                     }
                 }
+            try
                 {
                 // This block runs with or without credentials. The proxy credentials above are set
                 // before this call so that it goes out with them.
@@ -177,6 +178,11 @@ namespace WixInstallBA
                 // package. Later calls to ConnectAndUpdateDownloadSource then return straight
                 // away.
                 _isResolvedSources = true;
+                }
+            finally
+                {
+                // A call that throws skips Close, so the channel is released here; after Close this does nothing.
+                client.Abort();
                 }
 
             return _isResolvedSources;

@@ -48,7 +48,7 @@ namespace Bentley.InstllFramework.Common
             string url = System.String.Format(sBuddiURL, urlName, m_region);
 
             System.Uri uri = new Uri(url);
-            System.Net.WebClient req = new System.Net.WebClient();
+            using System.Net.WebClient req = new System.Net.WebClient();
             if (m_networkCredentials != null)
             {
                 System.Net.WebProxy proxy = new WebProxy();
