@@ -107,8 +107,9 @@ namespace CheckRunningApplications
                 //
                 string qry = "SELECT ExecutablePath, ProcessID FROM Win32_Process";
 
-                var searcher = new ManagementObjectSearcher(qry);
-                foreach (var item in searcher.Get())
+                using var searcher = new ManagementObjectSearcher(qry);
+                using var results = searcher.Get();
+                foreach (var item in results)
                 {
                     var process_mo = (ManagementObject)item;
 
