@@ -630,11 +630,9 @@ namespace WixInstallBA
                 }
                 finally
                 {
-                    // A faulted client throws on Dispose, so it is aborted instead.
-                    if (prerequisiteServiceClient?.State == System.ServiceModel.CommunicationState.Faulted)
-                        prerequisiteServiceClient.Abort();
-                    else if (prerequisiteServiceClient != null)
-                        ((IDisposable)prerequisiteServiceClient).Dispose();
+                    // A faulted client throws on Dispose, so the client is aborted, as the
+                    // prerequisite service's lookup does; after Close this does nothing.
+                    prerequisiteServiceClient.Abort();
                 }
             }
         }

@@ -181,7 +181,8 @@ namespace WixInstallBA
                 }
             finally
                 {
-                // A call that throws skips Close, so the channel is released here; after Close this does nothing.
+                // A call that throws skips Close, so the channel is released here; after Close
+                // this does nothing.
                 client.Abort();
                 }
 
