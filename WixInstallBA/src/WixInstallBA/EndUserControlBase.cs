@@ -24,7 +24,7 @@ namespace WixInstallBA
             {
                 Interval = TimeSpan.FromSeconds(1)
             };
-            timer.Tick += (d,l) =>
+            timer.Tick += (source, args) =>
             {
                 // With N seconds the message counts down to 0, and the app closes one tick later,
                 // about N+1 seconds after start. A value of 0 or less closes on the first tick.
@@ -35,7 +35,7 @@ namespace WixInstallBA
                 else
                 {
                     timer.Stop();
-                    ButtonClick_CloseApplication(d, new RoutedEventArgs());
+                    ButtonClick_CloseApplication(source, new RoutedEventArgs());
                 }
             };
             SetupViewModel.CountdownMessage = $"Application will exit in {countdownSeconds} seconds.";

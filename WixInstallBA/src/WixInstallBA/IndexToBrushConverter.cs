@@ -34,10 +34,10 @@ namespace WixInstallBA
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             var itemContainer = values[0];
-            var itmsControl = values[1] as ItemsControl;
+            var itemsControl = values[1] as ItemsControl;
             // Both bound values must be present and the second must be an ItemsControl; otherwise
             // the converter returns UnsetValue.
-            if (itemContainer == null || itmsControl == null)
+            if (itemContainer == null || itemsControl == null)
             {
                 return DependencyProperty.UnsetValue;
             }
@@ -47,11 +47,11 @@ namespace WixInstallBA
             var cpvm = itemContainer as CompanionProductViewModel;
             if (cpvm != null)
             {
-                index = itmsControl.Items.OfType<CompanionProductViewModel>().Where(i => i.IsVisible).ToList().IndexOf(cpvm);
+                index = itemsControl.Items.OfType<CompanionProductViewModel>().Where(i => i.IsVisible).ToList().IndexOf(cpvm);
             }
             else
             {
-                index = itmsControl.Items.IndexOf(itemContainer);
+                index = itemsControl.Items.IndexOf(itemContainer);
             }
             // An item not found in the list gets no brush, and the binding falls back to its
             // default.

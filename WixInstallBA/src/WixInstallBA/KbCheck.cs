@@ -138,12 +138,11 @@ namespace WixInstallBA
                     }
                     else
                     {
-                        string warnMessage = String.Empty;
-                        warnMessage = string.Format(Resources.warnKbRequiredForInstall, String.Join(", ", missingKBs.ToArray()), SetupModel.SafeStringVariable("WixBundleName"));
+                        string warnMessage = string.Format(Resources.warnKbRequiredForInstall, String.Join(", ", missingKBs.ToArray()), SetupModel.SafeStringVariable("WixBundleName"));
                         if (!string.IsNullOrEmpty(warnMessage))
                         {
                             // Passes error code -2 together with the message.
-                            SetupViewModel.SetInstallFailedWithMessage(-1 * 2, warnMessage);
+                            SetupViewModel.SetInstallFailedWithMessage(-2, warnMessage);
                         }
                     }
                 }
@@ -196,14 +195,14 @@ namespace WixInstallBA
             HtmlNode KBtable = htmlDoc.GetElementbyId("KBList");
             using (DataTable dt = this.ParseTable(KBtable))
             {
-                var osCapTuple = GetOsVersionAndCaption();
+                var osCaptionAndVersion = GetOsVersionAndCaption();
 
                 // Retrieving OS major.minor version and UBR 
                 List<string> osVersions = new List<string>();
                 // Needs a version with at least two dot parts, e.g. "10.0.19045" gives "10.0". If
                 // the OS query failed, the value is null and this throws.
-                string majorMinorOsVersion = osCapTuple.Value.Split('.')[0] + "." + osCapTuple.Value.Split('.')[1];
-                string osVersion = osCapTuple.Value;
+                string majorMinorOsVersion = osCaptionAndVersion.Value.Split('.')[0] + "." + osCaptionAndVersion.Value.Split('.')[1];
+                string osVersion = osCaptionAndVersion.Value;
                 long osBuildNumber = Get_UBR();
                 // Rows can target a whole major.minor family ("10.0") or an exact build
                 // ("10.0.19045"), so both keys are looked up.
@@ -282,7 +281,6 @@ namespace WixInstallBA
                     if (datacol.Contains("(") && datacol.Contains(")"))
                     {
                         var kb = tdcol.InnerText.Split('\n').Where(p => !string.IsNullOrEmpty(p)).ToList()[0];
-                        string KBValue = kb.Split('(')[0].Trim();
                         string OSVersion = kb.Split('(')[1].Split(')')[0].Trim();
                         string[] osVer = OSVersion.Split('.');
                         if (osVer.Length == 4)
@@ -299,7 +297,6 @@ namespace WixInstallBA
                     else if (datacol.Contains("[") && datacol.Contains("]"))
                     {
                         var kb = tdcol.InnerText.Split('\n').Where(p => !string.IsNullOrEmpty(p)).ToList()[0];
-                        string KBValue = kb.Split('[')[0].Trim();
                         string OSVersion = kb.Split('[')[1].Split(']')[0].Trim();
                         string[] osVer = OSVersion.Split('.');
                         if (osVer.Length == 4)
@@ -332,7 +329,7 @@ namespace WixInstallBA
         /// </summary>
         internal static KeyValuePair<string, string> GetOsVersionAndCaption()
         {
-            KeyValuePair<string, string> out_result = new KeyValuePair<string, string>();
+            KeyValuePair<string, string> captionAndVersion = new KeyValuePair<string, string>();
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption, Version FROM Win32_OperatingSystem"))
             {
                 try
@@ -341,14 +338,14 @@ namespace WixInstallBA
                     {
                         string versionVal = os["Version"].ToString();
                         string captionVal = os["Caption"].ToString();
-                        out_result = new KeyValuePair<string, string>(captionVal, versionVal);
+                        captionAndVersion = new KeyValuePair<string, string>(captionVal, versionVal);
                     }
                 }
                 catch
                 {
                     //Not handling any exception explicitly 
                 }
-                return out_result;
+                return captionAndVersion;
             }
         }
         /// <summary>

@@ -40,7 +40,7 @@ namespace WixInstallBA
         private const double MinImageWidth = 120d;
         private const double WorkAreaHorizontalMargin = 16d;
         private DispatcherTimer _illustrationTimer;
-        private ManualResetEvent _uiWindowLoadThread;
+        private ManualResetEvent _windowLoadedEvent;
         private Grid _initializingPage;
         private Grid _progressPage;
         private Grid _cancelPage;
@@ -58,12 +58,12 @@ namespace WixInstallBA
         // _secBackwardSequence for the secondary sequence).
         private readonly Stack<Grid> _primaryForwardSequence = new Stack<Grid>();
         private readonly Stack<Grid> _primaryBackwardSequence = new Stack<Grid>();
-        private readonly Dictionary<string, Stack<Grid>> _gridTosecondarySequenceUserControlMap = new Dictionary<string, Stack<Grid>>();
+        private readonly Dictionary<string, Stack<Grid>> _secondarySequences = new Dictionary<string, Stack<Grid>>();
         private readonly Stack<Grid> _modalPageHistory = new Stack<Grid>();
-        private static readonly DependencyProperty s_setupViewModelPlannedActionProperty =
+        private static readonly DependencyProperty s_plannedActionProperty =
                                                 DependencyProperty.Register("PlannedAction", typeof(LaunchAction),
                                                 typeof(SetupView),
-                                                new PropertyMetadata(LaunchAction.Unknown, IsPlannedActionChangeOccurredCallBack));
+                                                new PropertyMetadata(LaunchAction.Unknown, OnPlannedActionPropertyChanged));
         public enum DialogType { HelpDialog, InfoDialog, ErrorDialog, WarningDialog};
         private static Dispatcher WixInstallBADispatcher => WixInstallBA.WixInstallBADispatcher;
         public SetupView()
@@ -176,11 +176,11 @@ namespace WixInstallBA
                 }
 
                 // getting next available page from common library
-                string sla = "SetupPagesLib.dll";
-                Assembly asm = Assembly.LoadFrom(Path.Combine(WixInstallBA.SetupModel.SafeStringVariable("WixExtractedTempFolder"), sla));
+                string setupPagesLibFileName = "SetupPagesLib.dll";
+                Assembly asm = Assembly.LoadFrom(Path.Combine(WixInstallBA.SetupModel.SafeStringVariable("WixExtractedTempFolder"), setupPagesLibFileName));
                 if (asm == null)
                 {
-                    throw new Exception("Cannot load " + sla);
+                    throw new Exception("Cannot load " + setupPagesLibFileName);
                 }
 
                 // this is required because dll is not loaded again by LoadComponent
@@ -209,7 +209,6 @@ namespace WixInstallBA
                     }
                 }
 
-                // calling base://System.Windows.Window.EndInit
                 base.EndInit();
             }
         }
@@ -711,7 +710,7 @@ namespace WixInstallBA
             // Pages are pushed in reverse order, so the first name in the sequence ends up on top.
             // Names with no matching page are logged and skipped, and a sequence that finds no
             // pages is never stored.
-            Stack<Grid> secBackwardSequence = new Stack<Grid>();
+            Stack<Grid> sequencePages = new Stack<Grid>();
             var pageNameArray = secSequence.Sequence.Split(',').Reverse();
             foreach (var pageName in pageNameArray)
             {
@@ -730,7 +729,7 @@ namespace WixInstallBA
 
                 if (pageGrid != null)
                 {
-                    secBackwardSequence.Push(pageGrid);
+                    sequencePages.Push(pageGrid);
                 }
                 else
                 {
@@ -738,10 +737,10 @@ namespace WixInstallBA
                 }
             }
 
-            if (secBackwardSequence.Count != 0)
+            if (sequencePages.Count != 0)
             {
                 // A sequence loaded again replaces the one stored under its name.
-                _gridTosecondarySequenceUserControlMap[secSeqName] = secBackwardSequence;
+                _secondarySequences[secSeqName] = sequencePages;
             }
         }
 
@@ -917,7 +916,7 @@ namespace WixInstallBA
             };
             // Binding PlannedAction lets the change callback react whenever the view model's
             // planned action changes.
-            this.SetBinding(s_setupViewModelPlannedActionProperty, binding);
+            this.SetBinding(s_plannedActionProperty, binding);
         }
 
         private void Background_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -937,9 +936,7 @@ namespace WixInstallBA
         {
             try
             {
-                var pageStack = new Stack<Grid>();
-
-                if (_gridTosecondarySequenceUserControlMap.TryGetValue(sequenceName, out pageStack))
+                if (_secondarySequences.TryGetValue(sequenceName, out var pageStack))
                 {
                     return pageStack;
                 }
@@ -1085,14 +1082,14 @@ namespace WixInstallBA
         // Its dispatcher raises Loaded, so it keeps running while this waits, as ModalDialog.ShowHandlerDialog does.
         public void ShowAndWait()
         {
-            if (_uiWindowLoadThread == null)
+            if (_windowLoadedEvent == null)
             {
-                _uiWindowLoadThread = new ManualResetEvent(true);
+                _windowLoadedEvent = new ManualResetEvent(true);
             }
 
-            _uiWindowLoadThread.Reset();
+            _windowLoadedEvent.Reset();
             Show();
-            while (!_uiWindowLoadThread.WaitOne(20))
+            while (!_windowLoadedEvent.WaitOne(20))
             {
                 Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate { }));
             }
@@ -1117,7 +1114,7 @@ namespace WixInstallBA
                 WixInstallBA.SetupViewModel.UpdateIllustrationInstance(_initializingPage, true);
                 _currentPage = _initializingPage;
                 _currentPage.Visibility = Visibility.Visible;
-                _uiWindowLoadThread?.Set();
+                _windowLoadedEvent?.Set();
                 _windowInitialSetupExecuted = true;
             }
         }
@@ -1184,7 +1181,7 @@ namespace WixInstallBA
         }
 
         // this event handler is to proceed to next UI page when any page detects the plannedAction as Bootstrapper.LAUNCH_ACTION.INSTALL/MODIFY
-        private static void IsPlannedActionChangeOccurredCallBack(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnPlannedActionPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (WixInstallBA.SetupModel.Result < 0)
                 return;
@@ -1237,15 +1234,15 @@ namespace WixInstallBA
                 return 0;
             }
 
-            var sub = collapse ? -100 : 100;
+            var heightChange = collapse ? -100 : 100;
             // Rounds the height down to a whole number first, so the range checks and the
             // animation targets work from the same base.
             this.Height = (int)this.Height;
-            double delta = this.Height + sub;
-            double paneDelta = setupButtonPane.Height + sub;
+            double newWindowHeight = this.Height + heightChange;
+            double newPaneHeight = setupButtonPane.Height + heightChange;
             double duration = 0.5;
-            if (delta < 420 || delta > 636 ||
-                paneDelta > 100 || paneDelta < 0)
+            if (newWindowHeight < 420 || newWindowHeight > 636 ||
+                newPaneHeight > 100 || newPaneHeight < 0)
             {
                 return 0;
             }
@@ -1253,35 +1250,35 @@ namespace WixInstallBA
 
             if (!animateChange)
             {
-                this.Height += sub;
-                setupButtonPane.Height = setupButtonPane.Height + sub;
+                this.Height += heightChange;
+                setupButtonPane.Height = setupButtonPane.Height + heightChange;
                 return 0;
             }
 
-            DoubleAnimationUsingKeyFrames ani = new DoubleAnimationUsingKeyFrames();
-            ani.Duration = new Duration(TimeSpan.FromSeconds(duration));
-            SplineDoubleKeyFrame key = new SplineDoubleKeyFrame();
-            ani.KeyFrames.Add(key);
-            key.KeyTime = TimeSpan.FromSeconds(duration);
-            key.Value = this.Height + sub;
-            key.KeySpline = new KeySpline(0.2, 0.7, 1, 1);
-            Storyboard.SetTargetProperty(ani, new PropertyPath(FrameworkElement.HeightProperty));
-            Storyboard storyboard = new Storyboard();
-            storyboard.Children.Add(ani);
+            DoubleAnimationUsingKeyFrames windowAnimation = new DoubleAnimationUsingKeyFrames();
+            windowAnimation.Duration = new Duration(TimeSpan.FromSeconds(duration));
+            SplineDoubleKeyFrame windowKeyFrame = new SplineDoubleKeyFrame();
+            windowAnimation.KeyFrames.Add(windowKeyFrame);
+            windowKeyFrame.KeyTime = TimeSpan.FromSeconds(duration);
+            windowKeyFrame.Value = this.Height + heightChange;
+            windowKeyFrame.KeySpline = new KeySpline(0.2, 0.7, 1, 1);
+            Storyboard.SetTargetProperty(windowAnimation, new PropertyPath(FrameworkElement.HeightProperty));
+            Storyboard windowStoryboard = new Storyboard();
+            windowStoryboard.Children.Add(windowAnimation);
 
-            DoubleAnimationUsingKeyFrames sub_Ani = new DoubleAnimationUsingKeyFrames();
-            sub_Ani.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-            SplineDoubleKeyFrame sub_key = new SplineDoubleKeyFrame();
-            sub_Ani.KeyFrames.Add(sub_key);
-            sub_key.KeyTime = TimeSpan.FromSeconds(0.5);
-            sub_key.Value = setupButtonPane.Height + sub;
-            sub_key.KeySpline = new KeySpline(0.2, 0.7, 1, 1);
-            Storyboard.SetTargetProperty(sub_Ani, new PropertyPath(FrameworkElement.HeightProperty));
-            Storyboard storyboard_2 = new Storyboard();
-            storyboard_2.Children = new TimelineCollection { sub_Ani };
-            storyboard_2.Begin(setupButtonPane);
+            DoubleAnimationUsingKeyFrames paneAnimation = new DoubleAnimationUsingKeyFrames();
+            paneAnimation.Duration = new Duration(TimeSpan.FromSeconds(duration));
+            SplineDoubleKeyFrame paneKeyFrame = new SplineDoubleKeyFrame();
+            paneAnimation.KeyFrames.Add(paneKeyFrame);
+            paneKeyFrame.KeyTime = TimeSpan.FromSeconds(duration);
+            paneKeyFrame.Value = setupButtonPane.Height + heightChange;
+            paneKeyFrame.KeySpline = new KeySpline(0.2, 0.7, 1, 1);
+            Storyboard.SetTargetProperty(paneAnimation, new PropertyPath(FrameworkElement.HeightProperty));
+            Storyboard paneStoryboard = new Storyboard();
+            paneStoryboard.Children = new TimelineCollection { paneAnimation };
+            paneStoryboard.Begin(setupButtonPane);
 
-            storyboard.Begin(this);
+            windowStoryboard.Begin(this);
             return duration;
 
         }
@@ -1307,7 +1304,7 @@ namespace WixInstallBA
         /// </summary>
         public void Dispose()
         {
-            this._uiWindowLoadThread?.Dispose();
+            this._windowLoadedEvent?.Dispose();
             GC.SuppressFinalize(this);
         }
     }
