@@ -52,13 +52,13 @@ namespace WixInstallBA
                     return _documentFinalPath;
                 }
                 
-                if (Type() == HelpDocumentType.Chm)
+                if (GetDocumentType() == HelpDocumentType.Chm)
                 {
                     _documentFinalPath = DocumentPath();
                     return _documentFinalPath;
                 }
 
-                if (Type() == HelpDocumentType.Zip)
+                if (GetDocumentType() == HelpDocumentType.Zip)
                 {
                     _documentFinalPath = SetupModel.SafeStringVariable("WixExtractedTempFolder");
                     if(!string.IsNullOrEmpty(_documentFinalPath) && !Directory.Exists(_documentFinalPath))
@@ -102,7 +102,7 @@ namespace WixInstallBA
                     return _isInitialized.Value;
                 }
                 
-                if (Type() == HelpDocumentType.Zip)
+                if (GetDocumentType() == HelpDocumentType.Zip)
                 {
                     string dstFolder = DocumentFinalPath();
                     if (string.IsNullOrEmpty(dstFolder))
@@ -129,7 +129,7 @@ namespace WixInstallBA
         /// The file extension alone decides the type, ignoring case; any other extension counts as
         /// NONE even though IsHelpDocument is true.
         /// </summary>
-        private static HelpDocumentType Type()
+        private static HelpDocumentType GetDocumentType()
         {
             if (!IsHelpDocument())
             {
@@ -232,7 +232,7 @@ namespace WixInstallBA
                 return;
             }
 
-            if (Type() == HelpDocumentType.Chm)
+            if (GetDocumentType() == HelpDocumentType.Chm)
             {
                 // With no setup view, hh.exe is run and this call blocks until the help window
                 // closes.
@@ -256,7 +256,7 @@ namespace WixInstallBA
                 return;
             }
 
-            if (Type() == HelpDocumentType.Zip)
+            if (GetDocumentType() == HelpDocumentType.Zip)
             {
                 if (string.IsNullOrEmpty(childHtml))
                 {
@@ -271,38 +271,38 @@ namespace WixInstallBA
 
                 try
                 {
-                    Process cmd = new Process();
-                    ProcessStartInfo cmdStartInfo = new ProcessStartInfo();
+                    Process process = new Process();
+                    ProcessStartInfo startInfo = new ProcessStartInfo();
                     // The default browser is used only when no setup view exists; otherwise the
                     // shell opens the page through its file association.
                     if (null == SetupModel.SetupView)
                     {
-                        string chromeExed = GetDefaultBrowser();
-                        if (!string.IsNullOrEmpty(chromeExed) && System.IO.File.Exists(chromeExed))
+                        string browserPath = GetDefaultBrowser();
+                        if (!string.IsNullOrEmpty(browserPath) && System.IO.File.Exists(browserPath))
                         {
-                            cmdStartInfo.FileName = StringInQuotes(chromeExed);
-                            cmdStartInfo.Arguments = StringInQuotes(filePath);
+                            startInfo.FileName = StringInQuotes(browserPath);
+                            startInfo.Arguments = StringInQuotes(filePath);
                         }
                         else
                         {
-                            cmdStartInfo.FileName = StringInQuotes(filePath);
+                            startInfo.FileName = StringInQuotes(filePath);
                         }
                     }
                     else
                     {
-                        cmdStartInfo.FileName = StringInQuotes(filePath);
+                        startInfo.FileName = StringInQuotes(filePath);
                     }
 
-                    cmd.StartInfo = cmdStartInfo;
-                    cmd.Start();
+                    process.StartInfo = startInfo;
+                    process.Start();
                     if (null == SetupModel.SetupView)
                     {
                         // The wait before WaitForExit gives the started process time to come up
                         // before this call blocks on it.
                         Thread.Sleep(TimeSpan.FromSeconds(2));
-                        cmd.WaitForExit();
+                        process.WaitForExit();
                     }
-                    cmd.Close();
+                    process.Close();
                 }
                 catch
                 {

@@ -8,7 +8,7 @@ namespace WixInstallBA
         /// <summary>
         /// Returns the external payload URL for the package, or an empty string when none resolves.
         /// </summary>
-        internal static string IsOnDemandPackage(string packageName)
+        internal static string GetOnDemandPackageUrl(string packageName)
         {
             string payloadURL = ResolveExternalPayload.Instance.GetPayloadUrl(packageName);
 

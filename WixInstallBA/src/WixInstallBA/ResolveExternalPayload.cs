@@ -16,7 +16,7 @@ namespace WixInstallBA
     /// </summary>
     public class ResolveExternalPayload
     {
-        private static readonly TimeSpan s_maxWaitTime = TimeSpan.FromSeconds(1);
+        private static readonly TimeSpan s_retryDelay = TimeSpan.FromSeconds(1);
         private static SetupModel SetupModel => WixInstallBA.SetupModel;
         private static SetupViewModel SetupViewModel => WixInstallBA.SetupViewModel;
         private static System.Windows.Threading.Dispatcher WixInstallBADispatcher => WixInstallBA.WixInstallBADispatcher;
@@ -25,15 +25,15 @@ namespace WixInstallBA
         /// ClearWaitForProxyAuthentication sets and clears it. Shutdown also clears it, so waiters
         /// are released.
         /// </summary>
-        private static ManualResetEvent s_sWaitingForProxy = null;
-        private static readonly object s_sSingleCreationInstance = new object();
+        private static ManualResetEvent s_waitingForProxy = null;
+        private static readonly object s_instanceLock = new object();
         private Dictionary<string, Guid> _packageIdVsPayloadIdMapping;
         private BuddiClient _buddiClient;
         private const string PayloadUrlKey = "ODPayloadPathResolverExternal";
         private const string PayloadUrlKeyInternal = "ODPayloadPathResolverInternal";
         private const string PackageKeyMappingFileName = "extRes.bin";
         private const string BuddiRegionCodePropertyName = "BeIFBuddiRegionCode";
-        private const string UseInternalResolverType = "BeIFUseInternalResolver";
+        private const string UseInternalResolverPropertyName = "BeIFUseInternalResolver";
         private const int MaxConnectRetry = 3;
         /// <summary>
         /// Static, so the deployment image header is sent on only one payload request per process,
@@ -48,15 +48,15 @@ namespace WixInstallBA
         /// <summary>
         /// Once a connection has succeeded, a leftover wait handle no longer counts as waiting.
         /// </summary>
-        public bool WaitingForProxyAuthentication { get => s_sWaitingForProxy != null && !IsInternet; }
+        public bool WaitingForProxyAuthentication { get => s_waitingForProxy != null && !IsInternet; }
         private ResolveExternalPayload()
         {
             IsInternet = false;
             // Left null when the variable is unset, so the framework's Expect100Continue default
             // is never touched. Any set value other than "1" turns it off.
-            string env100c = SetupModel.SafeStringVariable("BeExpect100Continue");
-            if (!string.IsNullOrEmpty(env100c))
-                _expect100Continue = env100c == "1";
+            string expect100Continue = SetupModel.SafeStringVariable("BeExpect100Continue");
+            if (!string.IsNullOrEmpty(expect100Continue))
+                _expect100Continue = expect100Continue == "1";
         }
 
         public bool IsInternet { get; private set; }
@@ -66,7 +66,7 @@ namespace WixInstallBA
         {
             get
             {
-                lock (s_sSingleCreationInstance)
+                lock (s_instanceLock)
                 {
                     // Creation happens under a static lock, so two threads racing on first access
                     // still get the same instance.
@@ -149,7 +149,7 @@ namespace WixInstallBA
                 if (retryCount != 0)
                 {
                     SetupModel.Engine.Log(LogLevel.Error, "TryBUDDIConnection: No Internet Connection. Waiting for one second");
-                    System.Threading.Thread.Sleep(s_maxWaitTime);
+                    System.Threading.Thread.Sleep(s_retryDelay);
                 }
 
                 retryCount++;
@@ -173,12 +173,12 @@ namespace WixInstallBA
                         SetupModel.Engine.Log(LogLevel.Error, string.Format("TryBUDDIConnection: Proxy Retry: {1}, ProtocolException {0}.",
                                         webException.Message,
                                         _proxyRetries));
-                        if (s_sWaitingForProxy == null)
+                        if (s_waitingForProxy == null)
                         {
                             if (ProxyAuthenticationNeeded != null)
                                 ProxyAuthenticationNeeded(this, null);
 
-                            s_sWaitingForProxy = new ManualResetEvent(false);
+                            s_waitingForProxy = new ManualResetEvent(false);
                         }
                         else
                         {
@@ -206,7 +206,7 @@ namespace WixInstallBA
             }
 
             // A successful retry after a proxy prompt releases the threads blocked on the prompt.
-            if (s_sWaitingForProxy != null && IsInternet)
+            if (s_waitingForProxy != null && IsInternet)
                 ClearWaitForProxyAuthentication();
         }
 
@@ -261,10 +261,10 @@ namespace WixInstallBA
         {
             try
             {
-                if (s_sWaitingForProxy != null)
+                if (s_waitingForProxy != null)
                 {
-                    s_sWaitingForProxy.Set();
-                    s_sWaitingForProxy = null;
+                    s_waitingForProxy.Set();
+                    s_waitingForProxy = null;
                 }
             }
             catch (Exception ex)
@@ -281,8 +281,8 @@ namespace WixInstallBA
                 // Polls every 250 ms rather than waiting forever, so a cancel is noticed even if
                 // the event is never set. Also ends when the field is nulled, since clearing does
                 // both Set and null.
-                while (!SetupModel.IsInstallationCancelled && s_sWaitingForProxy != null)
-                    s_sWaitingForProxy.WaitOne(TimeSpan.FromMilliseconds(250));
+                while (!SetupModel.IsInstallationCancelled && s_waitingForProxy != null)
+                    s_waitingForProxy.WaitOne(TimeSpan.FromMilliseconds(250));
             }
             catch (Exception ex)
             {
@@ -474,7 +474,7 @@ namespace WixInstallBA
             SetupModel.Engine.Log(LogLevel.Standard, "UserDomainName: " + Environment.UserDomainName);
 
             // Any non-empty value turns the override on, whatever its content.
-            bool forceInternalResolver = !string.IsNullOrEmpty(SetupModel.SafeStringVariable(UseInternalResolverType)) || !string.IsNullOrEmpty(Environment.GetEnvironmentVariable(UseInternalResolverType));
+            bool forceInternalResolver = !string.IsNullOrEmpty(SetupModel.SafeStringVariable(UseInternalResolverPropertyName)) || !string.IsNullOrEmpty(Environment.GetEnvironmentVariable(UseInternalResolverPropertyName));
             string externalUrl = GetPayloadDownloadLinkWithRetries(payloadId, false/*useInternalResolver*/);
             if (! string.IsNullOrEmpty(externalUrl))
                 return externalUrl;
@@ -497,7 +497,7 @@ namespace WixInstallBA
                 {
                     SetupModel.Engine.Log(LogLevel.Standard,
                         string.Format("Retry URL for PayloadId = {0}, Resolver = {1}, RetryCount = {2}. Waiting and retrying...", payloadId, logString, retryCount));
-                    Thread.Sleep(s_maxWaitTime);
+                    Thread.Sleep(s_retryDelay);
                 }
 
                 SetupModel.Engine.Log(LogLevel.Standard,
@@ -608,7 +608,7 @@ namespace WixInstallBA
                         if (retryCount != 0)
                         {
                             SetupModel.Engine.Log(LogLevel.Error, string.Format("Failed to resolve download URL for PreRequisiteID = {0}, PackageId = {1}, RetryCount {2}, Waiting", preReqId, packageId, retryCount));
-                            Thread.Sleep(s_maxWaitTime);
+                            Thread.Sleep(s_retryDelay);
                             prerequisiteServiceClient.Abort();
                             prerequisiteServiceClient = new PrerequisiteServiceClient();
                         }
@@ -663,19 +663,19 @@ namespace WixInstallBA
                 return null;
 
             string userName = string.Empty;
-            string user = string.Empty;
             string domain = string.Empty;
+            string prefix = string.Empty;
             bool readingDomain = true;
             foreach (char ch in networkCredentials.UserName.ToArray())
             {
                 if (ch == '\\')
                 {
-                    user = domain;
+                    domain = prefix;
                     readingDomain = false;
                 }
                 else if (readingDomain)
                 {
-                    domain += ch.ToString();
+                    prefix += ch.ToString();
                 }
                 else
                 {
@@ -686,9 +686,9 @@ namespace WixInstallBA
             if (string.IsNullOrEmpty(userName))
                 userName = networkCredentials.UserName;
 
-            return string.IsNullOrEmpty(user)
+            return string.IsNullOrEmpty(domain)
                  ? new NetworkCredential(userName, networkCredentials.Password)
-                 : new NetworkCredential(userName, networkCredentials.Password, user);
+                 : new NetworkCredential(userName, networkCredentials.Password, domain);
         }
     }
 }

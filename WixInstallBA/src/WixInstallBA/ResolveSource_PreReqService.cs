@@ -88,29 +88,29 @@ namespace WixInstallBA
                 {
                 string userName = string.Empty;
                 string domain = string.Empty;
-                string tempDomain = string.Empty;
-                bool lastCharIsAlphanum = true;
+                string firstPart = string.Empty;
+                bool beforeSeparator = true;
                 bool finishedUserName = false;
                 // Split the user name into the true username and domain
                 foreach (char chr in networkCredentials.UserName.ToArray())
                     {
                     if ((chr == '@'))
                         {
-                        userName = tempDomain;
-                        lastCharIsAlphanum = false;
+                        userName = firstPart;
+                        beforeSeparator = false;
                         finishedUserName = true;
                         }
                     else if (chr == '\\')
                         {
-                        domain = tempDomain;
-                        lastCharIsAlphanum = false;
+                        domain = firstPart;
+                        beforeSeparator = false;
                         finishedUserName = false;
                         }
                     else
                         {
-                        if (lastCharIsAlphanum)
+                        if (beforeSeparator)
                             {
-                            tempDomain = tempDomain + chr;
+                            firstPart = firstPart + chr;
                             }
                         else if (finishedUserName)
                             {

@@ -11,7 +11,7 @@ namespace WixInstallBA
     public class SessionMutex : IDisposable
     {
         private Mutex _sessionMutex;
-        private static SessionMutex s_sSessionMutex;
+        private static SessionMutex s_sessionMutex;
         private static SetupModel SetupModel => WixInstallBA.SetupModel;
 
         public bool IsMutexOwned { get => _isMutexOwned; }
@@ -50,7 +50,7 @@ namespace WixInstallBA
 
         public static SessionMutex GetSessionMutex()
         {
-            if (s_sSessionMutex == null)
+            if (s_sessionMutex == null)
             {
                 SetupModel.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, "SessionMutex: Creating new SessionMutex");
                 // Created on the dispatcher thread, because a mutex is owned by the thread that
@@ -58,11 +58,11 @@ namespace WixInstallBA
                 // is not locked, so it assumes calls come from one thread.
                 WixInstallBA.ExecuteOnDispatcherThread(() =>
                 {
-                    s_sSessionMutex = new SessionMutex();
+                    s_sessionMutex = new SessionMutex();
                 });
-                SetupModel.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, string.Format("SessionMutex: Created new SessionMutex with IsMutexOwned={0}", s_sSessionMutex.IsMutexOwned));
+                SetupModel.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, string.Format("SessionMutex: Created new SessionMutex with IsMutexOwned={0}", s_sessionMutex.IsMutexOwned));
             }
-            return s_sSessionMutex;
+            return s_sessionMutex;
         }
 
         public void Dispose()

@@ -177,7 +177,7 @@ namespace WixInstallBA
         {
             try
             {
-                var ico = new System.Windows.Media.Imaging.BitmapImage();
+                var image = new System.Windows.Media.Imaging.BitmapImage();
                 using var bmp = systemIcon.ToBitmap();
 
                 // The stream is disposed on leaving this block, so OnLoad caching is needed to
@@ -186,11 +186,11 @@ namespace WixInstallBA
                 {
                     bmp.Save(stream, ImageFormat.Png);
                     stream.Position = 0;
-                    ico.BeginInit();
-                    ico.StreamSource = stream;
-                    ico.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-                    ico.EndInit();
-                    return ico;
+                    image.BeginInit();
+                    image.StreamSource = stream;
+                    image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                    image.EndInit();
+                    return image;
                 }
             }
             catch (Exception ex)
@@ -350,9 +350,9 @@ namespace WixInstallBA
                     return null;
                 }
 
-                var culturewIxBundleLangId = key.GetValue(s_beBundleCultureRegName) as string;
+                var bundleCulture = key.GetValue(s_beBundleCultureRegName) as string;
 
-                if (string.IsNullOrEmpty(culturewIxBundleLangId))
+                if (string.IsNullOrEmpty(bundleCulture))
                 {
                     engine.Log(LogLevel.Standard, $"GetInstalledLanguage (): No value is found for HKLM registry key {subkey}\\{s_beBundleCultureRegName}");
                     return null;
@@ -377,13 +377,13 @@ namespace WixInstallBA
                         engine.Log(LogLevel.Standard, $"GetInstalledLanguage (): No selected language found");
                     }
 
-                    engine.Log(LogLevel.Standard, $"GetInstalledLanguage (): Found BundleCulture Language = {culturewIxBundleLangId}");
+                    engine.Log(LogLevel.Standard, $"GetInstalledLanguage (): Found BundleCulture Language = {bundleCulture}");
 
-                    return CultureInfo.GetCultureInfo(culturewIxBundleLangId);
+                    return CultureInfo.GetCultureInfo(bundleCulture);
                 }
                 catch (Exception ex)
                 {
-                    engine.Log(LogLevel.Error, $"GetInstalledLanguage (): Failed to get CultureInfo ({culturewIxBundleLangId}). Error {ex}");
+                    engine.Log(LogLevel.Error, $"GetInstalledLanguage (): Failed to get CultureInfo ({bundleCulture}). Error {ex}");
                 }
 
                 return null;
@@ -447,13 +447,12 @@ namespace WixInstallBA
 
             try
             {
-                using (StreamReader read = new StreamReader(layoutSettingsFilePath))
+                using (StreamReader reader = new StreamReader(layoutSettingsFilePath))
                 {
-                    var s = new XmlSerializer(typeof(LayoutSettings));
+                    var serializer = new XmlSerializer(typeof(LayoutSettings));
                     // Returns null if the root element deserializes to another type. Errors are
                     // logged with their message only.
-                    var layoutSettings = s.Deserialize(read) as LayoutSettings;
-                    return layoutSettings;
+                    return serializer.Deserialize(reader) as LayoutSettings;
                 }
             }
             catch (Exception ex)

@@ -482,7 +482,7 @@ namespace WixInstallBA
                 }
                 return;
             }
-            string url = IdentifyPayloadType.IsOnDemandPackage(e.PackageOrContainerId);
+            string url = IdentifyPayloadType.GetOnDemandPackageUrl(e.PackageOrContainerId);
             if (!string.IsNullOrEmpty(url))
             {
                 NetworkCredential credentials = ResolveExternalPayload.Instance.OriginalCredentials;

@@ -58,12 +58,12 @@ namespace WixInstallBA.CLI
         /// choices carry across builds of the same bundle.
         /// </summary>
         public static string FeatureCachingFilePath => Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bentley", "InstallerFeatures"), s_engine.GetVariableString("BeBundleShortName") + ".json");
-        public static void SetFeatureState(string id, FeatureTreeNodeState isSelected)
+        public static void SetFeatureState(string id, FeatureTreeNodeState state)
         {
             if (!s_exportDictionary.ContainsKey(id))
-                s_exportDictionary.Add(id, isSelected);
+                s_exportDictionary.Add(id, state);
             else
-                s_exportDictionary[id] = isSelected;
+                s_exportDictionary[id] = state;
         }
         public static void Setup(IEngine engine, SetupModel setupModel)
         {
@@ -124,7 +124,7 @@ namespace WixInstallBA.CLI
             {
                 return Resources.HelpMenu_ExportFailed_BodyText;
             }
-            var exportList = new JObject();
+            var export = new JObject();
             var featureList = new List<JObject>();
             // For an explicit export outside Full or Passive display there is no feature tree to
             // read, so states come from the layout's yes/no flags; otherwise they come from the
@@ -135,7 +135,7 @@ namespace WixInstallBA.CLI
                 {
                     featureList.AddRange(ParseFeature(feature));
                 }
-                exportList["features"] = new JArray(featureList);
+                export["features"] = new JArray(featureList);
             }
             else
             {
@@ -150,24 +150,24 @@ namespace WixInstallBA.CLI
                         new JProperty("Selected", feature.Value.ToString()))
                         );
                 }
-                exportList["features"] = new JArray(featureList);
+                export["features"] = new JArray(featureList);
             }
             // Cache files keep only feature states; properties are exported only on an explicit
             // export.
             if (IsExport)
             {
                 var propertiesList = GetLayoutProperties();
-                exportList["properties"] = new JArray(propertiesList);
+                export["properties"] = new JArray(propertiesList);
             }
             else
             {
-                exportList["properties"] = new JArray();
+                export["properties"] = new JArray();
             }
             try
             {
                 // Creates the cache folder on first use; an existing folder is left as is.
                 Directory.CreateDirectory(Path.GetDirectoryName(exportFilePath));
-                File.WriteAllText(exportFilePath, exportList.ToString());
+                File.WriteAllText(exportFilePath, export.ToString());
             }
             catch (Exception ex)
             {
@@ -189,8 +189,8 @@ namespace WixInstallBA.CLI
         private static List<JObject> GetLayoutProperties()
         {
             var propertyList = new List<JObject>();
-            var propertyStringPair = s_engine.GetVariableString("LayoutSavePropertyList");
-            foreach (var property in propertyStringPair.Split(",;".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+            var propertyNames = s_engine.GetVariableString("LayoutSavePropertyList");
+            foreach (var property in propertyNames.Split(",;".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
             {
                 //Value --> Id
                 //value would be : [CONTEXTSERVICE_FEATURE]
@@ -203,9 +203,9 @@ namespace WixInstallBA.CLI
                 // further references stay literal.
                 if (propertyValue.Contains('[') && propertyValue.Contains(']'))
                 {
-                    var valueOfValue = propertyValue.Split('[')[1].Split(']').First();
-                    var actualValue = s_engine.GetVariableString(valueOfValue);
-                    propertyValue = propertyValue.Replace("[" + valueOfValue + "]", actualValue);
+                    var referencedName = propertyValue.Split('[')[1].Split(']').First();
+                    var actualValue = s_engine.GetVariableString(referencedName);
+                    propertyValue = propertyValue.Replace("[" + referencedName + "]", actualValue);
                 }
                 propertyList.Add(new JObject(
                         new JProperty("Id", property),
