@@ -69,7 +69,7 @@ namespace ExtractPayloadInfo
                 _bundleUnbinder.Extract();
                 ApplicationData = _bundleUnbinder.GetAppData();
                 LayoutSettings = _bundleUnbinder.GetLayout();
-                Manifest = _bundleUnbinder.GetManifestFile();
+                Manifest = _bundleUnbinder.GetManifest();
                 PackageKeyMapping = _bundleUnbinder.GetPackageKeyMapping();
 
                 // Loaded manifest

@@ -60,7 +60,7 @@ namespace ExtractPayloadInfo
                     {
                         return;
                     }
-                    var manifest = bundleUnbinder.GetManifestFile();
+                    var manifest = bundleUnbinder.GetManifest();
 
                     // A content-hash ID is used when it is chosen globally or when this file is
                     // listed by name. Otherwise the manifest provider key is used.

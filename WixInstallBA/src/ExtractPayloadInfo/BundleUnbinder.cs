@@ -100,7 +100,7 @@ namespace ExtractPayloadInfo
 
         public string GetPackageKeyMappingFilePath() => $@"{_outFolder}\UX\extRes.bin";
 
-        public BundleManifest GetManifestFile()
+        public BundleManifest GetManifest()
         {
             // Cached after first load, so later calls ignore changes to the file.
             return _manifest ?? (_manifest = new BundleManifest(GetManifestFilePath()));

@@ -32,9 +32,9 @@ namespace ExtractPayloadInfo
 
         #region Constructor(s)
 
-        public CabPayloadInfo(string exeFilePath, PayloadType payloadType, string fileName = default)
+        public CabPayloadInfo(string cabFilePath, PayloadType payloadType, string fileName = default)
         {
-            FilePath = exeFilePath;
+            FilePath = cabFilePath;
             PayloadType = payloadType;
             FileName = string.IsNullOrWhiteSpace(fileName) ? Path.GetFileName(FilePath) : fileName;
         }

@@ -17,7 +17,7 @@ namespace Bentley.QueryWindowsInstaller
         internal const string UninstallRegDisplayName = "DisplayName";
         internal const string UninstallRegVersion = "DisplayVersion";
         internal const string UninstallRegUninstallCommand = "UninstallString";
-        internal const string UninstallRegQuietInstallCommand = "QuietUninstallString";
+        internal const string UninstallRegQuietUninstallCommand = "QuietUninstallString";
         internal const string UninstallRegParentDisplayName = "ParentDisplayName";
         internal const string UninstallRegDisplayicon = "DisplayIcon";
         internal const string UninstallRegBundlecachepath = "BundleCachePath";

@@ -20,11 +20,11 @@ namespace Bentley.InstallFramework.Common
         private static string Sha256CollisionCounter(string filePath)
         {
             string name = Path.GetFileName(filePath).ToUpper();
-            string var = Environment.GetEnvironmentVariable("SHA256_COLLISION_COUNTER_" + name);
+            string counterText = Environment.GetEnvironmentVariable("SHA256_COLLISION_COUNTER_" + name);
 
             uint count = 0;
-            if (!string.IsNullOrEmpty(var))
-                count = Convert.ToUInt32(var);
+            if (!string.IsNullOrEmpty(counterText))
+                count = Convert.ToUInt32(counterText);
             
             return count.ToString().PadLeft(4, '0');
         }
