@@ -36,10 +36,7 @@ namespace CheckRunningApplications
 
                 // The list was lowercased when it was built, so lowering here makes the match
                 // case-insensitive.
-                var appName_Lower = appName.ToLowerInvariant();
-                var result = s_blackListedApps.Contains(appName_Lower);
-
-                return result;
+                return s_blackListedApps.Contains(appName.ToLowerInvariant());
             }
             catch (Exception ex)
             {
@@ -54,14 +51,13 @@ namespace CheckRunningApplications
         /// Takes a full file path. A missing CompanyName or unreadable file ends up in the catch
         /// and counts as not a match.
         /// </summary>
-        internal static bool IsBentleyApp(string processName)
+        internal static bool IsBentleyApp(string filePath)
         {
             try
             {
-                var versionInfo = FileVersionInfo.GetVersionInfo(processName);
+                var versionInfo = FileVersionInfo.GetVersionInfo(filePath);
                 // This is a case-sensitive substring test on the version resource's company field.
-                var result = versionInfo.CompanyName.Contains("Bentley");
-                return result;
+                return versionInfo.CompanyName.Contains("Bentley");
             }
             catch (Exception ex)
             {
@@ -111,10 +107,10 @@ namespace CheckRunningApplications
                 using var results = searcher.Get();
                 foreach (var item in results)
                 {
-                    var process_mo = (ManagementObject)item;
+                    var processObject = (ManagementObject)item;
 
-                    var processId = process_mo["ProcessID"];
-                    var executablePath = process_mo["ExecutablePath"];
+                    var processId = processObject["ProcessID"];
+                    var executablePath = processObject["ExecutablePath"];
 
                     // ExecutablePath comes back null for processes this account cannot inspect.
                     if (executablePath is not null)
@@ -353,14 +349,14 @@ namespace CheckRunningApplications
                         SQLiteDataReader reader = command.ExecuteReader();
                         while (reader.Read())
                         {
-                            var returnValue = new RunningProductInfo();
+                            var usage = new RunningProductInfo();
                             // SQLite gives INTEGER columns as Int64; a value that is not a number
                             // or does not fit in Int32 throws and ends reading for that file.
-                            returnValue.ProductId = Convert.ToInt32(reader["ProductId"]);
-                            returnValue.ProcessId = Convert.ToInt32(reader["ProcessId"]);
+                            usage.ProductId = Convert.ToInt32(reader["ProductId"]);
+                            usage.ProcessId = Convert.ToInt32(reader["ProcessId"]);
 
-                            runningProcesses.Add(returnValue);
-                            SendMessage("Found product with ProductId = {0}, ProcessId = {1} which is running the License Service", returnValue.ProductId, returnValue.ProcessId);
+                            runningProcesses.Add(usage);
+                            SendMessage("Found product with ProductId = {0}, ProcessId = {1} which is running the License Service", usage.ProductId, usage.ProcessId);
                         }
                     }
                     catch (Exception ex)
