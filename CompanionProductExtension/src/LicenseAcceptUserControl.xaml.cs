@@ -26,25 +26,25 @@ namespace CompanionProductExtension
             InitializeComponent();
 
             MainApplicationConfigureButton.Visibility = System.Windows.Visibility.Hidden;
-            string LicensingAgreeement = Properties.Resources.AcceptCheckBoxCompanionApp_Title;
+            string agreementTitle = Properties.Resources.AcceptCheckBoxCompanionApp_Title;
 
-            if (!string.IsNullOrEmpty(LicensingAgreeement))
+            if (!string.IsNullOrEmpty(agreementTitle))
             {
                 char[] delimiterChars = { '{', '}' };
                 // A title without braces yields one part, so only the first run is filled.
-                string[] arrStrPatterns = LicensingAgreeement.Split(delimiterChars);
-                if (arrStrPatterns.Length > 0)
+                string[] titleParts = agreementTitle.Split(delimiterChars);
+                if (titleParts.Length > 0)
                 {
-                    LicensingAgreement_Text1.Text = arrStrPatterns[0];
+                    LicensingAgreement_Text1.Text = titleParts[0];
                 }
-                if (arrStrPatterns.Length > 1)
+                if (titleParts.Length > 1)
                 {
                     // A segment that isn't well-formed XML is ignored, and the link run keeps its
                     // empty text.
                     try
                     {
                         var doc = new System.Xml.XmlDocument();
-                        doc.LoadXml(arrStrPatterns[1]);
+                        doc.LoadXml(titleParts[1]);
                         if (doc.DocumentElement != null)
                         {
                             // GetAttribute returns an empty string when the element has no Name
@@ -57,9 +57,9 @@ namespace CompanionProductExtension
                     }
 
                 }
-                if (arrStrPatterns.Length > 2)
+                if (titleParts.Length > 2)
                 {
-                    LicensingAgreement_Text2.Text = arrStrPatterns[2];
+                    LicensingAgreement_Text2.Text = titleParts[2];
                 }
                 
             }
@@ -121,8 +121,7 @@ namespace CompanionProductExtension
                 return;
             }
             // Next stays enabled only while the licence box is ticked.
-            bool chkboxChecked = chkbox.IsChecked.Value;
-            NextButton.IsEnabled = chkboxChecked;
+            NextButton.IsEnabled = chkbox.IsChecked.Value;
         }
         #endregion
 
@@ -141,25 +140,25 @@ namespace CompanionProductExtension
             // action.
             Button button = sender as Button;
 
-            CompanionProductViewModel _CompanionProductViewModel = button.DataContext as CompanionProductViewModel;
+            CompanionProductViewModel clickedProduct = button.DataContext as CompanionProductViewModel;
 
             foreach (CompanionProductViewModel item in WixInstallBA.WixInstallBA.SetupViewModel.CompanionProductsList)
             {
 
-                if (item.CheckBoxContent == _CompanionProductViewModel.CheckBoxContent)
+                if (item.CheckBoxContent == clickedProduct.CheckBoxContent)
                 {
-                    if (string.IsNullOrEmpty(_CompanionProductViewModel.SecSeqName))
+                    if (string.IsNullOrEmpty(clickedProduct.SecSeqName))
                     {
                         break;
                     }
 
-                    SecondarySequence seqQuence = WixInstallBA.WixInstallBA.SetupModel.LayoutSettings.SecondarySequences.Find(scSeq => (scSeq.Action == _CompanionProductViewModel.SecSeqName));
-                    if (seqQuence == null)
+                    SecondarySequence secondarySequence = WixInstallBA.WixInstallBA.SetupModel.LayoutSettings.SecondarySequences.Find(scSeq => (scSeq.Action == clickedProduct.SecSeqName));
+                    if (secondarySequence == null)
                     {
                         break;
                     }
 
-                    WixInstallBA.WixInstallBA.SetupView.UpdateSecondaryProductUISequenceItems(seqQuence);
+                    WixInstallBA.WixInstallBA.SetupView.UpdateSecondaryProductUISequenceItems(secondarySequence);
                     WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Next(sender, e);
                     break;
 
@@ -169,13 +168,13 @@ namespace CompanionProductExtension
         }
         #endregion
 
-        #region OpenPathsConfigPage_IsVisibleChanged
+        #region LicenseAcceptPage_IsVisibleChanged
         /// <summary>
-        /// OpenPathsConfigPage_IsVisibleChanged
+        /// LicenseAcceptPage_IsVisibleChanged
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OpenPathsConfigPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void LicenseAcceptPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // For layout and modify, Next is enabled on every visibility change without waiting
             // for the licence tick. It is never disabled here.
@@ -202,7 +201,7 @@ namespace CompanionProductExtension
             {
                 return;
             }
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal((object)this, null, nextPage, true);
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal(this, null, nextPage, true);
         }
         #endregion
 
@@ -235,7 +234,7 @@ namespace CompanionProductExtension
             {
                 return;
             }
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal((object)this, null, nextPage, true);
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal(this, null, nextPage, true);
         }
         #endregion
     }

@@ -27,15 +27,15 @@ namespace CompanionProductExtension
         /// <summary>
         /// Registered under the name "PlannedAction" with a default of Unknown. Its only job is to
         /// be bound to the model's PlannedAction, so that every change of the planned action runs
-        /// IsLaunchActionChanged.
+        /// OnPlannedActionChanged.
         /// </summary>
-        public static readonly DependencyProperty FeatureUserControlProperty =
-            DependencyProperty.Register("PlannedAction", typeof(LaunchAction), typeof(OpenPathsInstallDirSelectionUserControl), new PropertyMetadata(LaunchAction.Unknown, IsLaunchActionChanged));
+        public static readonly DependencyProperty PlannedActionProperty =
+            DependencyProperty.Register("PlannedAction", typeof(LaunchAction), typeof(OpenPathsInstallDirSelectionUserControl), new PropertyMetadata(LaunchAction.Unknown, OnPlannedActionChanged));
 
         #region public methods
         /// <summary>
         /// The cache is read before InitializeComponent; it sets only setup variables and touches
-        /// no named controls. The shield stays hidden until IsLaunchActionChanged shows it for
+        /// no named controls. The shield stays hidden until OnPlannedActionChanged shows it for
         /// Install or Modify.
         /// </summary>
         public OpenPathsInstallDirSelectionUserControl()
@@ -127,7 +127,7 @@ namespace CompanionProductExtension
         /// The binding is rebuilt on each data context change, so the property follows whichever
         /// model is current. Source is captured as the DataContext at that moment.
         /// </summary>
-        private void FeaturePage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void OpenPathsInstallDirSelectionPage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // set up the binding for the parent data context, to the useless property dependency
             var binding = new Binding
@@ -135,7 +135,7 @@ namespace CompanionProductExtension
                 Path = new PropertyPath(nameof(WixInstallBA.SetupModel.PlannedAction)),
                 Source = DataContext,
             };
-            _ = SetBinding(FeatureUserControlProperty, binding);
+            _ = SetBinding(PlannedActionProperty, binding);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace CompanionProductExtension
         /// model is the source of truth. Any exception is logged and swallowed. A failure part way
         /// through leaves the button and the companion rows partly updated.
         /// </summary>
-        static private void IsLaunchActionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        static private void OnPlannedActionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             try
             {

@@ -26,13 +26,13 @@ namespace CompanionProductExtension
         }
         #endregion
 
-        #region FeaturePage_DataContextChanged
+        #region OpenPathsProductSelectionPage_DataContextChanged
         /// <summary>
-        /// FeaturePage_DataContextChanged
+        /// OpenPathsProductSelectionPage_DataContextChanged
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void FeaturePage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void OpenPathsProductSelectionPage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // For install, modify and repair, each companion product's mapped feature entry starts
             // out selected and checked exactly when that feature is already present on the
@@ -57,29 +57,29 @@ namespace CompanionProductExtension
             // Each time the data context changes, this binding is rebuilt so that the
             // PlannedAction dependency property follows the new context's PlannedAction.
             // SetBinding replaces the previous binding. Every change of value then runs
-            // IsLaunchActionChanged.
-            var PlannedActionproBinding = new System.Windows.Data.Binding
+            // OnPlannedActionChanged.
+            var plannedActionBinding = new System.Windows.Data.Binding
             {
                 Path = new System.Windows.PropertyPath("PlannedAction"),
                 Source = DataContext
             };
-            SetBinding(FeatureUserControlProperty, PlannedActionproBinding);
+            SetBinding(PlannedActionProperty, plannedActionBinding);
         }
         #endregion
 
-        #region FeatureUserControlProperty_IsLaunchActionChanged
+        #region PlannedActionProperty_OnPlannedActionChanged
         /// <summary>
-        /// FeatureUserControlProperty DependencyProperty
+        /// PlannedActionProperty DependencyProperty
         /// </summary>
-        public static readonly DependencyProperty FeatureUserControlProperty = DependencyProperty.Register("PlannedAction", typeof(LaunchAction), typeof(OpenPathsProductSelectionUserControl),
-       new PropertyMetadata(LaunchAction.Unknown, new PropertyChangedCallback(IsLaunchActionChanged)));
+        public static readonly DependencyProperty PlannedActionProperty = DependencyProperty.Register("PlannedAction", typeof(LaunchAction), typeof(OpenPathsProductSelectionUserControl),
+       new PropertyMetadata(LaunchAction.Unknown, new PropertyChangedCallback(OnPlannedActionChanged)));
 
         /// <summary>
-        /// IsLaunchActionChanged
+        /// OnPlannedActionChanged
         /// </summary>
         /// <param name="d"></param>
         /// <param name="e"></param>
-        private static void IsLaunchActionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnPlannedActionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // Runs whenever the bound PlannedAction changes. The checks read
             // SetupModel.PlannedAction, not e.NewValue, and they act on the shared view model
@@ -350,22 +350,22 @@ namespace CompanionProductExtension
                 return;
             }
 
-            CompanionProductViewModel _CompanionProductViewModel = chkbox.DataContext as CompanionProductViewModel;
+            CompanionProductViewModel clickedProduct = chkbox.DataContext as CompanionProductViewModel;
 
             foreach (CompanionProductViewModel item in WixInstallBA.WixInstallBA.SetupViewModel.CompanionProductsList)
             {
 
                 // Items are matched by display text, so any item sharing the clicked item's
                 // CheckBoxContent acts on the clicked item's sequence.
-                if (item.CheckBoxContent == _CompanionProductViewModel.CheckBoxContent)
+                if (item.CheckBoxContent == clickedProduct.CheckBoxContent)
                 {
-                    if (string.IsNullOrEmpty(_CompanionProductViewModel.SecSeqName))
+                    if (string.IsNullOrEmpty(clickedProduct.SecSeqName))
                     {
                         continue;
                     }
 
-                    SecondarySequence seqQuence = WixInstallBA.WixInstallBA.SetupModel.LayoutSettings.SecondarySequences.Find(scSeq => (scSeq.Action == _CompanionProductViewModel.SecSeqName));
-                    if (seqQuence == null)
+                    SecondarySequence secondarySequence = WixInstallBA.WixInstallBA.SetupModel.LayoutSettings.SecondarySequences.Find(scSeq => (scSeq.Action == clickedProduct.SecSeqName));
+                    if (secondarySequence == null)
                     {
                         continue;
                     }
@@ -376,29 +376,29 @@ namespace CompanionProductExtension
                         {
                             // The UI sequence is looked up by the planned action's enum name, for
                             // example "Install" or "Modify".
-                            UISequence entSequenceSection = WixInstallBA.WixInstallBA.SetupModel.LayoutSettings.UISequences.Find(scSeq => (scSeq.Action == WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString()));
+                            UISequence uiSequence = WixInstallBA.WixInstallBA.SetupModel.LayoutSettings.UISequences.Find(scSeq => (scSeq.Action == WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString()));
                             if (!chkbox.IsChecked.Value)
                             {
-                                string strSequence = entSequenceSection.Sequence;
+                                string strSequence = uiSequence.Sequence;
                                 // Unticking removes ",<secondary pages>" by plain string replace.
                                 // If that text is not in the sequence, the string is unchanged.
                                 // Example: "A,Sel,S1,S2,C" minus ",S1,S2" gives "A,Sel,C".
-                                entSequenceSection.Sequence = strSequence.Replace("," + seqQuence.Sequence, "");
+                                uiSequence.Sequence = strSequence.Replace("," + secondarySequence.Sequence, "");
                                 // The view rebuilds its page list from the changed sequence
                                 // string, so this call has to follow every edit.
-                                WixInstallBA.WixInstallBA.SetupView.UpdateUISequenceItems(entSequenceSection);
+                                WixInstallBA.WixInstallBA.SetupView.UpdateUISequenceItems(uiSequence);
                             }
                             else
                             {
-                                string strSequence = entSequenceSection.Sequence;
+                                string strSequence = uiSequence.Sequence;
                                 string sPageName = WixInstallBA.WixInstallBA.SetupView.CurrentPage.Name;
                                 // Ticking inserts the secondary pages straight after the first
                                 // occurrence of the current page's name. Example: sequence
                                 // "A,Sel,C", current page "Sel" and secondary "S1" give
                                 // "A,Sel,S1,C".
                                 int index = strSequence.IndexOf(sPageName) + sPageName.Length;
-                                entSequenceSection.Sequence = strSequence.Insert(index, "," + seqQuence.Sequence);
-                                WixInstallBA.WixInstallBA.SetupView.UpdateUISequenceItems(entSequenceSection);
+                                uiSequence.Sequence = strSequence.Insert(index, "," + secondarySequence.Sequence);
+                                WixInstallBA.WixInstallBA.SetupView.UpdateUISequenceItems(uiSequence);
 
                             }
                         }
@@ -435,7 +435,7 @@ namespace CompanionProductExtension
             {
                 return;
             }
-            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal((object)this, null, nextPage, false);
+            WixInstallBA.WixInstallBA.SetupView.ButtonClick_PageChange_Modal(this, null, nextPage, false);
         }
         #endregion
 
