@@ -205,6 +205,10 @@ namespace WixInstallBA
                 }
             }
 
+            // Attempts that all came back without a redirect are a failure too.
+            if (!IsInternet)
+                _buddiClient = null;
+
             // A successful retry after a proxy prompt releases the threads blocked on the prompt.
             if (s_waitingForProxy != null && IsInternet)
                 ClearWaitForProxyAuthentication();
