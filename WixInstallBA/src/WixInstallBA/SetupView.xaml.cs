@@ -278,7 +278,7 @@ namespace WixInstallBA
         // Event handler CancelButton_PageChange Click
         public void ButtonClick_PageChange_CancelPage(object sender, RoutedEventArgs e)
         {
-            if (WixInstallBA.SetupViewModel.InstallState == InstallState.Applied || WixInstallBA.SetupViewModel.InstallState == InstallState.Failed)
+            if (WixInstallBA.SetupViewModel.InstallState == InstallState.Applied || WixInstallBA.SetupViewModel.InstallState == InstallState.Failed || WixInstallBA.SetupViewModel.InstallState == InstallState.DetectedNewer)
             {
                 this.Close();
             }
