@@ -280,8 +280,8 @@ namespace WixInstallBA
                     string datacol = tdcol.InnerText;
                     if (datacol.Contains("(") && datacol.Contains(")"))
                     {
-                        var kb = tdcol.InnerText.Split('\n').Where(p => !string.IsNullOrEmpty(p)).ToList()[0];
-                        string OSVersion = kb.Split('(')[1].Split(')')[0].Trim();
+                        var firstLine = tdcol.InnerText.Split('\n').Where(p => !string.IsNullOrEmpty(p)).ToList()[0];
+                        string OSVersion = firstLine.Split('(')[1].Split(')')[0].Trim();
                         string[] osVer = OSVersion.Split('.');
                         if (osVer.Length == 4)
                         {
@@ -296,8 +296,8 @@ namespace WixInstallBA
                     }
                     else if (datacol.Contains("[") && datacol.Contains("]"))
                     {
-                        var kb = tdcol.InnerText.Split('\n').Where(p => !string.IsNullOrEmpty(p)).ToList()[0];
-                        string OSVersion = kb.Split('[')[1].Split(']')[0].Trim();
+                        var firstLine = tdcol.InnerText.Split('\n').Where(p => !string.IsNullOrEmpty(p)).ToList()[0];
+                        string OSVersion = firstLine.Split('[')[1].Split(']')[0].Trim();
                         string[] osVer = OSVersion.Split('.');
                         if (osVer.Length == 4)
                         {

@@ -431,20 +431,20 @@ namespace WixInstallBA
             }
             Storyboard story = new Storyboard();
 
-            List<UIElement> uIElementsToAnimate = new List<UIElement> { nextPage };
+            List<UIElement> elementsToAnimate = new List<UIElement> { nextPage };
             // When both pages use SetupPanelLayout, only the new page's content and action buttons
             // fade in, not the whole page.
             if (thisPage.Children.Count > 0 && nextPage.Children.Count > 0 && thisPage.Children[0] is SetupPanelLayout)
             {
                 if (nextPage.Children[0] is SetupPanelLayout nextSetupPanel)
                 {
-                    uIElementsToAnimate = nextSetupPanel.MainContent.Concat(nextSetupPanel.ActionButtonsContent).ToList();
+                    elementsToAnimate = nextSetupPanel.MainContent.Concat(nextSetupPanel.ActionButtonsContent).ToList();
                 }
             }
 
-            foreach (var uIElement in uIElementsToAnimate)
+            foreach (var element in elementsToAnimate)
             {
-                uIElement.Opacity = 0;
+                element.Opacity = 0;
 
                 DoubleAnimation animLoad = new DoubleAnimation()
                 {
@@ -455,7 +455,7 @@ namespace WixInstallBA
                     DecelerationRatio = 0.8
                 };
 
-                Storyboard.SetTarget(animLoad, uIElement);
+                Storyboard.SetTarget(animLoad, element);
                 Storyboard.SetTargetProperty(animLoad, new PropertyPath("Opacity"));
                 story.Children.Add(animLoad);
             }
@@ -878,19 +878,19 @@ namespace WixInstallBA
 
         public void LoadSequenceForCompanionProduct()
         {
-            foreach (var secSeqName in WixInstallBA.SetupModel.LayoutSettings.SecondarySequences)
+            foreach (var secondarySequence in WixInstallBA.SetupModel.LayoutSettings.SecondarySequences)
             {
                 // forward sequence name might not available for file based installation
-                var secSequence = WixInstallBA.SetupModel.LayoutSettings.SecondarySequences.Find(scSeq => scSeq.Action == secSeqName.Action);
+                var secSequence = WixInstallBA.SetupModel.LayoutSettings.SecondarySequences.Find(scSeq => scSeq.Action == secondarySequence.Action);
 
                 if (secSequence == null)
                 {
-                    WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "Cannot find UI sequence with name " + secSeqName.Action + ". Contact vendor for more details.");
+                    WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "Cannot find UI sequence with name " + secondarySequence.Action + ". Contact vendor for more details.");
                     WixInstallBA.SetupViewModel.SetInstallFailedWithMessage(ErrorInvalidParameter, Properties.Resources.Error_InvalidParameter, WixInstallBA.SetupViewModel.InstallState);
                     return;
                 }
 
-                UpdateSecondarySequence(secSequence, secSeqName.Action);
+                UpdateSecondarySequence(secSequence, secondarySequence.Action);
             }
         }
 
