@@ -108,7 +108,7 @@ namespace CheckRunningApplications
                 var runningProcesses = string.Join(";", runningProcessNames.ToArray());
                 // Names are joined with ';', so a window title that contains ';' will look like
                 // two entries to anything that reads this variable.
-                m_engine.SetVariableString("LCSBentleyRunningApps", runningProcesses, false);
+                m_engine.SetVariableString(PromptCloseApplication.RunningApplicationsVariable, runningProcesses, false);
                 LogMessage($"Setting WiX variable LCSBentleyRunningApps to '{runningProcesses}'");
 
                 if (WixInstallBA.WixInstallBA.SetupModel.Command.Display == Display.None)

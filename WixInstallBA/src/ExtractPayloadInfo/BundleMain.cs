@@ -83,11 +83,11 @@ namespace ExtractPayloadInfo
                     Environment.ExitCode = -1;
                 }
 
-                _attributes.Add(new Attribute { Name = "architecture", Value = BundleTag.IsWin64 ? "X64" : "X86" });
-                _attributes.Add(new Attribute { Name = "language", Value = BundleTag.Language.ToString() });
-                _attributes.Add(new Attribute { Name = "version", Value = Manifest.Version.ToString() });
-                _attributes.Add(new Attribute { Name = "productname", Value = Manifest.ProductName });
-                _attributes.Add(new Attribute { Name = "productid", Value = BundleTag.ProductId.ToString() });
+                _attributes.Add(new Attribute { Name = Util.ArchitectureName, Value = BundleTag.IsWin64 ? "X64" : "X86" });
+                _attributes.Add(new Attribute { Name = Util.LanguageName, Value = BundleTag.Language.ToString() });
+                _attributes.Add(new Attribute { Name = Util.VersionName, Value = Manifest.Version.ToString() });
+                _attributes.Add(new Attribute { Name = Util.ProductName, Value = Manifest.ProductName });
+                _attributes.Add(new Attribute { Name = Util.ProductIdName, Value = BundleTag.ProductId.ToString() });
 
                 ConsoleLogger.Logger.Write($"Main bundle Provider Key is {Manifest.ProviderKey}");
 

@@ -83,10 +83,10 @@ namespace ExtractPayloadInfo
                         ConsoleLogger.Logger.Write($"Payload '{FileName}' exporting payload ID '{ID}' using '{PayloadIdStrategy.ProviderKey}' strategy.");
                     }
 
-                    _attributes.Add(new Attribute { Name = "architecture", Value = manifest.Tag.IsWin64 ? "X64" : "X86" });
-                    _attributes.Add(new Attribute { Name = "language", Value = manifest.Tag.Language.ToString() });
-                    _attributes.Add(new Attribute { Name = "version", Value = manifest.Version.ToString() });
-                    _attributes.Add(new Attribute { Name = "productname", Value = manifest.ProductName });
+                    _attributes.Add(new Attribute { Name = Util.ArchitectureName, Value = manifest.Tag.IsWin64 ? "X64" : "X86" });
+                    _attributes.Add(new Attribute { Name = Util.LanguageName, Value = manifest.Tag.Language.ToString() });
+                    _attributes.Add(new Attribute { Name = Util.VersionName, Value = manifest.Version.ToString() });
+                    _attributes.Add(new Attribute { Name = Util.ProductName, Value = manifest.ProductName });
                     _attributes.ForEach(attribute =>
                     {
                         ConsoleLogger.Logger.Write($"Payload '{FileName}' found attribute {attribute}");

@@ -45,9 +45,9 @@ namespace ExtractPayloadInfo
             {
                 var versionInfo = FileVersionInfo.GetVersionInfo(FilePath);
 
-                _attributes.Add(new Attribute { Name = "productname", Value = versionInfo.ProductName});
-                _attributes.Add(new Attribute { Name = "version", Value = versionInfo.FileVersion});
-                _attributes.Add(new Attribute { Name = "languagename", Value = versionInfo.Language });
+                _attributes.Add(new Attribute { Name = Util.ProductName, Value = versionInfo.ProductName});
+                _attributes.Add(new Attribute { Name = Util.VersionName, Value = versionInfo.FileVersion});
+                _attributes.Add(new Attribute { Name = Util.LanguageNameWithPostfix, Value = versionInfo.Language });
                 _attributes.ForEach(attribute =>
                 {
                     ConsoleLogger.Logger.Write($"Payload '{FileName}' found attribute {attribute}");

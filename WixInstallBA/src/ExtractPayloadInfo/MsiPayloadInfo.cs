@@ -18,10 +18,10 @@ namespace ExtractPayloadInfo
         /// </summary>
         private static readonly Dictionary<string, string> s_msiProperties = new Dictionary<string, string>()
         {
-            {"ProductName", "productname"},
-            {"ProductVersion", "version"},
-            {"UpgradeCode", "upgradecode"},
-            {"ProductLanguage", "language"}
+            {"ProductName", Util.ProductName},
+            {"ProductVersion", Util.VersionName},
+            {"UpgradeCode", Util.UpgradeCodeName},
+            {"ProductLanguage", Util.LanguageName}
         };
 
         #region Member Variables
@@ -63,7 +63,7 @@ namespace ExtractPayloadInfo
                     // Any template naming x64 or Intel64 counts as X64. Everything else, including
                     // Arm, is reported as X86.
                     var architectureValue = template.Contains("X64") || template.Contains("INTEL64") ? "X64" : "X86";
-                    var architecture = new Attribute { Name = "architecture", Value = architectureValue };
+                    var architecture = new Attribute { Name = Util.ArchitectureName, Value = architectureValue };
                     ConsoleLogger.Logger.Write($"Payload '{FileName}' found attribute {architecture}");
                     _attributes.Add(architecture);
 

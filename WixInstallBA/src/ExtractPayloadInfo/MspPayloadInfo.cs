@@ -18,7 +18,7 @@ namespace ExtractPayloadInfo
         /// </summary>
         static readonly Dictionary<string, string> s_mspProperties = new Dictionary<string, string>()
         {
-            {"DisplayName", "productname"},
+            {"DisplayName", Util.ProductName},
             {"Classification", "classification"}
         };
 
