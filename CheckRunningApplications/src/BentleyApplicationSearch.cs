@@ -77,8 +77,7 @@ namespace CheckRunningApplications
             {
                 try
                 {
-                    MessageEventArgs eMessage = new MessageEventArgs(string.Format(message, args));
-                    RaiseMessageEvent(null, eMessage);
+                    RaiseMessageEvent(null, new MessageEventArgs(string.Format(message, args)));
                 }
                 catch
                 {

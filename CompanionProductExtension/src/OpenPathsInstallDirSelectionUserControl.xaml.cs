@@ -193,8 +193,6 @@ namespace CompanionProductExtension
                     // Any other action leaves the button text and tooltip as they already are;
                     // only Install and Modify show the shield.
                     default:
-                        actionName = WixInstallBA.SetupModel.PlannedAction.ToString();
-                        toolTip = WixInstallBA.SetupModel.PlannedAction.ToString();
                         break;
                 }
 
@@ -315,8 +313,7 @@ namespace CompanionProductExtension
 
                                             cpView.IsCompanionProductSelecatable = false;
                                             cpView.IsSelected = false;
-                                            string errorMessage = String.Format(Properties.Resources.CompanionProduct_BundleNotAvailable, fileName, WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
-                                            cpView.ErrorMessage = errorMessage;
+                                            cpView.ErrorMessage = String.Format(Properties.Resources.CompanionProduct_BundleNotAvailable, fileName, WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                             cpView.ErrorMessageVisibility = true;
                                             break;
                                         }
@@ -389,8 +386,7 @@ namespace CompanionProductExtension
 
                                             cpView.IsCompanionFeatureSelecatable = false;
                                             cpView.IsSelected = false;
-                                            string errorMessage = String.Format(Properties.Resources.CompanionFeature_BundleNotAvailable, fileName, WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
-                                            cpView.ErrorMessage = errorMessage;
+                                            cpView.ErrorMessage = String.Format(Properties.Resources.CompanionFeature_BundleNotAvailable, fileName, WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                             cpView.ErrorMessageVisibility = true;
                                         }
 

@@ -214,8 +214,7 @@ namespace CompanionProductExtension
                                                     string file = Path.GetFileName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                                     item.IsCompanionProductSelecatable = false;
                                                     item.IsSelected = false;
-                                                    string message = string.Format(Properties.Resources.CompanionProduct_BundleNotAvailable, file, WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
-                                                    item.ErrorMessage = message;
+                                                    item.ErrorMessage = string.Format(Properties.Resources.CompanionProduct_BundleNotAvailable, file, WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                                     item.ErrorMessageVisibility = true;
                                                     break;
                                                 }
@@ -303,8 +302,7 @@ namespace CompanionProductExtension
                                                     string file = Path.GetFileName(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                                     item.IsCompanionFeatureSelecatable = false;
                                                     item.IsSelected = false;
-                                                    string message = string.Format(Properties.Resources.CompanionFeature_BundleNotAvailable, file, WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
-                                                    item.ErrorMessage = message;
+                                                    item.ErrorMessage = string.Format(Properties.Resources.CompanionFeature_BundleNotAvailable, file, WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("WixBundleOriginalSource"));
                                                     item.ErrorMessageVisibility = true;
                                                 }
                                             }

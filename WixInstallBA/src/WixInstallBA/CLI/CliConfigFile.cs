@@ -156,8 +156,7 @@ namespace WixInstallBA.CLI
             // export.
             if (IsExport)
             {
-                var propertiesList = GetLayoutProperties();
-                export["properties"] = new JArray(propertiesList);
+                export["properties"] = new JArray(GetLayoutProperties());
             }
             else
             {
@@ -223,10 +222,9 @@ namespace WixInstallBA.CLI
             var featureList = new List<JObject>();
             if (featureLayout.Optional == "yes")
             {
-                var jObj = new JObject(
+                featureList.Add(new JObject(
                         new JProperty("Id", featureLayout.Id),
-                        new JProperty("Selected", featureLayout.Selected == "yes" ? "Checked" : "Unchecked"));
-                featureList.Add(jObj);
+                        new JProperty("Selected", featureLayout.Selected == "yes" ? "Checked" : "Unchecked")));
             }
             if (featureLayout.Features.Count == 0)
             {
